@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Ink;
+using System.Windows.Media.Effects;
+using Rain;
+
+namespace RainClassroom
+{
+    /// <summary>
+    /// Tests for dropping points from pen strokes; each point has x, y and a D value.
+    /// </summary>
+    public static class CompressUtils
+    {
+        public static bool IgnorePoint_RadiansAndDistance(double thresholdPer, 
+            double preX, double preY, double preD,
+            double curX, double curY, double curD,
+            double nextX, double nextY, double nextD)
+        {
+            // Drop the point when its distance to a neighbour is less than half of how far its D
+            // falls below that neighbour's D. For example, distance 1 with preD 5 and curD 2 gives
+            // 2 < 3.
+            if (DistanceBetweenPoints(preX, preY, curX, curY) * 2 < preD - curD)
+            {
+                return true;
+            }
+            if (DistanceBetweenPoints(nextX, nextY, curX, curY) * 2 < nextD - curD)
+            {
+                return true;
+            }
+
+            try
+            {
+                var spvd1 = Math.Abs(curX - preX);
+                var spvd2 = Math.Abs(nextX - curX);
+                // Both horizontal steps within curD * thresholdPer drop the point. If only one of
+                // them is that short, the point is kept.
+                if (spvd1 <= curD * thresholdPer)
+                {
+                    if (spvd2 <= curD * thresholdPer)
+                        return true;
+                    else
+                        return false;
+                }
+                else
+                {
+                    if (spvd2 <= curD * thresholdPer)
+                        return false;
+                }
+                // Reached only when both horizontal steps exceed the tolerance. The point is then
+                // dropped only if both segments have exactly equal Atan angles.
+                double alpha = AngleBetweenPoints(preX, preY, curX, curY);
+                double beta = AngleBetweenPoints(curX, curY, nextX, nextY);
+                if (alpha == beta)
+                    return true;
+                else
+                    return false;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+        public static double DistanceBetweenPoints(double x1, double y1, double x2, double y2)
+        {
+            var DrawxDis = x2 - x1;
+            var DrawyDis = y2 - y1;
+            var spDis = Math.Sqrt(DrawxDis * DrawxDis + DrawyDis * DrawyDis);
+            return spDis;
+        }
+        public static double AngleBetweenPoints(double x1, double y1, double x2, double y2)
+        {
+            var DrawyDis = y2 - y1;
+            var DrawxDis = x1 - x2;
+            // A zero x difference returns 0, the same angle a horizontal segment gives.
+            if (DrawxDis != 0)
+                return Math.Atan(DrawyDis / DrawxDis);
+            else
+                return 0;
+        }
+        public static bool IgnorePoint_LimitVerticalDistance(double thresholdPer,
+            double preX, double preY, double preD,
+            double curX, double curY, double curD,
+            double nextX, double nextY, double nextD)
+        {
+            try
+            {
+                // The allowed gap grows with nextD by the fraction thresholdPer.
+                return DistancePointToLine(preX, preY, curX, curY, nextX, nextY) * 2 < nextD - curD + nextD * thresholdPer;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+        public static double DistancePointToLine(double x1, double y1, double x2, double y2, double x3, double y3)
+        {
+            var DrawxDis = x2 - x1;
+            var DrawyDis = y2 - y1;
+            var spDis = Math.Sqrt(DrawxDis * DrawxDis + DrawyDis * DrawyDis);
+            return spDis;
+        }
+        /// <summary>
+        /// Simplifies sp in place between from and to. Removed inner points are appended to
+        /// spIgnored, which is created if null. IndexOf finds points by reference, so from and to
+        /// must be elements of sp.
+        /// </summary>
+        public static void IgnorePoint_Douglas(List<StrokePoint> sp, double threshold, StrokePoint from, StrokePoint to, ref List<StrokePoint> spIgnored)
+        {
+            if (sp.Count < 3)
+            {
+                return;
+            }
+            var index1 = sp.IndexOf(from);
+            var index2 = sp.IndexOf(to);
+            // Adjacent ends, reversed ends or ends missing from sp leave nothing to remove.
+            if (index2 <= index1 + 1)
+            {
+                return;
+            }
+            if (spIgnored == null)
+            {
+                spIgnored = new List<StrokePoint>();
+            }
+
+            var len = Math.Sqrt(Math.Pow(from.y - to.y, 2) + Math.Pow(from.x - to.x, 2));
+            // Ends 1 unit apart or closer are left untouched, which keeps len away from zero.
+            if (len > 1)
+            {
+                // A, B and C describe the line through from and to, normalised so that A² + B² =
+                // 1.
+                var A = (from.y - to.y) / len;
+                var B = (to.x - from.x) / len;
+                var C = (from.x * to.y - to.x * from.y) / len;
+
+                var maxDistance = 0.0;
+                StrokePoint maxIndex = null;
+                for (var i = index1 + 1; i < index2; i++)
+                {
+                    var distance = Math.Abs(A * sp[i].x + B * sp[i].y + C) / Math.Sqrt(Math.Pow(A, 2) + Math.Pow(B, 2));
+                    if (distance > maxDistance)
+                    {
+                        maxDistance = distance;
+                        maxIndex = sp[i];
+                    }
+                }
+
+                if (maxDistance <= threshold)
+                {
+                    // Walk backwards so each RemoveAt leaves the lower indices still to visit in
+                    // place.
+                    for (var i = index2 - 1; i > index1; i--)
+                    {
+                        spIgnored.Add(sp[i]);
+                        sp.RemoveAt(i);
+                    }
+                    return;
+                }
+
+                // Split at the farthest point. The second call looks up indexes again, so removals
+                // made by the first call do not shift it.
+                if (maxIndex != null)
+                {
+                    IgnorePoint_Douglas(sp, threshold, from, maxIndex, ref spIgnored);
+                    IgnorePoint_Douglas(sp, threshold, maxIndex, to, ref spIgnored);
+                }
+            }
+        }
+    }
+}

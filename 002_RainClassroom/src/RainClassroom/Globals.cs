@@ -1,0 +1,13 @@
+namespace RainClassroom
+{
+    /// <summary>
+    /// Gives access to the running application.
+    /// </summary>
+    internal static class Globals
+    {
+        /// <summary>
+        /// Null when the current application is not an App instance.
+        /// </summary>
+        internal static App ThisAddIn => System.Windows.Application.Current as App;
+    }
+}
