@@ -30,6 +30,18 @@ namespace Rain
             }
         }
 
+        /// <summary>
+        /// The culture resources are looked up in by default: the applied one, or null for the
+        /// thread's UI culture.
+        /// </summary>
+        public static CultureInfo DefaultCultureInfo
+        {
+            get
+            {
+                return RainData.Properties.Resources.Culture;
+            }
+        }
+
         public static string CurrentUsedCultureName
         {
             get

@@ -127,6 +127,22 @@ namespace Rain.PPTalk
         }
 
         /// <summary>
+        /// 媒体类型: 慕课视频, 音频, 视频
+        /// </summary>
+        public bool IsMOOC { get; set; }
+
+        public bool IsXTAudio { get; set; }
+
+        public bool IsVideo { get; set; }
+
+        /// <summary>
+        /// 演示文稿中的形状类型与ID (16 为媒体)
+        /// </summary>
+        public int PPTShapeType { get; set; }
+
+        public int PPTShapeId { get; set; }
+
+        /// <summary>
         /// 离开了base，颗粒度太细，放在下级的类内，对应云端的字段放在下级类中作为属性
         /// </summary>
         /// <param name="path"></param>

@@ -25,6 +25,11 @@ namespace Rain.Video
         public int ID { get; set; }
 
         /// <summary>
+        /// 2 is audio; anything else is video.
+        /// </summary>
+        public int file_type { get; set; }
+
+        /// <summary>
         /// The loading placeholder reads resource strings once, here. ApplyResources rebuilds it,
         /// so its texts follow the culture in effect at that call.
         /// </summary>

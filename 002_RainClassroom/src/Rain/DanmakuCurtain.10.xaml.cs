@@ -7,7 +7,6 @@ using RainClassroom;
 using RainClassroom.DialogWindows;
 using RainClassroom.Live;
 using RainClassroom.MsgForms;
-using RainLiveLibAny;
 
 namespace Rain
 {

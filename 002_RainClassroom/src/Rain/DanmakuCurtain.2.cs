@@ -353,7 +353,7 @@ namespace Rain
                 {
                     RainClassroom.Globals.ThisAddIn.RainMessager.Send(new
                     {
-                        op = "postproblemresult",
+                        action = "postproblemresult",
                         lessonid = RainClassroom.Globals.ThisAddIn.ActiveLesson.ID,
                         problemid = ProblemSlide.Problem.ProblemID,
                         showanswer = showAnswer,
@@ -438,7 +438,7 @@ namespace Rain
             }));
         }
 
-        public void HideColumnChart(bool wsSend, bool activateSlideShow)
+        public void HideColumnChart(bool wsSend, bool activateSlideShow = true)
         {
             if (columnChartGrid.Visibility == Visibility.Visible)
             {
@@ -453,7 +453,7 @@ namespace Rain
             {
                 RainClassroom.Globals.ThisAddIn.RainMessager.Send(new
                 {
-                    op = "closeproblemresult",
+                    action = "closeproblemresult",
                     lessonid = RainClassroom.Globals.ThisAddIn.ActiveLesson.ID,
                     problemid = ProblemSlide.Problem.ProblemID,
                     msgid = RainClassroom.RainProtocol.NewMsgID()
@@ -486,7 +486,7 @@ namespace Rain
             pieChartUpdateTimer.Change(0, 3000);
         }
 
-        public void HidePieChart(bool wsSend, bool activateSlideShow)
+        public void HidePieChart(bool wsSend, bool activateSlideShow = true)
         {
             if (pieChartGrid.Visibility == Visibility.Visible)
             {
@@ -501,7 +501,7 @@ namespace Rain
             {
                 RainClassroom.Globals.ThisAddIn.RainMessager.Send(new
                 {
-                    op = "closequizresult",
+                    action = "closequizresult",
                     lessonid = RainClassroom.Globals.ThisAddIn.ActiveLesson.ID,
                     quizid = RainClassroom.Globals.ThisAddIn.ActiveLesson.PCRM.QuizID,
                     msgid = RainClassroom.RainProtocol.NewMsgID()
@@ -684,7 +684,7 @@ namespace Rain
                 }
                 RainClassroom.Globals.ThisAddIn.RainMessager.Send(new
                 {
-                    op = "problemremarkshown",
+                    action = "problemremarkshown",
                     lessonid = RainClassroom.Globals.ThisAddIn.ActiveLesson.ID,
                     problemid = ProblemSlide.Problem.ProblemID,
                     msgid = msgID
@@ -929,7 +929,7 @@ namespace Rain
             SignInList.CallPause(lessonid, msgid);
         }
 
-        public void HideRollCall(bool wsSend, bool activateSlideShow)
+        public void HideRollCall(bool wsSend, bool activateSlideShow = true)
         {
             // The timer is stopped and the interval restored, so a closed roll call cannot keep
             // rolling in the background.
@@ -950,7 +950,7 @@ namespace Rain
             }
         }
 
-        public void HidePost(bool wsSend, bool activateSlideShow)
+        public void HidePost(bool wsSend, bool activateSlideShow = true)
         {
             if (postGrid.Visibility == Visibility.Visible)
             {
@@ -968,7 +968,7 @@ namespace Rain
             }
         }
 
-        public void HideSubjQuesReply(bool wsSend, bool activateSlideShow)
+        public void HideSubjQuesReply(bool wsSend, bool activateSlideShow = true)
         {
             if (subjQuesReplyGrid.Visibility == Visibility.Visible)
             {
@@ -984,7 +984,7 @@ namespace Rain
             }
         }
 
-        public void HideDanmu(bool wsSend, bool activateSlideShow)
+        public void HideDanmu(bool wsSend, bool activateSlideShow = true)
         {
             if (danmuGrid.Visibility == Visibility.Visible)
             {
@@ -1000,7 +1000,7 @@ namespace Rain
             }
         }
 
-        public void HideWordle(bool wsSend, bool activateSlideShow)
+        public void HideWordle(bool wsSend, bool activateSlideShow = true)
         {
             if (wordleGrid.Visibility == Visibility.Visible)
             {

@@ -10,6 +10,7 @@ using System.Windows.Shapes;
 using Newtonsoft.Json;
 using Rain.Data;
 using Rain.Data.Lesson;
+using Rain.PPTalk;
 using Rain.Video;
 using RainClassroom.Lesson;
 using RainClassroom;

@@ -1,11 +1,9 @@
 using Rain.Chart;
-using Rain.Problem;
 using Rain.Utils;
 using RainClassroom;
 using RainClassroom.Chart;
 using RainClassroom.Problem;
 using RainClassroom.RainFile;
-using RainClassroom.Utils;
 using RainLearn.Model;
 using System;
 using System.Collections.Generic;
@@ -26,7 +24,7 @@ namespace Rain
 {
 	public partial class DanmakuCurtain : UserControl, IWin
 	{
-		public void HideExplain(bool wsSend, bool activateSlideShow)
+		public void HideExplain(bool wsSend, bool activateSlideShow = true)
 		{
 			if (this.explainGrid.Visibility == Visibility.Visible)
 			{
@@ -139,7 +137,7 @@ namespace Rain
 			Globals.ThisAddIn.NTWinActivate(true);
 			this.DVM.Danmu = danmu;
 			this.DVM.ID = danmuid;
-			Globals.ThisAddIn.RainMessager.Send("danmushown", lessonid, danmuid, msgid);
+			Globals.ThisAddIn.RainMessager.Send(new { action = "danmushown", lessonid, danmuid, msgid });
 		}
 
 		public void ShowPaperList()
@@ -385,7 +383,7 @@ namespace Rain
 			}
 			this.SetPostTools();
 			this.postToolList.Focus();
-			Globals.ThisAddIn.RainMessager.Send("postshown", Globals.ThisAddIn.ActiveLesson.ID, Globals.ThisAddIn.ActiveLesson.PM.PostList[this.postList.SelectedIndex].ID, RainProtocol.NewMsgID());
+			Globals.ThisAddIn.RainMessager.Send(new { action = "postshown", lessonid = Globals.ThisAddIn.ActiveLesson.ID, postid = Globals.ThisAddIn.ActiveLesson.PM.PostList[this.postList.SelectedIndex].ID, msgid = RainProtocol.NewMsgID() });
 		}
 
 		private void SetPostTools()
@@ -562,7 +560,7 @@ namespace Rain
 					}), new object[0]);
 				});
 				thread.Start();
-				Globals.ThisAddIn.RainMessager.Send("sproblemshown", lessonid, spid, msgid);
+				Globals.ThisAddIn.RainMessager.Send(new { action = "sproblemshown", lessonid, spid, msgid });
 			}
 			this.subjToolList.Focus();
 		}
@@ -600,7 +598,7 @@ namespace Rain
 					this.SetSubjTools();
 					this.subjToolList.SelectedIndex = 0;
 					this.replyGrid.DataContext = subjQuesReplyInfo;
-					Globals.ThisAddIn.RainMessager.Send("sproblemshown", Globals.ThisAddIn.ActiveLesson.ID, subjQuesReplyInfo.ID, RainProtocol.NewMsgID());
+					Globals.ThisAddIn.RainMessager.Send(new { action = "sproblemshown", lessonid = Globals.ThisAddIn.ActiveLesson.ID, spid = subjQuesReplyInfo.ID, msgid = RainProtocol.NewMsgID() });
 				}
 			}
 			this.subjToolList.Focus();
@@ -961,7 +959,7 @@ namespace Rain
 		/// Closes every panel and then hands focus back to the slide show. With wsSend set,
 		/// students are told all masks closed.
 		/// </summary>
-		public void HideAll(bool wsSend)
+		public void HideAll(bool wsSend = false)
 		{
 			this.HideRollCall(false, false);
 			this.HidePost(false, false);

@@ -412,7 +412,7 @@ namespace Rain
                 Globals.ThisAddIn.Dispatcher.Invoke(new Action(() =>
                 {
                     ((NTWin)parentWin).DoRainUSBDeviceChanged(false);
-                    HideThumbnail();
+                    HideThumbnail(false);
                     doubtsUpdateTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     ActiveSlideShowWnd();
                 }));
@@ -803,7 +803,7 @@ namespace Rain
                 {
                     Globals.ThisAddIn.SlideShowWnd_GotoSlide(cSlide.SlideIndex);
                 }
-                HideThumbnail();
+                HideThumbnail(true);
                 return true;
             }
             return false;
@@ -851,7 +851,7 @@ namespace Rain
             if (Globals.ThisAddIn.ActiveLesson.PCRM.QuizID > 0)
             {
                 RainUser ru = Globals.ThisAddIn.ActiveUser;
-                WebPostResult result = Utils.PostJSON("/api/quiz/quiz_finish_pc",
+                CallRet result = RainClassroom.Utils.PostJSON("/api/quiz/quiz_finish_pc",
                             new
                             {
                                 user_id = ru.UserID,
@@ -959,7 +959,7 @@ namespace Rain
             postToolList.Focus();
             // The shown post id is taken from PostList at the list index, so the displayed list
             // and PostList must keep the same order.
-            Globals.ThisAddIn.RainMessager.Send(new RainConnect.NetMessages<string, int, int, int>("postshown", Globals.ThisAddIn.ActiveLesson.ID, Globals.ThisAddIn.ActiveLesson.PM.PostList[postList.SelectedIndex].ID, RainProtocol.NewMsgID()));
+            Globals.ThisAddIn.RainMessager.Send(new { action = "postshown", lessonid = Globals.ThisAddIn.ActiveLesson.ID, postid = Globals.ThisAddIn.ActiveLesson.PM.PostList[postList.SelectedIndex].ID, msgid = RainProtocol.NewMsgID() });
         }
 
         private void NextPost_Click(object sender, RoutedEventArgs e)
@@ -972,7 +972,7 @@ namespace Rain
             SetPostItem(postList.SelectedItem as PostInfo, null);
             SetPostTools();
             postToolList.Focus();
-            Globals.ThisAddIn.RainMessager.Send(new RainConnect.NetMessages<string, int, int, int>("postshown", Globals.ThisAddIn.ActiveLesson.ID, Globals.ThisAddIn.ActiveLesson.PM.PostList[postList.SelectedIndex].ID, RainProtocol.NewMsgID()));
+            Globals.ThisAddIn.RainMessager.Send(new { action = "postshown", lessonid = Globals.ThisAddIn.ActiveLesson.ID, postid = Globals.ThisAddIn.ActiveLesson.PM.PostList[postList.SelectedIndex].ID, msgid = RainProtocol.NewMsgID() });
         }
     }
 }

@@ -11,7 +11,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.Windows.Media;
 using System.Windows.Resources;
-using Definations;
+using Rain.Definations;
 
 namespace Rain
 {
@@ -69,7 +69,7 @@ namespace Rain
                 replyGrid.DataContext = item;
                 // Each reply that is displayed is reported with a fresh message ID so the lesson
                 // can record that it was shown.
-                Globals.ThisAddIn.RainMessager.Send<string, int, int, int>("sproblemshown", Globals.ThisAddIn.ActiveLesson.ID, item.ID, RainProtocol.NewMsgID());
+                Globals.ThisAddIn.RainMessager.Send(new { action = "sproblemshown", lessonid = Globals.ThisAddIn.ActiveLesson.ID, spid = item.ID, msgid = RainProtocol.NewMsgID() });
                 subjToolList.Focus();
             }
         }
@@ -357,7 +357,7 @@ namespace Rain
             
             if(pi != null)
             {
-                Globals.ThisAddIn.RainMessager.Send<string, int, int>("sendpost", Globals.ThisAddIn.ActiveLesson.ID, pi.ID);
+                Globals.ThisAddIn.RainMessager.Send(new { action = "sendpost", lessonid = Globals.ThisAddIn.ActiveLesson.ID, postid = pi.ID });
                 pi.IsSend = true;
             }
         }
@@ -484,7 +484,7 @@ namespace Rain
             {
                 // ProblemSlide.Problem is dereferenced without a check, so this depends on a
                 // subjective problem slide being active.
-                Globals.ThisAddIn.RainMessager.Send<string, int, int, int?>("sendsproblem", Globals.ThisAddIn.ActiveLesson.ID, sp.ID, ProblemSlide.Problem.ProblemID);
+                Globals.ThisAddIn.RainMessager.Send(new { action = "sendsproblem", lessonid = Globals.ThisAddIn.ActiveLesson.ID, spid = sp.ID, problemid = ProblemSlide.Problem.ProblemID });
                 sp.IsSend = true;
             }
         }

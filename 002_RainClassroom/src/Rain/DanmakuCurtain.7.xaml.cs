@@ -675,7 +675,7 @@ namespace Rain
 
                 // Any failure here, from the HTTP call, the JSON or a missing Data, leaves url
                 // null, so publishing is skipped.
-                cr = Utils.PostJSON("/api/lesson/live/start_live/", dat);
+                cr = RainClassroom.Utils.PostJSON("/api/lesson/live/start_live/", dat);
 
                 if (cr.OK)
                 {
@@ -830,7 +830,7 @@ namespace Rain
                             IsInterActive = false
                         };
 
-                        CallRet cr = Utils.PostJSON("/api/lesson/live/end_live/", dat);
+                        CallRet cr = RainClassroom.Utils.PostJSON("/api/lesson/live/end_live/", dat);
 
                         int status = -1;
                         if (cr.OK)

@@ -12,7 +12,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Threading;
 using RainClassroom;
-using RainClassroom.Globals;
+using static RainClassroom.Globals;
 using RainClassroom.Lesson;
 using Rain.Controls;
 using Rain.Controls.Experiment.Live;
@@ -183,7 +183,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 			_rtcEngine.MuteLocalVideo(state: true);
 		}
 		_rtcEngine.EnableLocalVideo(state: false);
-		ThisAddIn.NTWinActivate(activeMe: false);
+		ThisAddIn.NTWinActivate(send: false);
 		ActiveSlideShowWnd();
 	}
 
@@ -269,7 +269,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 				}
 				if (ProblemSlide != null)
 				{
-					SetBtnVisible(visible: false);
+					SetBtnVisible(state: false);
 				}
 				ThisAddIn.ActiveUser.MM.PageIndex = 1;
 				memForm.SetToolPanelVisible(!ThisAddIn.ActiveUser.MM.ScreenShare);
@@ -457,7 +457,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 			memForm = null;
 			if (ProblemSlide != null)
 			{
-				SetBtnVisible(visible: true);
+				SetBtnVisible(state: true);
 			}
 		}
 	}
@@ -685,7 +685,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 		sharelistScrollViewer.ScrollToVerticalOffset(0.0);
 		meetingGrid.Visibility = Visibility.Collapsed;
 		selectwndGrid.Visibility = Visibility.Visible;
-		ThisAddIn.NTWinActivate(activeMe: false);
+		ThisAddIn.NTWinActivate(send: false);
 		Task.Factory.StartNew((Action)delegate
 		{
 			RainSize thumbSize = new RainSize(112, 78);
@@ -739,10 +739,10 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 		// and StopLive run on a worker thread, and the caller blocks on them only when wait is
 		// true.
 		ThisAddIn.ActiveUser.MM.Clear();
-		SetMeetingState(start: false);
+		SetMeetingState(state: false);
 		if (activeNTWin)
 		{
-			ThisAddIn.NTWinActivate(activeMe: false);
+			ThisAddIn.NTWinActivate(send: false);
 			ActiveSlideShowWnd();
 		}
 		if (meetingPanel.Visibility == Visibility.Visible)

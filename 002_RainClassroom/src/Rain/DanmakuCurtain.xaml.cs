@@ -18,8 +18,8 @@ using Microsoft.Threading;
 using System.Collections.ObjectModel;
 using RainClassroom.Lesson;
 using RainClassroom.Pot;
-using RainClassroom.Globals;
-using Definations;
+using static RainClassroom.Globals;
+using Rain.Definations;
 using SharpDX.Direct3D9;
 using PostBubbleReloaded;
 using RainClassroom.Plugin;
@@ -38,7 +38,6 @@ using System.Windows.Markup;
 using RainClassroom.Lesson.Messages;
 using RainClassroom.Live;
 using RainClassroom.DouYin;
-using RainClassroom.Live.Action;
 
 namespace Rain
 {
@@ -256,9 +255,9 @@ namespace Rain
             replyGrid.DataContext = null;
             collectBtn.DataContext = null;
 
-            SAVM = Resources["SAVM"] as ShowVM;
+            SAVM = Resources["SAVM"] as ShowAnswerVM;
             SAVM.ShowDetail = ThisAddIn.ActiveUser.PPT_Config_Data.problem_show_answer;
-            SDVM = Resources["SDVM"] as ShowVM;
+            SDVM = Resources["SDVM"] as ShowAnswerVM;
             SDVM.ShowDetail = ThisAddIn.ActiveUser.PPT_Config_Data.show_user_profile;
             MCBVM = Resources["MCBVM"] as MagicBoxVM;
             DSVM = Resources["DSVM"] as DanmuSetVM;
@@ -479,7 +478,7 @@ namespace Rain
             wordleGrid.Visibility = Visibility.Hidden;
             danmuListGrid.Visibility = Visibility.Visible;
             VisibleElement = danmuListGrid;
-            ThisAddIn.NTWinActivate();
+            ThisAddIn.NTWinActivate(true);
         }
         private void DanmuWordleMouseover(string txt)
         {
@@ -504,7 +503,7 @@ namespace Rain
             wordleGrid.Visibility = Visibility.Hidden;
             postListGrid.Visibility = Visibility.Visible;
             VisibleElement = postListGrid;
-            ThisAddIn.NTWinActivate();
+            ThisAddIn.NTWinActivate(true);
         }
         private void PostWordleMouseover(string txt)
         {
@@ -594,7 +593,7 @@ namespace Rain
                 CWVM.NCount = WVM.NCount;
                 CWVM.WordTip = String.Format(RainData.Properties.Resources.wordsmentioned, WVM.DWord, WVM.NCount);
                 HideToastMessage();
-                ThisAddIn.NTWinActivate();
+                ThisAddIn.NTWinActivate(true);
                 if (postList.Items.Count > 0 && postList.SelectedIndex < 0)
                 {
                     postList.SelectedIndex = 0;
@@ -615,7 +614,7 @@ namespace Rain
                 CWVM.NCount = WVM.NCount;
                 CWVM.WordTip = String.Format(RainData.Properties.Resources.wordsmentioned, WVM.DWord, WVM.NCount);
                 HideToastMessage();
-                ThisAddIn.NTWinActivate();
+                ThisAddIn.NTWinActivate(true);
                 if (danmuList.Items.Count > 0 && danmuList.SelectedIndex < 0)
                 {
                     danmuList.SelectedIndex = 0;
@@ -653,7 +652,7 @@ namespace Rain
                     postToolList.Focus();
 
                     //热点内容展示在学生端
-                    ThisAddIn.RainMessager.Send(new aw<string, int, int, int>("postshown", ThisAddIn.ActiveLesson.ID, ThisAddIn.ActiveLesson.PM.PostList[postList.SelectedIndex].ID, RainClassroom.RainProtocol.NewMsgID()));
+                    ThisAddIn.RainMessager.Send(new { action = "postshown", lessonid = ThisAddIn.ActiveLesson.ID, postid = ThisAddIn.ActiveLesson.PM.PostList[postList.SelectedIndex].ID, msgid = RainClassroom.RainProtocol.NewMsgID() });
                 }
             }));
         }

@@ -29,7 +29,7 @@ namespace Rain
       // Cleared first so a failed request returns an empty list and not the previous page.
       danmus_list.Clear();
       RainUser activeUser = ThisAddIn.ActiveUser;
-      ResCallRet resCallRet = Utils.PostJSON("/api/danmu/page-list", new
+      ResCallRet resCallRet = RainClassroom.Utils.PostJSON("/api/danmu/page-list", new
       {
         user_id = activeUser.UserID,
         auth = activeUser.Auth,

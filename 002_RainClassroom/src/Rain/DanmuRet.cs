@@ -32,7 +32,7 @@ namespace Rain
     public List<DanmuInfo> GetDanmuList(int start, int count)
     {
      RainUser activeUser = ThisAddIn.ActiveUser;
-      ResCallRet resCallRet = Utils.PostJSON("/api/danmu/danmu_list", new
+      ResCallRet resCallRet = RainClassroom.Utils.PostJSON("/api/danmu/danmu_list", new
       {
         user_id = activeUser.UserID,
         auth = activeUser.Auth,

@@ -12,6 +12,7 @@ using Rain.Controls;
 using Rain.Controls.LoadingControl;
 using Rain.Live;
 using RainClassroom;
+using RainClassroom.DialogWindows;
 using RainClassroom.Lordera;
 using RainClassroom.Live;
 using RainClassroom.MsgForms;
@@ -70,8 +71,8 @@ namespace Rain
         public SubjReplyVM SRVM; //投稿的回答汇总页
         public SendConfirmVM SCVM; //发送确认菜单
         public QuizVM QVM; //答题
-        public ShowVM SAVM; //共用的答案展示页
-        public ShowVM SDVM; //共用的弹幕展示页
+        public ShowAnswerVM SAVM; //共用的答案展示页
+        public ShowAnswerVM SDVM; //共用的弹幕展示页
         public TooltipVM TipVM; //节课tip
         public MagicBoxVM MCBVM;
         public DanmuSetVM DSVM;
@@ -300,7 +301,7 @@ namespace Rain
         {
             // Read from the language helper on every access, so the message follows a language
             // switch without being cached here.
-            get { return ((App)Application.Current).LangHo.GetString("WBPermission"); }
+            get { return RainClassroom.Globals.ThisAddIn.LanguageHelperObj.GetMsgLableValue("WBPermission"); }
         }
         /// <summary>
         /// Runs off the UI thread. _checkingWhiteBoardPermission marks that a check is in progress,
@@ -334,10 +335,6 @@ namespace Rain
         //-----------拖动功能-----------
         private bool DragInProgress = false;
         private Point LastPoint;
-        private enum HitType
-        {
-            None, Body
-        };
         /// <summary>
         /// Starts as Body, so a drag is allowed from the first press unless a hit test changes it
         /// to None.
@@ -450,255 +447,6 @@ namespace Rain
         private LorderaServer _lorderaServer;
         private Thread _AutoBroadcastThread;
 
-        #region 界面元素
-        internal DanmakuCurtain UC;
-        internal Grid container;
-        internal Canvas mCanvas;
-        internal Viewbox countingViewbox;
-        internal StackPanel countingPanel;
-        internal Label timeLabel;
-        internal Viewbox sendViewbox;
-        internal ToggleButton sendBtn;
-        internal Canvas moocCanvas;
-        internal Grid boardGrid;
-        internal Grid boardViewGrid;
-        internal Grid boardContainer;
-        internal Image boardImage;
-        internal InkCanvas curPage;
-        internal DetailScope scope;
-        internal StackPanel whiteboardpanel;
-        internal Popup penPopup;
-        internal Grid pop;
-        internal Border lineBorder;
-        internal Border border;
-        internal ListBox rects;
-        internal Border fillBorder;
-        internal Popup erasePopup;
-        internal Grid epop;
-        internal Border elineBorder;
-        internal Border eborder;
-        internal Border efillBorder;
-        internal Popup statusPopup;
-        internal Label boardStatusLabel;
-        internal StackPanel boardtoolpanel;
-        internal Button penBtn;
-        internal Button eraseBtn;
-        internal Button clearBtn;
-        internal Label pageNLabel;
-        internal Viewbox boardVb;
-        internal Grid sWBGrid;
-        internal Image sImage;
-        internal InkCanvas sPage;
-        internal Grid boardLoadingGrid;
-        internal ShowBeginLoading boardLoading;
-        internal Grid QRCodePanel;
-        internal Button showqrcodeBtn;
-        internal Border inner;
-        internal Image qrImage;
-        internal StackPanel inviteCodePanel;
-        internal Label inviteLabel;
-        internal TextBlock codeTxt;
-        internal Grid emojiGrid;
-        internal ListBox emojiList;
-        internal Grid checkGrid;
-        internal ListBox MemberList;
-        internal Grid meetingGrid;
-        internal Border shareToolBox;
-        internal TextButton meetingMuteBtn;
-        internal TextButton meetingCameraBtn;
-        internal TextButton meetingShareBtn;
-        internal TextButton meetingsilenceBtn;
-        internal Border shareMini;
-        internal Grid iconsGrid;
-        internal ListBox iconList;
-        internal Grid selectwndGrid;
-        internal Border selctWndPanel;
-        internal ScrollViewer sharelistScrollViewer;
-        internal ListBox screenList;
-        internal ListBox appList;
-        internal CheckBox mixAudioCheckbox;
-        internal Button shareBtn;
-        internal LoadingAnimation selectwndloading;
-        internal Button appBtn;
-        internal Popup appRightPopup;
-        internal Popup appLeftPopup;
-        internal Grid R3Grid;
-        internal Border R3Border;
-        internal Border laserBorder;
-        internal Border boxPanel;
-        internal Button endliveBtn;
-        internal Button endmeetingBtn;
-        internal ListBox boxList;
-        internal Border danmuPanel;
-        internal Button danmuSwitchBtn;
-        internal Border blivePanel;
-        internal Border livePanel;
-        internal Button muteBtn;
-        internal Button minlivebtn;
-        internal Button switchbtn;
-        internal Button settingbtn;
-        internal Button notifybtn;
-        internal Border meetingPanel;
-        internal Button meetingsettingbtn;
-        internal Button meetingnotifybtn;
-        internal Grid columnChartGrid;
-        internal Viewbox cdViewbox;
-        internal StackPanel countDownPanel;
-        internal Button showAnsBtn;
-        internal Button sendColBtn;
-        internal Viewbox colVB;
-        internal ColumnControl colChart;
-        internal LoadingAnimation colChartLoading;
-        internal StackPanel ccpanel;
-        internal Button colScaleBtn;
-        internal Grid pieChartGrid;
-        internal ColumnControl colpieChart;
-        internal Viewbox collectViewbox;
-        internal StackPanel collectPanel;
-        internal Label stopWatchLabel;
-        internal Button collectBtn;
-        internal Viewbox statusViewbox;
-        internal StackPanel statusPanel;
-        internal Button sendPieBtn;
-        internal Grid quizResSucGrid;
-        internal Rain.PieControls.PieChart pieChart;
-        internal StackPanel zCountPanel;
-        internal StackPanel noResPanel;
-        internal Grid quizResFailedGrid;
-        internal Grid dataLoadPanel;
-        internal StackPanel piecpanel;
-        internal Button pieScaleBtn;
-        internal Grid paperGrid;
-        internal ListBox paperList;
-        internal StackPanel paperNaviPanel;
-        internal Grid nopaperGrid;
-        internal StackPanel rootEmpty;
-        internal Button pqBackBtn;
-        internal StackPanel folderEmpty;
-        internal Button pqBackListBtn;
-        internal StackPanel paperpanel;
-        internal Grid problemGrid;
-        internal Label optionTitleLable;
-        internal StackPanel probpanel;
-        internal ListBox timerList;
-        internal ListBox groupList;
-        internal Button timePreBtn;
-        internal Button timeNextBtn;
-        internal Button groupPreBtn;
-        internal Button groupNextBtn;
-        internal Grid explainGrid;
-        internal Button sendRemarkBtn;
-        internal Border explainBorder;
-        internal StackPanel explainPanel;
-        internal StackPanel explainpanel;
-        internal Grid callGrid;
-        internal Viewbox rollcallVb;
-        internal Grid rollcall;
-        internal Grid fGrid;
-        internal Grid sGrid;
-        internal StackPanel sbar;
-        internal Grid ReadyPanel;
-        internal Button ReadyBtn;
-        internal Label countLabel;
-        internal Grid nameGrid;
-        internal ListBox nameList2;
-        internal Grid NotReadyPanel;
-        internal Button BackBtn;
-        internal Grid RollingGrid;
-        internal TextBlock tip;
-        internal Viewbox theVb;
-        internal Viewbox cardVb;
-        internal Border cardB;
-        internal Image iconImg;
-        internal TextBlock nameBlk;
-        internal TextBlock idBlk;
-        internal ToggleButton rollBtn;
-        internal Grid calledGrid;
-        internal ListBox nameList;
-        internal Grid RCTipGrid;
-        internal StackPanel callpanel;
-        internal Button callNarrowBtn;
-        internal Grid postGrid;
-        internal Grid postItemGrid;
-        internal Viewbox postTxtVb;
-        internal TextBlock postTb;
-        internal Grid videoGrid;
-        internal MediaElement postME;
-        internal Image videoThumb;
-        internal Grid MCGrid;
-        internal Image MCimage;
-        internal Label curPosLabel;
-        internal Slider timelineSlider;
-        internal StackPanel posttagUpGrid;
-        internal StackPanel posttagUpAnoGrid;
-        internal ListBox postToolList;
-        internal StackPanel ppanel;
-        internal Grid subjQuesReplyGrid;
-        internal Grid replyGrid;
-        internal Viewbox subjTxtVb;
-        internal TextBlock subjTb;
-        internal StackPanel tagUpGrid;
-        internal StackPanel tagAnoUpGrid;
-        internal ListBox subjToolList;
-        internal StackPanel srpanel;
-        internal Grid danmuGrid;
-        internal Grid danmuCGrid;
-        internal TextBlock danmuTb;
-        internal Button senddanmuBtn;
-        internal StackPanel danmupanel;
-        internal Grid slidesGrid;
-        internal Grid sideGird;
-        internal ScaleTransform slideScaleTransform;
-        internal ListBox slideList;
-        internal Grid danmuListGrid;
-        internal Button senddanmuListBtn;
-        internal Button danmuWordleBtn;
-        internal ListBox danmuList;
-        internal StackPanel danmuNaviPanel;
-        internal Label noDanmuLabel;
-        internal Button dBackBtn;
-        internal StackPanel danmulistpanel;
-        internal Grid postListGrid;
-        internal Button postWordleBtn;
-        internal ListBox postList;
-        internal Button postPreBtn;
-        internal Button postNextBtn;
-        internal Button pBackBtn;
-        internal StackPanel postpanel;
-        internal Grid subjReListGrid;
-        internal StackPanel srlistpanel;
-        internal ListBox subjReList;
-        internal Button replyPreBtn;
-        internal Button replyNextBtn;
-        internal Grid wordleGrid;
-        internal WordleCanvas wordlecanvas;
-        internal Button wordleSendBtn;
-        internal StackPanel wordlepanel;
-        internal Grid menuGrid;
-        internal StackPanel menupanel;
-        internal ListBox menuList;
-        internal Button menuPreBtn;
-        internal Button menuNextBtn;
-        internal Grid sendToastGrid;
-        internal TextBlock toastTbTop;
-        internal TextBlock toastTb;
-        internal TextBlock toastTbBot;
-        internal Grid sendCGrid;
-        internal StackPanel confirmPanel;
-        internal Button sendConfirmBtn;
-        internal Button sendCancelBtn;
-        internal Button cancelBtn;
-        internal Label enLabel;
-        internal Label chLabel;
-        internal Button gobackBtn;
-        internal Grid tipGrid;
-        internal Viewbox barTipView;
-        internal StackPanel barTipPanel;
-        internal Canvas curtain;
-        internal Grid msgGrid;
-        internal Border ksloading;
-        internal ImageBrush liveloadingKS;
-        #endregion
 
         static DanmakuCurtain()
         {
@@ -713,6 +461,121 @@ namespace Rain
             // then flows down to the elements inside it, so nested buttons need no value of their
             // own.
             ToolTipService.InitialShowDelayProperty.OverrideMetadata(typeof(FrameworkElement), new FrameworkPropertyMetadata(ToolTipService.InitialShowDelayProperty.DefaultMetadata.DefaultValue, FrameworkPropertyMetadataOptions.Inherits));
+        }
+
+        internal bool NeedToResendWBPage
+        {
+            get { return _needToResendWBPage; }
+            set { _needToResendWBPage = value; }
+        }
+
+        /// <summary>
+        /// Starts the Lordera server, through which the device can start a live broadcast, or stops it.
+        /// </summary>
+        public void AutoBroadcast(bool start)
+        {
+            if (!start)
+            {
+                if (_lorderaServer != null)
+                {
+                    _lorderaServer.Dispose();
+                    _lorderaServer = null;
+                }
+                return;
+            }
+            if (!Rain.Conf.FuncStatus.IsLorderaSupported || _lorderaServer != null || (_AutoBroadcastThread != null && _AutoBroadcastThread.IsAlive))
+            {
+                return;
+            }
+            LorderaServer server = new LorderaServer(this);
+            _lorderaServer = server;
+            _AutoBroadcastThread = new Thread(() =>
+            {
+                if (!server.Initialize())
+                {
+                    RainClassroom.Globals.ThisAddIn.log("Lordera server is not started.", Rain.Definations.LogLevel.ERROR);
+                }
+            });
+            _AutoBroadcastThread.IsBackground = true;
+            _AutoBroadcastThread.Start();
+        }
+
+        /// <summary>
+        /// Shows a message in the middle of the overlay; with a duration it hides itself after it.
+        /// </summary>
+        public void ShowToastMessage(string msg, TimeSpan? duration)
+        {
+            toastTb.Text = msg;
+            sendToastGrid.Visibility = Visibility.Visible;
+            if (_hideToastMessageTimer != null)
+            {
+                _hideToastMessageTimer.Dispose();
+                _hideToastMessageTimer = null;
+            }
+            if (duration.HasValue)
+            {
+                _hideToastMessageTimer = new System.Threading.Timer(state => Dispatcher.Invoke(new Action(HideToastMessage)), null, duration.Value, Timeout.InfiniteTimeSpan);
+            }
+        }
+
+        public void HideToastMessage()
+        {
+            if (_hideToastMessageTimer != null)
+            {
+                _hideToastMessageTimer.Dispose();
+                _hideToastMessageTimer = null;
+            }
+            toastTimer.Stop();
+            sendToastGrid.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// Shows a message for some seconds.
+        /// </summary>
+        private void ShowToast(string msg, int seconds)
+        {
+            ShowToastMessage(msg, null);
+            toastTimer.Interval = TimeSpan.FromSeconds(seconds);
+            toastTimer.Start();
+        }
+
+        /// <summary>
+        /// Shows the lesson's QR code and invitation code over the slide.
+        /// </summary>
+        public void SetQRCodePanel(bool showZoomBtn)
+        {
+            HideUIExcept(QRCodePanel);
+            QRCodePanel.DataContext = RainClassroom.Globals.ThisAddIn.ActiveLesson.QRCVM;
+            showqrcodeBtn.Visibility = showZoomBtn ? Visibility.Visible : Visibility.Collapsed;
+            QRCodePanel.Visibility = Visibility.Visible;
+        }
+
+        public void HideQRCodePanel()
+        {
+            QRCodePanel.Visibility = Visibility.Collapsed;
+        }
+
+        public void HideCodePanelZoomBtn()
+        {
+            showqrcodeBtn.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// Switches the QR code between filling the overlay and its small size in the corner.
+        /// </summary>
+        private void QRCodePanelScale_Click(object sender, RoutedEventArgs e)
+        {
+            bool small = double.IsNaN(inner.Width);
+            inner.Width = small ? qrMinWidth : double.NaN;
+            inner.Height = small ? qrMinHeight : double.NaN;
+            inner.HorizontalAlignment = small ? HorizontalAlignment.Right : HorizontalAlignment.Stretch;
+            inner.VerticalAlignment = small ? VerticalAlignment.Bottom : VerticalAlignment.Stretch;
+        }
+
+        private void QRCodePanelClose_Click(object sender, RoutedEventArgs e)
+        {
+            HideQRCodePanel();
+            ActiveSlideShowWnd();
         }
     }
 }

@@ -1,5 +1,3 @@
-using PPTExtend;
-using RainClassroom.Command;
 using System.Windows;
 
 namespace Rain

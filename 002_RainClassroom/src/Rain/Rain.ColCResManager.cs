@@ -91,7 +91,7 @@ namespace Rain
                     if (problemid > 0)
                     {
                         var user = Globals.ThisAddIn.ActiveUser;
-                        var ret = Utils.PostJSON("/api/lesson_problem_results",
+                        var ret = RainClassroom.Utils.PostJSON("/api/lesson_problem_results",
                             new { user_id = user.UserID,
                                 auth = user.Auth,
                                 version = "1.6",
@@ -254,7 +254,7 @@ namespace Rain
                     if (problemid > 0)
                     {
                         var user = Globals.ThisAddIn.ActiveUser;
-                        var ret = Utils.PostJSON("/api/lesson/fill_blank_problem_statistics_pc",
+                        var ret = RainClassroom.Utils.PostJSON("/api/lesson/fill_blank_problem_statistics_pc",
                             new { user_id = user.UserID, auth = user.Auth, version = "1.6", lang=ResourcesManager.CurrentUsedCultureName, problem_id = problemid });
                         RetOK = ret.OK;
                         if (ret.OK)

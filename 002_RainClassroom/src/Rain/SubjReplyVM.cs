@@ -19,7 +19,7 @@ namespace Rain
             this.ID = item.ID;
             // HasPic is true only when Pic carries a picture extension, and the picture starts out
             // shown whenever there is one.
-            this.HasPic = Utils.ContainsPicExtension(item.Pic);
+            this.HasPic = RainClassroom.Utils.ContainsPicExtension(item.Pic);
             this.ShowPic = this.HasPic;
             this.HasText = !String.IsNullOrEmpty(item.Content);
             //重置显示状态

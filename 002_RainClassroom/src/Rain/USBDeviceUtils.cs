@@ -19,9 +19,9 @@ namespace Rain
             // a null deviceVersion.
             try
             {
-                //HidDeviceLoader需要用到VendorID筛选USB设备
+                //DeviceList需要用到VendorID筛选USB设备
                 IEnumerable<HidDevice> hidDevices = 
-                    new HidDeviceLoader().GetDevices(vendorID);
+                    DeviceList.Local.GetHidDevices(vendorID);
                 if (hidDevices != null)
                 {
                     var devList = new List<HidDevice>(hidDevices);

@@ -14,7 +14,6 @@ namespace RainClassroom
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Rain;
-    using Rain.Controls;
     using Rain.Data;
     using Rain.Definations;
     using RainClassroom.Pot;

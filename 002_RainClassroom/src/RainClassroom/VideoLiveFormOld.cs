@@ -14,10 +14,10 @@ using AForge.Video.DirectShow;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
 using RainUtils;
-using OMCS.Tools;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RainData;
+using Definations = Rain.Definations;
 using System.Threading;
 
 namespace RainClassroom

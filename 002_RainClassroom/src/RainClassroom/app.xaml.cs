@@ -15,8 +15,7 @@ using Rain.Data;
 using RainClassroom.Video;
 using WMPLib;
 using Rain.Data.Lesson;
-using Hardcodet.Wpf.TaskbarNotification;
-using Rain.Data.Http;
+using H.NotifyIcon;
 using Rain.Definations;
 using RainClassroom.Lordera;
 using System.Net.NetworkInformation;
@@ -26,7 +25,7 @@ using System.Windows.Interop;
 using System.Drawing;
 using RainUtils;
 using RainClassroom.Lesson;
-using Rain.Data.Https;
+using Rain.PPTalk;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Application = System.Windows.Application;
@@ -134,6 +133,10 @@ namespace RainClassroom
         public int ClassMemNums;
         public bool NeedNotify;
         public bool Notified;
+        /// <summary>
+        /// The teacher allowed the camera for video live (asked once by the live dialogs).
+        /// </summary>
+        public bool VideoPermit;
         public string CursorPath;
         public bool HasForm;
         public HelpForm HelpDialog;
@@ -346,7 +349,7 @@ namespace RainClassroom
                     string fullFilePath = Path.Combine(path, "custom");
                     if (File.Exists(fullFilePath))
                     {
-                        StreamFileUtils.GetStream(fullFilePath);
+                        Rain.Utils.StreamFileUtils.GetStream(fullFilePath);
                     }
                 }
             }
@@ -525,7 +528,11 @@ namespace RainClassroom
 
             Globals.ThisAddIn.log("Init Language settings", LogLevel.INFO);
 
-            Rain.ResourcesManager.Initialize();
+            // The language choice is kept in the user setting LANGUAGE; the saved one is applied
+            // by ApplyCulture below.
+            Rain.ResourcesManager.ReadLanguageConfigHandler readLanguage = () => Utils.GetUserSettingsValueOnly(Rain.ResourcesManager.LANGUAGE_CONFIGKEY);
+            Rain.ResourcesManager.Initialize(readLanguage, cultureName => Utils.UpdateUserSettings(Rain.ResourcesManager.LANGUAGE_CONFIGKEY, cultureName));
+            Rain.ResourcesManager.ConfigCultureName = readLanguage();
 
             Globals.ThisAddIn.log("Init language helper", LogLevel.INFO);
             this.LanguageHelperObj = new LanguageHelper();
@@ -633,6 +640,8 @@ namespace RainClassroom
                 this.TN_MenuPopup.SetConnState(true, null);
                 this.TN_MenuPopup.SetPotState(true, null);
                 notifyIcon.TrayPopup = TN_MenuPopup;
+                // A TaskbarIcon kept in resources is never loaded, so it must be created by hand.
+                notifyIcon.ForceCreate(false);
             }
 
             Globals.ThisAddIn.log("Init Data Server", LogLevel.INFO);
@@ -3503,7 +3512,7 @@ namespace RainClassroom
             }
         }
 
-        internal void ShowPromptWin(string msg, string btnTxt, string closeText, int secCount = 0)
+        internal void ShowPromptWin(string msg, string btnTxt = null, string closeText = null, int secCount = 0)
         {
             Globals.ThisAddIn.Dispatcher.Invoke((MethodInvoker)(() =>
             {

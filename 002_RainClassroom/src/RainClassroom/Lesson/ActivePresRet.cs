@@ -3,7 +3,6 @@ using Rain;
 using Rain.Data;
 using Rain.Data.Lesson;
 using RainData;
-using RainData.Protocol;
 using System.Collections.Generic;
 
 namespace RainClassroom.Lesson

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Rain.Data;
 using Rain.Data.Lesson;
 using Rain.PieControls;
-using RainData.Protocol;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using Rain.Data.Lesson;
-using RainLiveLib;
 using System;
 using System.Collections.Generic;
 using System.Net;

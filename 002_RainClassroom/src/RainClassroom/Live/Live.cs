@@ -1,15 +1,4 @@
-using Newtonsoft.Json;
 using ProtoBuf;
-using RainClassroom.Conf;
-using Rain.Extension;
-using System.IO;
-using System.IO.Compression;
-using System.Windows.Shapes;
-using System.Diagnostics.Eventing.Reader;
-using Microsoft.Win32;
-using System.Linq.Expressions;
-using System.Windows.Threading;
-using Path = System.IO.Path;
 
 namespace RainClassroom.Live
 {

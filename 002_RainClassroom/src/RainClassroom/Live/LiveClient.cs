@@ -3,9 +3,7 @@ using Rain.Definations;
 using System;
 using System.Net;
 using System.Threading.Tasks;
-using Microsoft.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using RainClassroom.Resources.I18N;
 
 namespace RainClassroom.Live
 {
@@ -107,7 +105,7 @@ namespace RainClassroom.Live
 
         private class CheckPermissionResponse : RainRet
         {
-            public new DataClass Data { get; set; }
+            public DataClass Data { get; set; }
             public class DataClass
             {
                 public bool HasPermission { get; set; }

@@ -93,6 +93,7 @@ namespace RainClassroom.Lordera
                                    try
                                    {
                                        expWnd = new ExpansionWnd();
+                                       PlaceOnExpansionScreen(expWnd);
                                    }
                                    catch
                                    { }
@@ -124,6 +125,25 @@ namespace RainClassroom.Lordera
                 catch
                 {}
             }
+        }
+
+        /// <summary>
+        /// Puts the window on the screen left of the primary (the one covering (-150, 50)), where
+        /// Window_Loaded maximizes it; WPF places windows in device-independent units.
+        /// </summary>
+        private static void PlaceOnExpansionScreen(System.Windows.Window wnd)
+        {
+            var area = System.Windows.Forms.Screen.AllScreens.First(s => s.Bounds.Contains(-150, 50)).WorkingArea;
+            double scale;
+            using (var g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero))
+            {
+                scale = g.DpiX / 96.0;
+            }
+            wnd.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
+            wnd.Left = area.Left / scale;
+            wnd.Top = area.Top / scale;
+            wnd.Width = area.Width / scale;
+            wnd.Height = area.Height / scale;
         }
 
         /// <summary>

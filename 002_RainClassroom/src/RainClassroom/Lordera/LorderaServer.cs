@@ -1,4 +1,3 @@
-using RainData.Lordera;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,10 +8,10 @@ using System.Threading;
 using Rain;
 using Rain.Data;
 using Rain.Conf;
+using Definations = Rain.Definations;
 using Newtonsoft.Json.Linq;
 using RainData;
 using Newtonsoft.Json;
-using RainData.Protocol;
 
 namespace RainClassroom.Lordera
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Rain.Problem;
-using Rain.WebSocket;
 using Rain;
 using Rain.PPTalk;
 

@@ -12,5 +12,38 @@ namespace RainClassroom.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string LANGUAGE {
+            get {
+                return ((string)(this["LANGUAGE"]));
+            }
+            set {
+                this["LANGUAGE"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string APPSETTING__VIDEO_IFRAMES_DATE {
+            get {
+                return ((string)(this["APPSETTING__VIDEO_IFRAMES_DATE"]));
+            }
+            set {
+                this["APPSETTING__VIDEO_IFRAMES_DATE"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string APPSETTING__VIDEO_IFRAMES_FORMAT {
+            get {
+                return ((string)(this["APPSETTING__VIDEO_IFRAMES_FORMAT"]));
+            }
+            set {
+                this["APPSETTING__VIDEO_IFRAMES_FORMAT"] = value;
+            }
+        }
     }
 }

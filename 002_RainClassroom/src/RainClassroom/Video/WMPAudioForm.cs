@@ -1,4 +1,3 @@
-using RainData.Media;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

@@ -1,0 +1,6 @@
+namespace Rain
+{
+    public class PenVM : BaseVM
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rain
+{
+    public enum TimeScale
+    {
+        UNDEFINE,
+        SECOND,
+        MINUTE
+    }
+}

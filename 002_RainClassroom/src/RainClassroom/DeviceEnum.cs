@@ -1,0 +1,8 @@
+namespace RainClassroom
+{
+    public enum DeviceEnum
+    {
+        AudioInputDevice,
+        VideoInputDevice
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace RainClassroom
+{
+    public class HelpForm : Form
+    {
+    }
+}
