@@ -67,6 +67,8 @@ namespace AForge.Video.DirectShow
         }
 
         public VideoCapabilities[] VideoCapabilities { get; } = new VideoCapabilities[0];
+
+        public int DesiredFrameRate { get; set; }
     }
 }
 

@@ -24,7 +24,8 @@ namespace Rain.Data
 
         public uint MeetingUID { get; set; }
 
-        private ImageSource _avatarImage;
+        // Kept as object so that the type loads where WPF is missing (Mono).
+        private object _avatarImage;
 
         /// <summary>
         /// Loaded from Avatar on first use; null when there is no usable address.
@@ -44,7 +45,7 @@ namespace Rain.Data
                     {
                     }
                 }
-                return _avatarImage;
+                return (ImageSource)_avatarImage;
             }
         }
     }

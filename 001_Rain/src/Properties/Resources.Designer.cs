@@ -45,6 +45,14 @@ namespace RainData.Properties
 
         public static string String_GENERAL_MSG_SERVERERROR => GetString("String_GENERAL_MSG_SERVERERROR");
 
+        public static string String_GENERAL_OK => GetString("String_GENERAL_OK");
+
+        public static string String_LIVE_CAMERAPERMISSION_TEXT => GetString("String_LIVE_CAMERAPERMISSION_TEXT");
+
+        public static string String_LIVE_EXTERNALLINK_TEXT => GetString("String_LIVE_EXTERNALLINK_TEXT");
+
+        public static string String_LIVE_STOPSPEEDTEST_TEXT => GetString("String_LIVE_STOPSPEEDTEST_TEXT");
+
         public static string String_GENERAL_PROMPT => GetString("String_GENERAL_PROMPT");
 
         public static string String_GENERAL_TOOLTIPS_FULLSCREEN => GetString("String_GENERAL_TOOLTIPS_FULLSCREEN");
@@ -70,6 +78,18 @@ namespace RainData.Properties
         public static string String_ONLESSON_DANMAKU_TURNONTIP => GetString("String_ONLESSON_DANMAKU_TURNONTIP");
 
         public static string String_ONLESSON_DANMAKU_TURNONWITHOUTANIMTIP => GetString("String_ONLESSON_DANMAKU_TURNONWITHOUTANIMTIP");
+
+        public static string String_RAINPAD_START => GetString("String_RAINPAD_START");
+
+        public static string String_RAINPAD_RESUME => GetString("String_RAINPAD_RESUME");
+
+        public static string String_RAINPAD_RECONNECTED => GetString("String_RAINPAD_RECONNECTED");
+
+        public static string String_RAINPAD_RETRYUPLOAD => GetString("String_RAINPAD_RETRYUPLOAD");
+
+        public static string String_RAINPAD_STOPUPLOAD => GetString("String_RAINPAD_STOPUPLOAD");
+
+        public static string String_RAINPAD_SIGNINFORMAT => GetString("String_RAINPAD_SIGNINFORMAT");
 
         public static string String_RAINPROBLEM_BODY_GENERAL_TEXT => GetString("String_RAINPROBLEM_BODY_GENERAL_TEXT");
 

@@ -33,7 +33,7 @@ namespace Rain
 
         // Declare the event using EventHandler<T>   
         public static readonly RoutedEvent ScaleEnlargeRoutedEvent = EventManager.RegisterRoutedEvent("ScaleEnlarge", RoutingStrategy.Bubble, typeof(EventHandler<ColumnControlRoutedEventArgs>), typeof(ColumnControl));
-        public event RoutedEventHandler ScaleEnlarge
+        public event EventHandler<ColumnControlRoutedEventArgs> ScaleEnlarge
         {
             add
             {
@@ -50,7 +50,7 @@ namespace Rain
 
         // Declare the event using EventHandler<T>   
         public static readonly RoutedEvent CloseWinRoutedEvent = EventManager.RegisterRoutedEvent("CloseWin", RoutingStrategy.Bubble, typeof(EventHandler<ColumnControlRoutedEventArgs>), typeof(ColumnControl));
-        public event RoutedEventHandler CloseWin
+        public event EventHandler<ColumnControlRoutedEventArgs> CloseWin
         {
             add
             {

@@ -38,8 +38,6 @@ namespace Rain
       B = 9
     }
 
-    private delegate void SendDelegate();
-
     /// <summary>
     /// Starting is skipped while the auto-broadcast thread is alive, so two broadcasts are never
     /// set up at once.

@@ -1,10 +1,6 @@
-using Rain.Chart;
 using Rain.Utils;
 using RainClassroom;
-using RainClassroom.Chart;
 using RainClassroom.Problem;
-using RainClassroom.RainFile;
-using RainLearn.Model;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,6 +1,4 @@
-using Rain.Component;
 using RainForms;
-using RainLiveLibAny;
 using RainUtils;
 using System;
 using System.Collections.Concurrent;
@@ -20,7 +18,6 @@ using RainData;
 using HidSharp;
 using RainWindows;
 using System.Windows.Shell;
-using Microsoft.Threading.Tasks;
 
 namespace Rain
 {

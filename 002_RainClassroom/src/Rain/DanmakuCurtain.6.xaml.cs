@@ -11,10 +11,7 @@ using System.Diagnostics;
 using System.Windows.Threading;
 
 using Microsoft;
-using Microsoft.Threading;
-using Microsoft.Threading.Tasks;
 
-using Rain.IO;
 using Rain.Live;
 using Rain.Live.Kwai;
 using Rain.Live.Tencent;
@@ -418,7 +415,7 @@ namespace Rain
             BeginInteractBtn = new ImageVButton()
             {
                 Text = RainData.Properties.Resources.interactstart,
-                Image = Rain.Data.ImageUtils.BitmapToImageSource(RainClassroom.Properties.Resource.meeting),
+                Image = Rain.Data.ImageUtils.BitmapToImageSource(RainClassroom.Properties.Resources.meeting),
                 Height = buttonHeight,
                 Width = buttonWidth,
                 FontSize = fontSize,
@@ -428,7 +425,7 @@ namespace Rain
             InteractSettingBtn = new ImageVButton()
             {
                 Text = RainData.Properties.Resources.on_meeting,
-                Image = Rain.Data.ImageUtils.BitmapToImageSource(RainClassroom.Properties.Resource.meeting),
+                Image = Rain.Data.ImageUtils.BitmapToImageSource(RainClassroom.Properties.Resources.meeting),
                 Height = buttonHeight,
                 Width = buttonWidth,
                 FontSize = fontSize,

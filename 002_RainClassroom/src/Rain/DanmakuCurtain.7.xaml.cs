@@ -1,17 +1,11 @@
-using Nito.AsyncEx;
 using Rain.Data;
 using Rain.Live;
 using Rain.Live.Tencent;
 using RainClassroom;
-using RainClassroom.Forms;
 using RainClassroom.Interaction;
-using RainClassroom.Interaction.Vote;
 using RainClassroom.Live;
-using RainClassroom.Node;
 using RainClassroom.Pot;
-using RainClassroom.WB;
 using RainData;
-using RainData.Interaction;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -862,7 +856,7 @@ namespace Rain
                 if (BeginInteractBtn.Disable == false && livePreparing)
                     livePreparing = false;
 
-                ShowCenterToastMessage(RainData.Properties.Resources.meetingtip, TimeSpan.FromSeconds(5));
+                ShowToastMessage(RainData.Properties.Resources.meetingtip, TimeSpan.FromSeconds(5));
                 return;
             }            
             BeginInteract();            

@@ -19,16 +19,10 @@ using Rain.Conf;
 using Rain.Lesson;
 using RainClassroom.Lesson;
 using RainClassroom.Problem;
-using RainClassroom.WordCloud;
 using RainClassroom.Conf;
-using RainClassroom.Colpie;
-using RainClassroom.Doubts;
-using RainClassroom.Group;
 using static RainClassroom.Globals;
 using RainWindows;
 using RainUtils;
-using RainClassroom.Drawing;
-using RainClassroom.Camera;
 using RainForms;
 using Microsoft.Win32;
 using WPFListBox = System.Windows.Controls.ListBox;
@@ -36,15 +30,10 @@ using WPFDataGrid = System.Windows.Controls.DataGrid;
 using WPFMenuItem = System.Windows.Controls.MenuItem;
 using WPFForm = System.Windows.Controls.Control;
 using WInput = System.Windows.Input;
-using WpfScreenHelper = RainForms.WpfScreenHelper;
 using System.Windows.Forms;
 using WindowsFormsKey = System.Windows.Forms.Keys;
-using RainClassroom.Personal;
-using Microsoft.Threading.Tasks;
 using System.Dynamic;
 using RainClassroom.Properties;
-using RainClassroom.Rainboard;
-using RainClassroom.IWBSH;
 namespace Rain
 {
     /// <summary>
@@ -94,7 +83,7 @@ namespace Rain
             Dispatcher.Invoke(new System.Action(() =>
             {
                 PVM.ShowLoading = false;
-                MCimage.Source = ImageUtils.BitmapToImageSource(RainClassroom.Properties.Resource.play);
+                MCimage.Source = ImageUtils.BitmapToImageSource(RainClassroom.Properties.Resources.play);
                 MCGrid.Visibility = Visibility.Visible;
                 postME.Pause();
                 mediaPlaying = false;

@@ -10,34 +10,18 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using UAParser;
 using Rain.Data;
 using System.Windows.Interop;
 using RainData;
-using Microsoft.Threading;
 using System.Collections.ObjectModel;
 using RainClassroom.Lesson;
 using RainClassroom.Pot;
 using static RainClassroom.Globals;
 using Rain.Definations;
-using SharpDX.Direct3D9;
-using PostBubbleReloaded;
-using RainClassroom.Plugin;
 using System.Reflection.Emit;
-using RainClassroom.Meeting;
-using AxWMPLib;
-using RainClassroom.Meeting.Streams;
 using System.Threading;
-using SharpDX.Win32;
-using RainClassroom.Meeting.Messages;
-using RainClassroom.Meeting.Trtc;
-using TencentCloud.Common;
-using Org.BouncyCastle.Tls;
-using ppt = Microsoft.Office.Interop.PowerPoint;
 using System.Windows.Markup;
-using RainClassroom.Lesson.Messages;
 using RainClassroom.Live;
-using RainClassroom.DouYin;
 
 namespace Rain
 {
@@ -284,6 +268,7 @@ namespace Rain
             BSVM = Resources["BSVM"] as BoardStatusVM;
             BSVM.BoardChecked = false;
             BSVM.BoardLogoShow = PotHelper.IsPotSupported;
+            InitPotServer();
             TaVM = Resources["TaVM"] as ToastVM;
             TaVM.BackImage = ImageUtils.BitmapToImageSource(RainData.Properties.Resources.live_loading_ks);
             RCTVM = Resources["RCTVM"] as TransformVM;

@@ -18,7 +18,6 @@ using RainClassroom.Live;
 using RainClassroom.MsgForms;
 using RainClassroom.Pot;
 using RainData;
-using RainData.Interaction;
 using RainForms;
 using RainUtils;
 using RainWindows;

@@ -12,7 +12,7 @@ using RainClassroom;
 
 namespace Rain
 {
-    internal class ColumnControlRoutedEventArgs : RoutedEventArgs
+    public class ColumnControlRoutedEventArgs : RoutedEventArgs
     {
         public ColumnControlRoutedEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source) { }
     }
@@ -122,10 +122,9 @@ namespace Rain
                                 Sumary.ShowAnswer = ShowAnswer;
                                 if (pr.OK)
                                 {                                    
-                                    // The column layout follows the type of the slide now showing,
-                                    // not the problemtype passed in. CurrentSlideIndex is
-                                    // one-based.
-                                    switch (Globals.ThisAddIn.ActivePres.Slides[Globals.ThisAddIn.CurrentSlideIndex - 1].Problem.Type)
+                                    // The column layout follows the type of the problem polled,
+                                    // which GetProblemResult recorded.
+                                    switch (Sumary.ProblemType)
                                     {
                                         case "MultipleChoice":
                                             MultiAnswer = false;

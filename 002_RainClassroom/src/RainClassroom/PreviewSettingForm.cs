@@ -26,6 +26,7 @@ namespace RainClassroom
 
         private readonly Panel _preview;
         private readonly CheckBox _audio, _video;
+        private Image _icon;
 
         public PreviewSettingForm()
         {
@@ -61,8 +62,6 @@ namespace RainClassroom
                 OnVideoClick?.Invoke(_video.Checked, _preview.Handle);
             };
         }
-
-        private Image _icon;
 
         private static Button NewButton(Image image, string text, Rectangle bounds, EventHandler click)
         {

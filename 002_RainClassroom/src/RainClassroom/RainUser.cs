@@ -32,6 +32,16 @@ namespace RainClassroom
         public MeetingManager MM { get; } = new MeetingManager();
 
         [JsonIgnore]
+        public PaperQuizManager PM { get; }
+
+        public PPTConfigData PPT_Config_Data { get; set; } = new PPTConfigData();
+
+        public RainUser()
+        {
+            PM = new PaperQuizManager(this);
+        }
+
+        [JsonIgnore]
         public bool IsLogined
         {
             get { return UserID > 0 && !string.IsNullOrEmpty(Auth); }

@@ -2022,7 +2022,7 @@ namespace RainClassroom
                         try
                         {
                             this.n.dc.DoControlAction(shape.URL);
-                            result = WMPPlayer.IsPlaying ? "play" : "pause";
+                            result = (shape.IsXTAudio ? WMPAudioPlayer : WMPPlayer).IsPlaying ? "play" : "pause";
                         }
                         catch
                         { }
@@ -3715,7 +3715,7 @@ namespace RainClassroom
         {
             if (this.n != null)
             {
-                if (Globals.ThisAddIn.ActivePres.Slides[CurrentSlideIndex].SlideID == slideid)
+                if (Globals.ThisAddIn.ActivePres.Slides[CurrentSlideIndex - 1].SlideID == slideid)
                 {
                     this.n.Dispatcher.Invoke((Action)(() =>
                     {

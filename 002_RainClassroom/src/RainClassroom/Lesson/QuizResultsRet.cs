@@ -16,6 +16,15 @@ namespace RainClassroom.Lesson
     /// </summary>
     public class QuizResultsRet : QuizResultsRetBase
     {
+        public int Participants { get; set; }
+        public bool HasScore { get; set; }
+        public bool IsFinished { get; set; }
+        /// <summary>
+        /// "yyyy-MM-dd HH:mm:ss".
+        /// </summary>
+        public string Deadline { get; set; }
+        public string PublishTime { get; set; }
+
         public List<int> GetIndexList()
         {
             List<int> list = new List<int>();

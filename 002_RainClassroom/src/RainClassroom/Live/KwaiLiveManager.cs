@@ -31,6 +31,7 @@ namespace RainClassroom.Live
         private LiveType _type;
         private string _bizId;
         private CSStartLive _startLive;
+        private bool _previewOpen;
 
         public LiveStatus Status { get; private set; }
         public bool AllMuted { get; private set; }
@@ -115,6 +116,21 @@ namespace RainClassroom.Live
             try
             {
                 Send(new CSMessage { ShowMainWindow = new CSShowMainWindow() });
+            }
+            catch (FenrelinIPCException ex)
+            {
+                LinkLost(ex);
+            }
+        }
+
+        /// <summary>
+        /// Opens or closes the agent's preview window.
+        /// </summary>
+        public void SwitchPreview()
+        {
+            try
+            {
+                Send(new CSMessage { SetPreviewStatus = new CSSetPreviewStatus { OpenPreview = _previewOpen = !_previewOpen } });
             }
             catch (FenrelinIPCException ex)
             {
@@ -424,6 +440,7 @@ namespace RainClassroom.Live
             }
             client.Close();
             AllMuted = false;
+            _previewOpen = false;
         }
     }
 }

@@ -141,7 +141,7 @@ namespace RainClassroom.Pot
         {
             // Under free trial, permission lasts until the overlay reports the trial has ended;
             // otherwise it needs the server result. This getter can also start a server check.
-            get { return Conf.FuncStatus.FreeTrialForBoard && !_dc.PotTrialEnd || !Conf.FuncStatus.FreeTrialForBoard && CheckBoardAuthorized(true); }
+            get { return Rain.Conf.FuncStatus.FreeTrialForBoard && !_dc.PotTrialEnd || !Rain.Conf.FuncStatus.FreeTrialForBoard && CheckBoardAuthorized(true); }
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace RainClassroom.Pot
         /// </summary>
         internal bool CheckBoardAuthorized(bool runCheckPermission)
         {
-            if (Conf.FuncStatus.FreeTrialForBoard) _isBoardAuthorized = true;
+            if (Rain.Conf.FuncStatus.FreeTrialForBoard) _isBoardAuthorized = true;
             if (_isBoardAuthorized != null)
             {
                 return _isBoardAuthorized.Value;
@@ -171,7 +171,7 @@ namespace RainClassroom.Pot
         {
             get
             {
-                if (Conf.FuncStatus.FreeTrialForBoard) _isBoardAuthorized = true;
+                if (Rain.Conf.FuncStatus.FreeTrialForBoard) _isBoardAuthorized = true;
                 return _isBoardAuthorized != null;
             }
         }

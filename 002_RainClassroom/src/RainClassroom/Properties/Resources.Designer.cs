@@ -16,5 +16,21 @@ namespace RainClassroom.Properties
         {
             get { return CResources.TitleLogo; }
         }
+        public static System.Drawing.Bitmap meeting
+        {
+            get { return GetBitmap("meeting"); }
+        }
+        public static System.Drawing.Bitmap play
+        {
+            get { return GetBitmap("play"); }
+        }
+
+        /// <summary>
+        /// The program's own images, embedded as RainClassroom.Properties.Images.name.png.
+        /// </summary>
+        private static System.Drawing.Bitmap GetBitmap(string name)
+        {
+            return new System.Drawing.Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("RainClassroom.Properties.Images." + name + ".png"));
+        }
     }
 }

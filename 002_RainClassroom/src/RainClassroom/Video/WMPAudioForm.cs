@@ -70,13 +70,18 @@ namespace RainClassroom.Video
 		{
 			btn_Close = new Button();
 			btn_Move = new Button();
-			((System.ComponentModel.ISupportInitialize)RainPlayer).BeginInit();
+			// RainPlayer is null when the player control could not be created.
+			if (RainPlayer != null)
+				((System.ComponentModel.ISupportInitialize)RainPlayer).BeginInit();
 			SuspendLayout();
 			// 
 			// RainPlayer
 			// 
-			RainPlayer.Location = new Point(45, 4);
-			RainPlayer.Size = new Size(310, 45);
+			if (RainPlayer != null)
+			{
+				RainPlayer.Location = new Point(45, 4);
+				RainPlayer.Size = new Size(310, 45);
+			}
 			// 
 			// btn_Close
 			// 
@@ -121,7 +126,8 @@ namespace RainClassroom.Video
 			Location = new Point(0, 0);
 			MinimumSize = new Size(350, 53);
 			Name = "WMPAudioForm";
-			((System.ComponentModel.ISupportInitialize)RainPlayer).EndInit();
+			if (RainPlayer != null)
+				((System.ComponentModel.ISupportInitialize)RainPlayer).EndInit();
 			ResumeLayout(false);
 
 		}

@@ -1,0 +1,91 @@
+using System;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace Rain
+{
+    /// <summary>
+    /// Problem results on the overlay: the answer switch and last refresh of the column chart, the
+    /// pie chart's zoom and the group choice for a short-answer problem.
+    /// </summary>
+    public partial class DanmakuCurtain : UserControl, IWin
+    {
+        /// <summary>
+        /// Switches the answer on the chart and tells the server, as ShowColumnChart does.
+        /// </summary>
+        private void ShowAnswer_Click(object sender, RoutedEventArgs e)
+        {
+            if (ProblemSlide != null && ProblemSlide.Problem != null && ProblemSlide.Problem.RM != null)
+            {
+                ShowColumnChart(true, ProblemSlide.Problem.ProblemID.Value, !ProblemSlide.Problem.RM.ShowAnswer);
+            }
+        }
+
+        /// <summary>
+        /// Fetches the results once more, off the UI thread, and draws them while the chart still
+        /// shows the same problem. The 3 s refresh is not started again.
+        /// </summary>
+        private void SyncColumnDatas()
+        {
+            RainClassroom.Problem.RainProblem problem = ProblemSlide.Problem;
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                try
+                {
+                    problem.RM.GetProblemResult(problem.ProblemID.Value, problem.Type);
+                    Dispatcher.Invoke(new Action(() =>
+                    {
+                        if (columnChartGrid.Visibility == Visibility.Visible && ProblemSlide != null && ProblemSlide.Problem == problem)
+                        {
+                            if (problem.RM.RetOK)
+                            {
+                                colChartLoading.Visibility = Visibility.Collapsed;
+                            }
+                            colChart.CompareColumn = problem.RM.CompareCol;
+                            colChart.ShowData(problem.RM.Collection, problem.RM.Sumary);
+                        }
+                    }));
+                }
+                catch
+                {
+                }
+            });
+        }
+
+        /// <summary>
+        /// Puts the pie chart's column view back to full size with no offset, as
+        /// ClearColumnScaleStatus does for the column chart.
+        /// </summary>
+        private void ClearPieZoomData()
+        {
+            PCVM.ZoomScale = 1;
+            PCVM.TranslateX = 0;
+            PCVM.TranslateY = 0;
+            PCVM.Zoomed = false;
+
+            colpieChart.BtnPanelVisible = false;
+            colpieChart.Cursor = Cursors.Arrow;
+            colpieChart.TipVisible = false;
+        }
+
+        /// <summary>
+        /// The chosen grouping becomes the entry in front of the time limits, and the time limits
+        /// are shown again.
+        /// </summary>
+        private void GroupOptionClick()
+        {
+            GroupInfo group = groupList.SelectedItem as GroupInfo;
+            curProbOption = new ProblemOptions("", "", TimeScale.UNDEFINE, null, false)
+            {
+                GroupID = group.ID,
+                GroupName = group.Name,
+                GroupCount = group.GroupCount,
+                ShowGroup = true
+            };
+            SetTimerOption(true);
+            ShowTimerList();
+        }
+    }
+}

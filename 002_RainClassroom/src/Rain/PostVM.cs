@@ -1,0 +1,32 @@
+namespace Rain
+{
+    /// <summary>
+    /// The post shown in the post viewer.
+    /// </summary>
+    public class PostVM : PicTextVM
+    {
+        private bool _hasVideo;
+        public bool HasVideo { get { return _hasVideo; } set { Set(ref _hasVideo, value); } }
+        private bool _showText;
+        public bool ShowText { get { return _showText; } set { Set(ref _showText, value); } }
+        private bool _showVideo;
+        public bool ShowVideo { get { return _showVideo; } set { Set(ref _showVideo, value); } }
+        private bool _showLoading;
+        public bool ShowLoading { get { return _showLoading; } set { Set(ref _showLoading, value); } }
+        private double _videoScale;
+        public double VideoScale { get { return _videoScale; } set { Set(ref _videoScale, value); } }
+
+        /// <summary>
+        /// Back to the normal size, angle and place.
+        /// </summary>
+        public void ClearStatus()
+        {
+            ZoomScale = 1;
+            RotateAngle = 0;
+            MinScaleEnable = true;
+            MaxScaleEnable = true;
+            TranslateX = 0;
+            TranslateY = 0;
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using RainClassroom.Video;
+using WMPLib;
+using Xunit;
+
+namespace RainClassroom.Tests
+{
+    // The media forms with the player stand-in (stubs/WindowsMediaPlayer.cs); they run under Xvfb.
+    public class WMPFormTests
+    {
+        private class Video : WMPForm
+        {
+            public AxWMPLib.AxWindowsMediaPlayer Player { get { return RainPlayer; } }
+        }
+
+        private class Audio : WMPAudioForm
+        {
+            public AxWMPLib.AxWindowsMediaPlayer Player { get { return RainPlayer; } }
+        }
+
+        [Fact]
+        public void HidingLeavesFullScreenAndPauses()
+        {
+            using (var form = new Video())
+            {
+                form.Player.URL = "http://localhost/v.mp4";
+                form.Player.Ctlcontrols.play();
+                form.Player.fullScreen = true;
+                form.Show();
+                form.Hide();
+
+                Assert.Equal(WMPPlayState.wmppsPaused, form.Player.playState);
+                Assert.False(form.Player.fullScreen);
+            }
+        }
+
+        [Fact]
+        public void AudioBarPutsThePlayerBetweenItsButtons()
+        {
+            using (var form = new Audio())
+            {
+                form.Show();
+
+                Assert.Equal(45, form.Player.Left);
+                Assert.Equal(310, form.Player.Width);
+                Assert.Equal(53, form.ClientSize.Height);
+            }
+        }
+    }
+}
