@@ -794,7 +794,7 @@ namespace Rain
             // returns false.
             if ((parentWin as NTWin).SlideShowWndHandle > 0)
             {
-                Lesson.Slide cSlide = slideList.SelectedItem as Lesson.Slide;
+                RainClassroom.Lesson.Slide cSlide = slideList.SelectedItem as RainClassroom.Lesson.Slide;
                 //切换PPT页面
                 if (cSlide.SlideIndex != Globals.ThisAddIn.CurrentSlideIndex)
                 {

@@ -64,6 +64,12 @@ namespace Rain
             _initPotEngionThread = new Thread(() =>
             {
                 var server = new PotServer(this);
+                // The board's signal shows once the server has answered the board permission.
+                server.AfterCheckBoardPermission += (hasPermission, message) => Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    PotShowStatus(hasPermission);
+                    if (!hasPermission && !string.IsNullOrEmpty(message)) ShowToast(message, 3);
+                }));
                 while (!_stopInitPot && !server.Initialize())
                 {
                     Thread.Sleep(3000);

@@ -31,7 +31,11 @@ namespace Rain
         {
             var manager = new KwaiLiveManager(fenrelin.live.agent.FenrelinAgent.Start);
             manager.StatusChanged += status => Dispatcher.BeginInvoke(new Action(() => OnLiveStatusChanged(status)));
-            manager.MutedChanged += muted => Dispatcher.BeginInvoke(new Action(() => SwitchLiveStatus(muted, false)));
+            manager.MutedChanged += muted => Dispatcher.BeginInvoke(new Action(() =>
+            {
+                SwitchLiveStatus(muted, false);
+                RainClassroom.Globals.ThisAddIn.LiveStatusMsg(muted ? App.LiveStatusCode.MuteOn : App.LiveStatusCode.Normal, muted ? App.VoiceCode.Mute : App.VoiceCode.NotMute);
+            }));
             manager.ErrorOccurred += (error, ex) =>
             {
                 RainClassroom.Globals.ThisAddIn.log($"Live error {error}: {ex}", LogLevel.ERROR);
@@ -56,9 +60,14 @@ namespace Rain
         private void ShowLiveError(ErrorType error, Exception ex)
         {
             HideToastMessage();
+            var wnd = new LiveErrorWindow(error, ex is LiveClientException ? ex.Message : null);
+            wnd.Closed += (s, e) =>
+            {
+                if (_lastLiveErrorWin == wnd) _lastLiveErrorWin = null;
+            };
             _lastLiveErrorWin?.Close();
-            _lastLiveErrorWin = new LiveErrorWindow(error, ex is LiveClientException ? ex.Message : null);
-            _lastLiveErrorWin.Show();
+            _lastLiveErrorWin = wnd;
+            wnd.Show();
         }
 
         /// <summary>

@@ -506,6 +506,21 @@ namespace Rain
         {
             toastTb.Text = msg;
             sendToastGrid.Visibility = Visibility.Visible;
+            HideToastAfter(duration);
+        }
+
+        /// <summary>
+        /// Shows the loading picture in the middle while a list loads; HideToastMessage hides it.
+        /// </summary>
+        private void ShowCenterLoading(TimeSpan? duration, bool hitTest = false)
+        {
+            msgGrid.IsHitTestVisible = hitTest;
+            ksloading.Visibility = Visibility.Visible;
+            HideToastAfter(duration);
+        }
+
+        private void HideToastAfter(TimeSpan? duration)
+        {
             if (_hideToastMessageTimer != null)
             {
                 _hideToastMessageTimer.Dispose();
@@ -519,13 +534,11 @@ namespace Rain
 
         public void HideToastMessage()
         {
-            if (_hideToastMessageTimer != null)
-            {
-                _hideToastMessageTimer.Dispose();
-                _hideToastMessageTimer = null;
-            }
+            HideToastAfter(null);
             toastTimer.Stop();
             sendToastGrid.Visibility = Visibility.Collapsed;
+            ksloading.Visibility = Visibility.Collapsed;
+            msgGrid.IsHitTestVisible = false;
         }
 
         /// <summary>
@@ -569,6 +582,14 @@ namespace Rain
             inner.Height = small ? qrMinHeight : double.NaN;
             inner.HorizontalAlignment = small ? HorizontalAlignment.Right : HorizontalAlignment.Stretch;
             inner.VerticalAlignment = small ? VerticalAlignment.Bottom : VerticalAlignment.Stretch;
+            if (small)
+            {
+                QRCodePanel.Background = null;
+            }
+            else
+            {
+                QRCodePanel.ClearValue(Panel.BackgroundProperty);
+            }
         }
 
         private void QRCodePanelClose_Click(object sender, RoutedEventArgs e)

@@ -26,6 +26,25 @@ namespace Rain
             }
         }
 
+        /// <summary>
+        /// Whether the word cloud can be offered, i.e. there is text to count.
+        /// </summary>
+        public bool ShowWordle
+        {
+            get
+            {
+                return showWordle;
+            }
+            set
+            {
+                if (value != showWordle)
+                {
+                    showWordle = value;
+                    OnPropertyChanged(new PropertyChangedEventArgs("ShowWordle"));
+                }
+            }
+        }
+
         public string ShowText
         {
             get
@@ -54,6 +73,7 @@ namespace Rain
         /// Starts true, so a new instance shows the detail view with the showanswer caption.
         /// </summary>
         private bool showDetail = true;
+        private bool showWordle;
 
         public ShowAnswerVM()
         {

@@ -104,7 +104,7 @@ namespace RainClassroom.Live
             }
             catch (FenrelinIPCException ex)
             {
-                Fail(ErrorType.PrepareFailed_Kwai, ex);
+                if (Status != LiveStatus.None) Fail(ErrorType.PrepareFailed_Kwai, ex);
             }
         }
 
@@ -168,7 +168,7 @@ namespace RainClassroom.Live
                 }
                 catch (FenrelinIPCException ex)
                 {
-                    ErrorOccurred?.Invoke(ErrorType.StopLiveFailed_CannotKillKwai, ex);
+                    if (Status != LiveStatus.None) ErrorOccurred?.Invoke(ErrorType.StopLiveFailed_CannotKillKwai, ex);
                 }
                 try
                 {
@@ -331,7 +331,7 @@ namespace RainClassroom.Live
                     break;
                 case fenrelin.live.agent.LiveStatus.LiveStatusStartedError:
                 case fenrelin.live.agent.LiveStatus.LiveStatusTokenInvalid:
-                    if (Status == LiveStatus.WaitingLiveStart) Fail(ErrorType.StartLiveFailed_Kwai, AgentError(changed.ErrorInfo, changed.LiveStatusMessage));
+                    if (Status == LiveStatus.Preparing || Status == LiveStatus.WaitingLiveStart) Fail(KwaiError(), AgentError(changed.ErrorInfo, changed.LiveStatusMessage));
                     break;
                 case fenrelin.live.agent.LiveStatus.LiveStatusStoped:
                 case fenrelin.live.agent.LiveStatus.LiveStatusStopedError:
@@ -407,15 +407,19 @@ namespace RainClassroom.Live
         /// </summary>
         private void LinkLost(FenrelinIPCException ex)
         {
-            _reply?.TrySetException(ex);
-            if (Status == LiveStatus.None) return;
-            Fail(Status == LiveStatus.Living ? ErrorType.LiveBroken_KwaiKeptCrashing : KwaiError(), ex);
+            if (Status == LiveStatus.None) _reply?.TrySetException(ex);
+            else Fail(Status == LiveStatus.Living ? ErrorType.LiveBroken_KwaiKeptCrashing : KwaiError(), ex);
         }
 
+        /// <summary>
+        /// Ends the live attempt: the agent is closed, a request still waiting fails, and the
+        /// error is reported.
+        /// </summary>
         private void Fail(ErrorType error, Exception ex)
         {
             Close();
             SetStatus(LiveStatus.None);
+            _reply?.TrySetException(ex as FenrelinIPCException ?? new FenrelinIPCException(error.ToString(), ex));
             ErrorOccurred?.Invoke(error, ex);
         }
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Rain.Data;
 
-namespace RainClassroom
+namespace Rain
 {
     /// <summary>
     /// The students signed in to the active lesson, kept up to date by worker threads.
