@@ -84,7 +84,7 @@ namespace Rain
                     HideCurUIElement(ref handled, true);
                 if (danmuWordleBtn.IsFocused)
                 {
-                    ShowDanmuWordCloud(-1);
+                    ShowWordCloud("danmu", -1);
                     handled = true;
                     return;
                 }
@@ -166,7 +166,7 @@ namespace Rain
                     HideCurUIElement(ref handled, true);
                 if (postWordleBtn.IsFocused)
                 {
-                    ShowPostWordCloud(-1);
+                    ShowWordCloud("post", -1);
                     handled = true;
                     return;
                 }

@@ -379,7 +379,7 @@ namespace Rain
 			}
 			this.SetPostTools();
 			this.postToolList.Focus();
-			Globals.ThisAddIn.RainMessager.Send(new { action = "postshown", lessonid = Globals.ThisAddIn.ActiveLesson.ID, postid = Globals.ThisAddIn.ActiveLesson.PM.PostList[this.postList.SelectedIndex].ID, msgid = RainProtocol.NewMsgID() });
+			Globals.ThisAddIn.RainMessager.Send(new { action = "postshown", lessonid = Globals.ThisAddIn.ActiveLesson.ID, postid = (this.postList.SelectedItem as PostInfo).ID, msgid = RainProtocol.NewMsgID() });
 		}
 
 		private void SetPostTools()

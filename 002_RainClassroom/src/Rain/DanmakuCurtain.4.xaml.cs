@@ -954,9 +954,8 @@ namespace Rain
             SetPostItem(postList.SelectedItem as PostInfo, null);
             SetPostTools();
             postToolList.Focus();
-            // The shown post id is taken from PostList at the list index, so the displayed list
-            // and PostList must keep the same order.
-            Globals.ThisAddIn.RainMessager.Send(new { action = "postshown", lessonid = Globals.ThisAddIn.ActiveLesson.ID, postid = Globals.ThisAddIn.ActiveLesson.PM.PostList[postList.SelectedIndex].ID, msgid = RainProtocol.NewMsgID() });
+            // The shown post is the selected item: the list may be the word cloud's WordleList.
+            Globals.ThisAddIn.RainMessager.Send(new { action = "postshown", lessonid = Globals.ThisAddIn.ActiveLesson.ID, postid = (postList.SelectedItem as PostInfo).ID, msgid = RainProtocol.NewMsgID() });
         }
 
         private void NextPost_Click(object sender, RoutedEventArgs e)
@@ -969,7 +968,7 @@ namespace Rain
             SetPostItem(postList.SelectedItem as PostInfo, null);
             SetPostTools();
             postToolList.Focus();
-            Globals.ThisAddIn.RainMessager.Send(new { action = "postshown", lessonid = Globals.ThisAddIn.ActiveLesson.ID, postid = Globals.ThisAddIn.ActiveLesson.PM.PostList[postList.SelectedIndex].ID, msgid = RainProtocol.NewMsgID() });
+            Globals.ThisAddIn.RainMessager.Send(new { action = "postshown", lessonid = Globals.ThisAddIn.ActiveLesson.ID, postid = (postList.SelectedItem as PostInfo).ID, msgid = RainProtocol.NewMsgID() });
         }
     }
 }

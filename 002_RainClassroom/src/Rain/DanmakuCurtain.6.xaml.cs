@@ -606,6 +606,7 @@ namespace Rain
             btList.Add(ScreenSBtn);
             btList.Add(QRCodeBtn);
             btList.Add(RandomCallBtn);
+            btList.Add(LaserBtn);
 
             // The whiteboard button is listed only when the feature is supported. Its Click
             // handler is attached either way.

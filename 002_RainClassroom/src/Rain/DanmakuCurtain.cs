@@ -250,6 +250,7 @@ namespace Rain
                     WhiteBoardBtn.Text = RainData.Properties.Resources.whiteboards;
                 }
                 ScreenSBtn.Text = RainData.Properties.Resources.screensnap;
+                LaserBtn.Text = RainData.Properties.Resources.laser;
                 QRCodeBtn.Text = RainData.Properties.Resources.qrcode;
                 RandomCallBtn.Text = RainData.Properties.Resources.rollcall;
                 BeginLiveBtn.Text = RainData.Properties.Resources.livestart;

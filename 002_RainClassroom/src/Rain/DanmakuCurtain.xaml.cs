@@ -496,6 +496,15 @@ namespace Rain
             WVM.NCount = ThisAddIn.ActiveLesson.PM.GetWorldeCount(txt);
             WVM.WordTip = String.Format(RainData.Properties.Resources.wordsmentioned, WVM.DWord, WVM.NCount);
         }
+        private void ResetDPIScale()
+        {
+            PresentationSource source = PresentationSource.FromVisual(this);
+            if (source != null && source.CompositionTarget != null)
+            {
+                dpiScale = source.CompositionTarget.TransformToDevice.M11;
+            }
+        }
+
         private void DanmakuCurtain_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
         {
             // The DPI scale is reset first so that anything depending on it sees the new size.

@@ -198,11 +198,12 @@ namespace Rain
             else
             {
               // A failed or empty page undoes the loop step, so the same page number is requested
-              // again until it returns data or DataShow is cleared.
+              // again, a second later, until it returns data or DataShow is cleared.
               i--;
+              Thread.Sleep(1000);
             }
 
-            ThisAddIn.log("AddDanmu ADDONCE. " + danmuList.Count, Definations.LogLevel.Info);
+            ThisAddIn.log("AddDanmu ADDONCE. " + danmuList2.Count, Definations.LogLevel.Info);
             ThisAddIn.log("AddDanmu Total. " + DanmuCol.Count, Definations.LogLevel.Info);
           }
         }

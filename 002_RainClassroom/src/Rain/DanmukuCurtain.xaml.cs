@@ -572,6 +572,12 @@ namespace Rain
             showqrcodeBtn.Visibility = Visibility.Collapsed;
         }
 
+        private void QRCodeBtn_Click(object sender, RoutedEventArgs e)
+        {
+            MCBVM.BoxOpen = false;
+            SetQRCodePanel(true);
+        }
+
         /// <summary>
         /// Switches the QR code between filling the overlay and its small size in the corner.
         /// </summary>

@@ -17,6 +17,24 @@ namespace Rain
         public double VideoScale { get { return _videoScale; } set { Set(ref _videoScale, value); } }
 
         /// <summary>
+        /// Shows the post's video if it has one, else its picture, else its text, at the normal
+        /// size; sending stays enabled while the post has not been sent.
+        /// </summary>
+        public void SetModel(PostInfo item)
+        {
+            ID = item.ID;
+            HasVideo = item.HasVideo;
+            HasPic = RainClassroom.Utils.ContainsPicExtension(item.Pic);
+            HasText = !string.IsNullOrEmpty(item.Content);
+            ShowVideo = HasVideo;
+            ShowPic = !HasVideo && HasPic;
+            ShowText = !ShowVideo && !ShowPic;
+            ShowLoading = false;
+            SendEnable = !item.IsSend;
+            ClearStatus();
+        }
+
+        /// <summary>
         /// Back to the normal size, angle and place.
         /// </summary>
         public void ClearStatus()

@@ -12,10 +12,12 @@ namespace Rain
         public string WordTip { get { return _wordTip; } set { Set(ref _wordTip, value); } }
 
         /// <summary>
-        /// Forgets the chosen word and its count; the kind of cloud stays.
+        /// Forgets the kind of cloud, the chosen word and its count: the lists are no longer reached
+        /// from a word cloud.
         /// </summary>
         public void ClearValue()
         {
+            WordleType = null;
             DWord = "";
             NCount = 0;
             WordTip = "";

@@ -85,6 +85,7 @@ namespace RainClassroom
                 case "showrollcallstart": app.ShowRollCallStart(lessonid, (int?)m["msgid"]); break;
                 case "showrollcallpause": app.ShowRollCallPause(lessonid, (int)m["msgid"]); break;
                 case "rollstop": app.RollStop(lessonid, (int?)m["msgid"], (int)m["uid"], (long)m["dt"]); break;
+                case "calledlist": app.Participations.SetCalledList(m["data"].ToObject<System.Collections.Generic.List<StudentInfo>>()); break;
                 // NewDanmaku reaches the overlay without marshalling.
                 case "newdanmaku": app.Dispatcher.Invoke((Action)(() => app.NewDanmaku((string)m["danmu"], (int?)m["id"] ?? -1))); break;
                 case "setdanmumenu": app.SetDanmuMenu((bool)m["danmuon"]); break;

@@ -4216,7 +4216,7 @@ namespace RainClassroom
                             }));
                         }
 
-                        this.n.dc.Shoot(danmu, showAlways);
+                        this.n.Dispatcher.Invoke((Action)(() => this.n.dc.Shoot(danmu, showAlways)));
                     }
                 }
                 catch
@@ -4366,6 +4366,7 @@ namespace RainClassroom
             {
                 try
                 {
+                    Globals.ThisAddIn.ActiveLesson.DM.DataShow = true;
                     Globals.ThisAddIn.ActiveLesson.DM.GetDanmuList2();
                 }
                 catch
