@@ -18,7 +18,11 @@ namespace Rain.Conf
 
         public static bool IsLorderaSupported;
 
-        public static bool FreeTrialForBoard;
+        /// <summary>
+        /// Not a setting: no local setting may grant the board's free trial, so the board's
+        /// permission check applies.
+        /// </summary>
+        public static readonly bool FreeTrialForBoard = false;
 
         static FuncStatus()
         {
@@ -33,7 +37,6 @@ namespace Rain.Conf
             ScreenRecording = ConfigHelper.GetBool(nameof(ScreenRecording));
             IsWhiteBoardSupported = ConfigHelper.GetBool(nameof(IsWhiteBoardSupported));
             IsLorderaSupported = ConfigHelper.GetBool(nameof(IsLorderaSupported));
-            FreeTrialForBoard = ConfigHelper.GetBool(nameof(FreeTrialForBoard));
         }
     }
 }

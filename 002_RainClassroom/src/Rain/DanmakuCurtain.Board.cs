@@ -121,7 +121,51 @@ namespace Rain
         {
             MCBVM.BoxOpen = false;
             if (whiteBoardOpen) CloseBoardGrid_Click(sender, e);
-            else ShowWhiteBoard(false);
+            else if (_isWhiteBoardAuthorized == true) ShowWhiteBoard(false);
+            else if (_isWhiteBoardAuthorized == false) ShowToastMessage(NoWhiteBoardPermissionMsg, TimeSpan.FromSeconds(3));
+            else
+            {
+                _showBoardPermissionMsg = true;
+                CheckWhiteBoardPermission();
+            }
+        }
+
+        /// <summary>
+        /// Asks the server whether the teacher may share the whiteboard, as the pen board's
+        /// permission is asked; no answer denies it. A click that waited for the answer acts on it.
+        /// </summary>
+        private void CheckWhiteBoardPermission()
+        {
+            if (_checkingWhiteBoardPermission) return;
+            _checkingWhiteBoardPermission = true;
+            RainClassroom.RainUser user = RainClassroom.Globals.ThisAddIn.ActiveUser;
+            int lessonId = RainClassroom.Globals.ThisAddIn.ActiveLesson == null ? 0 : RainClassroom.Globals.ThisAddIn.ActiveLesson.ID;
+            _checkWhiteBoardPermissionThread = new Thread(() =>
+            {
+                bool permitted = false;
+                try
+                {
+                    var ret = RainClassroom.Utils.PostJSON("/api/lesson/pc_check_whiteboard_permission",
+                        new { userid = user.UserID, accesstoken = user.Auth, version = "1.6", lang = ResourcesManager.CurrentUsedCultureName, lessonid = lessonId });
+                    if (ret.OK)
+                    {
+                        var jo = Newtonsoft.Json.Linq.JObject.Parse(ret.Response);
+                        permitted = jo["HasPermission"] != null && jo["HasPermission"].Type == Newtonsoft.Json.Linq.JTokenType.Boolean && (bool)jo["HasPermission"];
+                    }
+                }
+                catch { }
+                Dispatcher.BeginInvoke((Action)(() =>
+                {
+                    _isWhiteBoardAuthorized = permitted;
+                    _checkingWhiteBoardPermission = false;
+                    if (_showBoardPermissionMsg)
+                    {
+                        _showBoardPermissionMsg = false;
+                        WhiteBoardBtn_Click(null, null);
+                    }
+                }));
+            }) { IsBackground = true };
+            _checkWhiteBoardPermissionThread.Start();
         }
 
         internal void CloseBoardGrid_Click(object sender, RoutedEventArgs e)

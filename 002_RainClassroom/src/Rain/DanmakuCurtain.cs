@@ -119,6 +119,7 @@ namespace Rain
         public void PotShowStatus(bool ready)
         {
             BSVM.BoardChecked = ready;
+            ThisAddIn.SetPotState(true, ready);
             if (ready)//显示dot信号正常
             {
                 TipVM.TipText = RainData.Properties.Resources.boardswitchtip2;
@@ -682,7 +683,9 @@ namespace Rain
             try
             {
                 colChartUpdateTimer.Change(-1, -1);
-                if (ThisAddIn.ActivePres != null && columnChartGrid.Visibility == Visibility.Visible && ProblemSlide != null && ProblemSlide.Problem != null)
+                // The tick runs on a pool thread, so the chart's visibility is read on the UI thread.
+                Func<bool> chartShown = () => Dispatcher.Invoke(() => columnChartGrid.Visibility == Visibility.Visible);
+                if (ThisAddIn.ActivePres != null && chartShown() && ProblemSlide != null && ProblemSlide.Problem != null)
                 {
                     var problem = ProblemSlide.Problem as RainProblem;
 
@@ -696,7 +699,7 @@ namespace Rain
 
                     // Checked again after the request, because the user may have moved to another
                     // problem during it. Results for an old ProblemID are discarded.
-                    if (columnChartGrid.Visibility == Visibility.Visible && ProblemSlide != null && ProblemSlide.Problem != null &&
+                    if (chartShown() && ProblemSlide != null && ProblemSlide.Problem != null &&
                         ProblemSlide.Problem.ProblemID == problem.RM.ProblemID)
                     {
                         Dispatcher.Invoke(new System.Action(() =>
@@ -778,7 +781,7 @@ namespace Rain
                     }));
                     if (ThisAddIn.ActiveLesson.PCRM.RequestStatus != -1)
                     {
-                        ThisAddIn.MessageWinActive();
+                        ThisAddIn.Dispatcher.Invoke(new System.Action(() => ThisAddIn.MessageWinActive()));
                     }
                     if (!ThisAddIn.ActiveLesson.PCRM.IsQuizFinished && ThisAddIn.ActiveLesson.PCRM.RequestStatus != 401)
                     {

@@ -316,6 +316,7 @@ namespace RainClassroom
                 {
                     case "loginsuccess":
                         app.LoginSuccess(jo["json"]?.ToString(), (string)jo["loginid"]);
+                        app.RainMessager.TryInitConnection();
                         break;
                     case "logoutops":
                         app.LogoutOps();

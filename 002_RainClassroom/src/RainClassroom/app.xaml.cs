@@ -1622,7 +1622,7 @@ namespace RainClassroom
         /// Calls from other threads are re-entered on the dispatcher so CloseMeeting always runs on
         /// the UI thread.
         /// </summary>
-        internal void CloseMeeting(bool wait = false)
+        internal void CloseMeeting(bool wait = false, bool requestServer = true)
         {
             try
             {
@@ -1630,13 +1630,13 @@ namespace RainClassroom
                 {
                     if (this.Dispatcher.CheckAccess())
                     {
-                        this.n.dc.CloseMeeting(wait, true);
+                        this.n.dc.CloseMeeting(wait, requestServer);
                     }
                     else
                     {
                         this.Dispatcher.Invoke((Action)(() =>
                         {
-                            CloseMeeting(wait);
+                            CloseMeeting(wait, requestServer);
                         }));
                     }
                 }
