@@ -317,6 +317,7 @@ namespace Rain
                     }
                     colChart.ClearData();
                     colChartLoading.Visibility = Visibility.Visible;
+                    sendColBtn.IsEnabled = true;
                     columnChartGrid.Visibility = Visibility.Visible;
                     VisibleElement = columnChartGrid;
                     CurList = null;

@@ -139,6 +139,16 @@ namespace Rain
             Globals.ThisAddIn.RainMessager.Send(new { action = "showwordcloud", lessonid = lesson.ID, cat, msgid = msgid == -1 ? RainProtocol.NewMsgID() : msgid });
         }
 
+        private void DanmuWordCloud_Click(object sender, RoutedEventArgs e)
+        {
+            ShowWordCloud("danmu", -1);
+        }
+
+        private void PostWordCloud_Click(object sender, RoutedEventArgs e)
+        {
+            ShowWordCloud("post", -1);
+        }
+
         private void SendWordCloud_Click(object sender, RoutedEventArgs e)
         {
             Globals.ThisAddIn.RainMessager.Send(new { action = "sendwordcloud", lessonid = Globals.ThisAddIn.ActiveLesson.ID, cat = WVM.WordleType });

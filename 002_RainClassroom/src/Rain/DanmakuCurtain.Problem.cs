@@ -24,6 +24,19 @@ namespace Rain
         }
 
         /// <summary>
+        /// Sends the remark on screen to the class; the server tells the other screens in the same
+        /// shape, which SetRemarkSend handles.
+        /// </summary>
+        private void SendProblemRemark_Click(object sender, RoutedEventArgs e)
+        {
+            var app = RainClassroom.Globals.ThisAddIn;
+            if (ProblemSlide == null || ProblemSlide.Problem == null || app.ActivePres == null) return;
+            int pres = app.ActivePres.PresentationID.Value, sid = ProblemSlide.SlideID.Value, prob = ProblemSlide.Problem.ProblemID.Value;
+            app.RainMessager.Send(new { action = "setremarksend", lessonid = app.ActiveLesson.ID, pres = pres, sid = sid, prob = prob });
+            SetExplainSend(pres, sid, prob);
+        }
+
+        /// <summary>
         /// Fetches the results once more, off the UI thread, and draws them while the chart still
         /// shows the same problem. The 3 s refresh is not started again.
         /// </summary>

@@ -127,7 +127,8 @@ namespace Rain
     /// </summary>
     public void GetDanmuList2()
     {
-      DanmuCol.Clear();
+      // Cleared on the dispatcher thread too: the lesson-resume path calls this from the server connection.
+      ThisAddIn.Dispatcher.Invoke(delegate { DanmuCol.Clear(); });
       Thread thread = new Thread(() =>
       {
         try

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Rain.Data;
 using Rain.Definations;
@@ -45,9 +46,10 @@ namespace RainClassroom
                     break;
                 case "danmushown":
                     string danmu = (string)m["danmu"];
-                    if (danmu == null)
+                    // The overlay sends no text: the comment is one received here or one of the list.
+                    if (danmu == null && !app.ActiveLesson.DM.DanmuCollection.TryGetValue((int)m["danmuid"], out danmu))
                     {
-                        app.ActiveLesson.DM.DanmuCollection.TryGetValue((int)m["danmuid"], out danmu);
+                        danmu = app.ActiveLesson.DM.DanmuCol.FirstOrDefault(d => d.ID == (int)m["danmuid"])?.Message;
                     }
                     app.ShowDanmuStill(lessonid, (int)m["danmuid"], danmu, (int)m["msgid"]);
                     break;
@@ -95,7 +97,7 @@ namespace RainClassroom
                 case "meetinguserjoin": app.MeetingUserJoin(m["data"].ToObject<StudentInfo>()); break;
                 case "meetinguserleave": app.MeetingUserLeave((string)m["uid"]); break;
                 case "doafterijoinmeeting": app.DoAfterIJoinMeeting(); break;
-                case "closemeeting": app.CloseMeeting(); break;
+                case "closemeeting": app.CloseMeeting(false, false); break;
                 case "lessonresumed": app.LessonResumed(); break;
                 case "reconnectconfirm": app.ReconnectConfirm(); break;
                 case "showtoastmsg": app.ShowToastMsg((string)m["msg"], (int?)m["seccount"] ?? 0); break;

@@ -3393,6 +3393,11 @@ namespace RainClassroom
         /// </summary>
         internal bool ShowMessage(string msg, string btnText, bool showOK, int closeCountDown = -1)
         {
+            // The result managers call in from their polling threads; the overlay is read on its own.
+            if (!this.Dispatcher.CheckAccess())
+            {
+                return (bool)this.Dispatcher.Invoke(new Func<bool>(() => ShowMessage(msg, btnText, showOK, closeCountDown)));
+            }
             if (this.msgWin != null && this.n != null && this.n.Visibility == Visibility.Visible)
             {
                 Globals.ThisAddIn.Dispatcher.Invoke((Action)(() =>
