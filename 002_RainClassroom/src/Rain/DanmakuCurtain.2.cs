@@ -683,6 +683,10 @@ namespace Rain
                 {
                     sendRemarkBtn.IsEnabled = false;
                 }
+                else
+                {
+                    sendRemarkBtn.IsEnabled = true;
+                }
                 RainClassroom.Globals.ThisAddIn.RainMessager.Send(new
                 {
                     action = "problemremarkshown",

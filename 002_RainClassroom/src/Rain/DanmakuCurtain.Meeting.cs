@@ -285,6 +285,17 @@ namespace Rain
             ActiveSlideShowWnd();
         }
 
+        // One window is shared: choosing in one list clears the other.
+        private void ScreenList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (screenList.SelectedItem != null) appList.SelectedItem = null;
+        }
+
+        private void APPList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (appList.SelectedItem != null) screenList.SelectedItem = null;
+        }
+
         private void ShareCancelBtn_Click(object sender, RoutedEventArgs e)
         {
             selectwndGrid.Visibility = Visibility.Collapsed;

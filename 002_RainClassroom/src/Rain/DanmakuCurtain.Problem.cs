@@ -84,6 +84,18 @@ namespace Rain
         }
 
         /// <summary>
+        /// A click on the selected group acts as Enter does.
+        /// </summary>
+        private void GroupItem_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            bool? tag = ((Grid)sender).Tag as bool?;
+            if (tag == true && groupList.SelectedItem != null)
+            {
+                GroupOptionClick();
+            }
+        }
+
+        /// <summary>
         /// The chosen grouping becomes the entry in front of the time limits, and the time limits
         /// are shown again.
         /// </summary>
