@@ -17,27 +17,9 @@ namespace RainClassroom.Tests
     /// stand-in of the classroom server.
     /// </summary>
     [Collection("ServerHost")]
-    public class PostsTests : IDisposable
+    public class PostsTests : LocalServerTest
     {
-        private readonly HttpListener listener = new HttpListener();
-        private readonly List<string> requests = new List<string>();
         private readonly RainUser user = new RainUser { UserID = 7, Auth = "tok" };
-
-        public PostsTests()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string host = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            listener.Prefixes.Add(host + "/");
-            listener.Start();
-            Rain.Conf.Config.SERVER_HOST = host;
-        }
-
-        public void Dispose()
-        {
-            listener.Close();
-        }
 
         // Answers count requests with the reply for "path body".
         private Task Serve(int count, Func<string, string> reply)

@@ -15,27 +15,9 @@ namespace RainClassroom.Tests
     /// The teacher's quiz directory (RainUser.PM) against a local stand-in of the classroom server.
     /// </summary>
     [Collection("ServerHost")]
-    public class ProblemResultsTests : IDisposable
+    public class ProblemResultsTests : LocalServerTest
     {
-        private readonly HttpListener listener = new HttpListener();
-        private readonly List<string> requests = new List<string>();
         private readonly RainUser user = new RainUser { UserID = 7, Auth = "tok" };
-
-        public ProblemResultsTests()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string host = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            listener.Prefixes.Add(host + "/");
-            listener.Start();
-            Rain.Conf.Config.SERVER_HOST = host;
-        }
-
-        public void Dispose()
-        {
-            listener.Close();
-        }
 
         private Task Serve(int status, string body)
         {

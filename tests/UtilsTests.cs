@@ -15,29 +15,8 @@ using Utils = RainClassroom.Utils;
 namespace RainClassroom.Tests
 {
     [Collection("ServerHost")]
-    public class UtilsTests : IDisposable
+    public class UtilsTests : LocalServerTest
     {
-        private readonly HttpListener listener = new HttpListener();
-        private readonly string host;
-        // "METHOD path content-type body" of each request served.
-        private readonly List<string> requests = new List<string>();
-
-        public UtilsTests()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            host = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            listener.Prefixes.Add(host + "/");
-            listener.Start();
-            Rain.Conf.Config.SERVER_HOST = host;
-        }
-
-        public void Dispose()
-        {
-            listener.Close();
-        }
-
         // Answers the next requests, one reply (status, body) each.
         private Task Serve(params (int status, string body)[] replies)
         {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Newtonsoft.Json;
 using Rain.Data;
 using static RainClassroom.Globals;
 
@@ -32,11 +31,7 @@ namespace Rain
       {
         try
         {
-          JsonConvert.PopulateObject(callRet.Response, this);
-          if (base.OK)
-          {
-            JsonConvert.PopulateObject(base.Data.ToString(), this);
-          }
+          PopulateReply(callRet.Response);
         }
         catch
         {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Newtonsoft.Json;
 using Rain.Data;
 using static RainClassroom.Globals;
 
@@ -39,10 +38,9 @@ namespace Rain.Course
         {
             try
             {
-                JsonConvert.PopulateObject(response, this);
-                if (OK && Data != null)
+                PopulateReply(response);
+                if (OK)
                 {
-                    JsonConvert.PopulateObject(Data.ToString(), this);
                     return memberList;
                 }
             }
