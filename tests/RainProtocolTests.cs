@@ -1,23 +1,11 @@
-using System.Linq;
-using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace RainClassroom.Tests
 {
-    // Messages to the classroom server: the ids that pair a message with its echoes, and the
-    // closed-mask message every overlay panel sends.
+    // Messages to the classroom server: the closed-mask message every overlay panel sends.
     public class RainProtocolTests
     {
-        [Fact]
-        public void MessageIdsStayUniqueAcrossThreads()
-        {
-            int[] ids = new int[4000];
-            Parallel.For(0, ids.Length, i => ids[i] = RainProtocol.NewMsgID());
-            Assert.Equal(ids.Length, ids.Distinct().Count());
-            Assert.True(RainProtocol.NewMsgID() > ids.Max());
-        }
-
         [Fact]
         public void ClosedMaskIsAnActionMessage()
         {

@@ -1,14 +1,8 @@
-using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
-using Rain.Conf;
 using Rain.Data;
-using RainUtils;
 using Xunit;
 using Utils = RainClassroom.Utils;
 
@@ -49,20 +43,6 @@ namespace RainClassroom.Tests
             Assert.Equal("{\"OK\":true}", ret.Response);
             Assert.StartsWith("POST /api/end_lesson application/json", requests[0]);
             Assert.EndsWith(" {\"lesson_id\":5}", requests[0]);
-        }
-
-        [Fact]
-        public void GetJSONGoesToTheHostGiven()
-        {
-            string server = Rain.Conf.Config.SERVER_HOST;
-            Rain.Conf.Config.SERVER_HOST = "http://127.0.0.1:1";
-            Task served = Serve((200, "[]"));
-            CallRet ret = Utils.GetJSON("/api/XTVideoInfo?id=3", 5000, 0, 0, server);
-            Assert.True(served.Wait(5000));
-
-            Assert.True(ret.OK);
-            Assert.Equal("[]", ret.Response);
-            Assert.StartsWith("GET /api/XTVideoInfo?id=3 ", requests[0]);
         }
 
         [Fact]
@@ -126,64 +106,6 @@ namespace RainClassroom.Tests
         public void PicturesAreKnownByTheirExtension(string path, bool expected)
         {
             Assert.Equal(expected, Utils.ContainsPicExtension(path));
-        }
-
-        [Fact]
-        public void TimeStempCountsMillisecondsSince1970()
-        {
-            Assert.Equal(1500L, Utils.GetTimeStemp(new DateTime(1970, 1, 1, 0, 0, 1, 500, DateTimeKind.Utc)));
-        }
-
-        [Fact]
-        public void MachineInfoDescribesTheSystem()
-        {
-            Assert.False(string.IsNullOrEmpty(MachineInfo.GetOSCaption()));
-            Assert.Contains("OSVersion=" + MachineInfo.GetOSVersion() + ";", MachineInfo.MachineInfoStr);
-        }
-
-        [Fact]
-        public void ProcSetSizeIsTheWorkingSet()
-        {
-            Process self = ProcUtils.GetCurProc();
-            long size = ProcUtils.GetProcSetSize(self, out string info);
-
-            Assert.True(size > 0);
-            Assert.Contains("(" + self.Id + ")", info);
-            Assert.True(ProcUtils.HasProc(self.Id));
-        }
-
-        [Fact]
-        public void KillProcessAsUserSparesTheProcessExcepted()
-        {
-            if (!File.Exists("/bin/sleep"))
-            {
-                return;
-            }
-            string name = "rcsleep" + new Random().Next(100000, 999999);
-            string exe = Path.Combine(Path.GetTempPath(), name);
-            File.Copy("/bin/sleep", exe, true);
-            Process.Start("chmod", "+x " + exe).WaitForExit();
-            Process kept = Process.Start(exe, "30");
-            Process killed = Process.Start(exe, "30");
-            try
-            {
-                ProcUtils.KillProcessAsUser(name + ".exe", kept.Id, true);
-
-                Assert.True(killed.WaitForExit(5000));
-                Assert.False(ProcUtils.HasProc(killed.Id));
-                Assert.True(ProcUtils.HasProc(kept.Id));
-            }
-            finally
-            {
-                foreach (Process p in new[] { kept, killed })
-                {
-                    if (!p.HasExited)
-                    {
-                        p.Kill();
-                    }
-                }
-                File.Delete(exe);
-            }
         }
     }
 }

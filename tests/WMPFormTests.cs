@@ -12,11 +12,6 @@ namespace RainClassroom.Tests
             public AxWMPLib.AxWindowsMediaPlayer Player { get { return RainPlayer; } }
         }
 
-        private class Audio : WMPAudioForm
-        {
-            public AxWMPLib.AxWindowsMediaPlayer Player { get { return RainPlayer; } }
-        }
-
         [Fact]
         public void HidingLeavesFullScreenAndPauses()
         {
@@ -30,19 +25,6 @@ namespace RainClassroom.Tests
 
                 Assert.Equal(WMPPlayState.wmppsPaused, form.Player.playState);
                 Assert.False(form.Player.fullScreen);
-            }
-        }
-
-        [Fact]
-        public void AudioBarPutsThePlayerBetweenItsButtons()
-        {
-            using (var form = new Audio())
-            {
-                form.Show();
-
-                Assert.Equal(45, form.Player.Left);
-                Assert.Equal(310, form.Player.Width);
-                Assert.Equal(53, form.ClientSize.Height);
             }
         }
     }

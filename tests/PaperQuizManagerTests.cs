@@ -15,7 +15,7 @@ namespace RainClassroom.Tests
     /// The teacher's quiz directory (RainUser.PM) against a local stand-in of the classroom server.
     /// </summary>
     [Collection("ServerHost")]
-    public class ProblemResultsTests : LocalServerTest
+    public class PaperQuizManagerTests : LocalServerTest
     {
         private readonly RainUser user = new RainUser { UserID = 7, Auth = "tok" };
 
