@@ -125,6 +125,7 @@ namespace Rain
 
         private void BeginLiveBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (BeginLiveBtn.Disable) return;
             MCBVM.BoxOpen = false;
             startLiveList.ItemsSource = new[] { LiveBtn, VideoLiveBtn };
             SLVM.StartLiveOpen = true;
@@ -139,12 +140,14 @@ namespace Rain
 
         private void LiveBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (LiveBtn.Disable) return;
             if (liveON) ShutdownLive();
             else StartLive(LiveType.Audio);
         }
 
         private void VideoLiveBtn_Click(object sender, RoutedEventArgs e)
         {
+            if (VideoLiveBtn.Disable) return;
             if (liveON) ShutdownLive();
             else StartLive(LiveType.Video);
         }

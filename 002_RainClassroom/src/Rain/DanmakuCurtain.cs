@@ -279,6 +279,17 @@ namespace Rain
                 SettingBtn.Text = RainData.Properties.Resources.livesetting;
                 NotifyBtn.Text = RainData.Properties.Resources.inform;
                 SwitchBtn.Text = RainData.Properties.Resources.Switch;
+                // The texts that the XAML reads once follow the new language too.
+                foreach (string key in new[] { "SendText", "PrevText", "NextText" })
+                {
+                    ((System.Windows.Data.ObjectDataProvider)Resources[key]).Refresh();
+                }
+                endmeetingBtn.Content = RainData.Properties.Resources.meetingendtiptitle;
+                meetingSettingBtn.Content = RainData.Properties.Resources.livesetting;
+                shareEndBtn.Content = collectBtn.Content = RainData.Properties.Resources.btntextend;
+                shareOkBtn.Content = BackBtn.Content = RainData.Properties.Resources.String_GENERAL_OK;
+                shareCancelBtn.Content = RainData.Properties.Resources.btntextcancel;
+                ReadyBtn.Content = RainData.Properties.Resources.rollcall;
                 TaVM.BackImage = ImageUtils.BitmapToImageSource(RainData.Properties.Resources.live_loading_ks);
                 // A GroupID of zero or less means no group, so the name shown is the localized
                 // word for individual.

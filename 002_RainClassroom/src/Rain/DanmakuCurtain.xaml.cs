@@ -133,6 +133,8 @@ namespace Rain
             }
 
             danmuSwitch = new MenuItem("offdanmu", "menuitem_danmuon", null, "danmuoff");
+            // Danmaku starts off, as the menu's "ondanmu" item shows; DanmuSwitch changes both.
+            danmuSwitchBtn.Background = ImageUtils.BitmapToImageBrush(RainData.Properties.Resources.offdmu);
 
             pictextDic = new Dictionary<string, ToolItem>();
             pictextDic.Add("toolshowtext", new ToolItem("toolshowtext", "text"));

@@ -28,15 +28,17 @@ namespace Rain
         public Brush FontColor { get { return (Brush)GetValue(FontColorProperty); } set { SetValue(FontColorProperty, value); } }
         public Thickness UnreadDotMargin { get { return (Thickness)GetValue(UnreadDotMarginProperty); } set { SetValue(UnreadDotMarginProperty, value); } }
 
+        private bool disable;
+
         /// <summary>
-        /// A disabled button is greyed and ignores clicks.
+        /// A disabled button is greyed but still clicked: its handler checks Disable.
         /// </summary>
         public bool Disable
         {
-            get { return !btn.IsEnabled; }
+            get { return disable; }
             set
             {
-                btn.IsEnabled = !value;
+                disable = value;
                 Opacity = value ? 0.5 : 1;
             }
         }
