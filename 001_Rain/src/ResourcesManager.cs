@@ -50,9 +50,9 @@ namespace Rain
                 {
                     return RainData.Properties.Resources.Culture.Name;
                 }
-                // Until a resource culture has been set, the thread's current culture name is
-                // reported instead.
-                return CultureInfo.CurrentCulture.Name;
+                // Until a resource culture has been set, resources are looked up in the thread's
+                // UI culture, so its name is reported instead.
+                return CultureInfo.CurrentUICulture.Name;
             }
         }
 

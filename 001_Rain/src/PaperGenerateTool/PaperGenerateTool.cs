@@ -121,6 +121,7 @@ namespace Rain.PaperGenerateTool
             this.TextContent = "";
             this.ImagePath.Clear();
             this.TableDataList.Clear();
+            this.TableRectData.Clear();
         }
     }
 

@@ -598,10 +598,10 @@ namespace RainClassroom
                         try
                         {
                             itemMutex.ReleaseMutex();
-                            itemMutex.Close();
                         }
                         catch
                         { }
+                        itemMutex.Close();
                         itemMutex = null;
                     }
                 }
@@ -1330,8 +1330,10 @@ namespace RainClassroom
                 }
                 Globals.ThisAddIn.ReportInfos();
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                Globals.ThisAddIn.log("LoginSuccess failed. " + ex.ToString(), LogLevel.ERROR);
+            }
             finally
             {
                 Globals.ThisAddIn.UpdatingUserInfo = false;
@@ -1340,8 +1342,8 @@ namespace RainClassroom
 
         /// <summary>
         /// A newer request aborts the previous download. The image is applied only if the same user
-        /// is still logged in when the data arrives. Invoke is synchronous, so the MemoryStream is
-        /// still open while FromStream reads it.
+        /// is still logged in when the data arrives. The MemoryStream is left open, as the image
+        /// reads it for as long as it lives.
         /// </summary>
         internal void TryGetAvatar(RainUser user)
         {
@@ -1353,6 +1355,8 @@ namespace RainClassroom
             if (_downloadAvatarThread != null && _downloadAvatarThread.IsAlive)
             {
                 _downloadAvatarThread.Abort();
+                // The aborted thread may not have reached its finally yet.
+                DownloadingUserAvatar = false;
             }
 
             _downloadAvatarThread = new Thread(() =>
@@ -1366,26 +1370,24 @@ namespace RainClassroom
                 try
                 {
                     byte[] avatarData = Utils.DownloadData(user.Avatar);
-                    using (MemoryStream ms = new MemoryStream(avatarData))
+                    MemoryStream ms = new MemoryStream(avatarData);
+                    Globals.ThisAddIn.Dispatcher.Invoke((Action)(() =>
                     {
-                        Globals.ThisAddIn.Dispatcher.Invoke((Action)(() =>
+                        try
                         {
-                            try
+                            if (user.UserID == Globals.ThisAddIn.ActiveUser.UserID)
                             {
-                                if (user.UserID == Globals.ThisAddIn.ActiveUser.UserID)
+                                Globals.ThisAddIn.ActiveUser.avatarImage = System.Drawing.Image.FromStream(ms);
+                                if (Globals.ThisAddIn.TN_MenuPopup != null)
                                 {
-                                    Globals.ThisAddIn.ActiveUser.avatarImage = System.Drawing.Image.FromStream(ms);
-                                    if (Globals.ThisAddIn.TN_MenuPopup != null)
-                                    {
-                                        Globals.ThisAddIn.TN_MenuPopup.RefreshUserInfo(Globals.ThisAddIn.ActiveUser.avatarImage);
-                                    }
-                                    this.TryResetAvatar(null, -1);
+                                    Globals.ThisAddIn.TN_MenuPopup.RefreshUserInfo(Globals.ThisAddIn.ActiveUser.avatarImage);
                                 }
+                                this.TryResetAvatar(null, -1);
                             }
-                            catch
-                            { }
-                        }));
-                    }
+                        }
+                        catch
+                        { }
+                    }));
                 }
                 catch
                 { }

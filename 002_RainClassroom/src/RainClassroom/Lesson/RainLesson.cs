@@ -98,10 +98,8 @@ namespace RainClassroom.Lesson
             {
                 if(e.Result != null && e.Result.Length > 0)
                 {
-                    using(MemoryStream ms = new MemoryStream(e.Result))
-                    {
-                        this.IdentityAvatarImage = new Bitmap(ms);
-                    }
+                    // The bitmap reads its stream for as long as it lives: the stream stays open.
+                    this.IdentityAvatarImage = new Bitmap(new MemoryStream(e.Result));
                 }
             }
             catch

@@ -52,6 +52,8 @@ namespace RainClassroom.Lesson
                 if (System.IO.File.Exists(path))
                 {
                     _thumbnail = path;
+                    // The image held is of the old path: the tick loads only while none is held.
+                    _thumbnailImg = null;
 
                     if (ReadThumbnailTimer == null)
                     {
@@ -125,6 +127,7 @@ namespace RainClassroom.Lesson
                 if (ReadThumbnailTimer != null)
                 {
                     ReadThumbnailTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                    ReadThumbnailTimer.Dispose();
                     ReadThumbnailTimer = null;
                 }
             }

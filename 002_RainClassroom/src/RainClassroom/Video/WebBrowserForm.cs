@@ -177,6 +177,17 @@ namespace RainClassroom.Video
 
         public WebBrowserForm()
         {
+            // The browser control reads the emulation value once per process, when it is first
+            // created, so the value is in the registry before that and pages render in the
+            // installed IE's mode. The control otherwise defaults to legacy IE7 mode.
+            try
+            {
+                SetWebBrowserFeatures(GetBrowserVersion());
+            }
+            catch (Exception e)
+            {
+                Globals.ThisAddIn.log("SetWebBrowserFeatures failed. " + e.ToString(), LogLevel.ERROR);
+            }
             InitializeComponent();
 
             this.Load += WebBrowserForm_Load;
@@ -318,7 +329,7 @@ namespace RainClassroom.Video
                 if (iframe != null)
                 {
                     // Invoke throws when the form has no window handle yet. The outer catch logs
-                    // that case.
+                    // that case and clears _Url.
                     this.Invoke(new Action(() =>
                     {
                         try
@@ -327,11 +338,6 @@ namespace RainClassroom.Video
                             //修复网站标记lang等标记无法显示的问题。
                             if (iframe.StartsWith("<"))
                             {
-                                // The emulation value must be in the registry before the next
-                                // navigation so the page renders in the installed IE's mode. The
-                                // control otherwise defaults to legacy IE7 mode.
-                                SetWebBrowserFeatures(GetBrowserVersion());
-
                                 //加载空白页面
                                 this.webBrowser1.Navigate("about:blank");
                                 //写入源代码
@@ -352,6 +358,8 @@ namespace RainClassroom.Video
                         {
                             Globals.ThisAddIn.log("PlayVideo refresh WebBrowser failed for src : " + iframe, LogLevel.ERROR);
                             Globals.ThisAddIn.log(e.ToString(), LogLevel.ERROR);
+                            // Not played: the same link asked again is tried again.
+                            _Url = null;
                         }
                     }));
                 }
@@ -359,6 +367,7 @@ namespace RainClassroom.Video
             catch (Exception e)
             {
                 Globals.ThisAddIn.log("PlayVideo invoke failed. " + e.ToString(), LogLevel.ERROR);
+                _Url = null;
             }
         }
 
