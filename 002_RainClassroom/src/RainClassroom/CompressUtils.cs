@@ -94,12 +94,15 @@ namespace RainClassroom
                 return false;
             }
         }
+        /// <summary>
+        /// Distance from (x2, y2) to the line through (x1, y1) and (x3, y3).
+        /// </summary>
         public static double DistancePointToLine(double x1, double y1, double x2, double y2, double x3, double y3)
         {
-            var DrawxDis = x2 - x1;
-            var DrawyDis = y2 - y1;
+            var DrawxDis = x3 - x1;
+            var DrawyDis = y3 - y1;
             var spDis = Math.Sqrt(DrawxDis * DrawxDis + DrawyDis * DrawyDis);
-            return spDis;
+            return Math.Abs(DrawxDis * (y2 - y1) - DrawyDis * (x2 - x1)) / spDis;
         }
         /// <summary>
         /// Simplifies sp in place between from and to. Removed inner points are appended to
