@@ -73,6 +73,10 @@ namespace RainClassroom.Pot
                             }
                         }
                     }
+                    else
+                    {
+                        continue;
+                    }
                 }
                 catch (ThreadAbortException)
                 {
