@@ -93,6 +93,9 @@ namespace RainClassroom.Lordera
                                    try
                                    {
                                        expWnd = new ExpansionWnd();
+                                       // A window the user closes cannot be shown again, so the
+                                       // next image makes a new one.
+                                       expWnd.Closed += (s, e) => expWnd = null;
                                        PlaceOnExpansionScreen(expWnd);
                                    }
                                    catch
@@ -102,7 +105,8 @@ namespace RainClassroom.Lordera
                         }
                         expWnd.SetExpImage(imgSrc);
                         // Show is called only when hidden, so repeated calls just swap the image.
-                        if (expWnd.Visibility != System.Windows.Visibility.Visible)
+                        // The visibility is read on the dispatcher, which owns the window.
+                        if (Globals.ThisAddIn.Dispatcher.Invoke(() => expWnd.Visibility) != System.Windows.Visibility.Visible)
                         {
                             Globals.ThisAddIn.Dispatcher.Invoke(new Action(
                                () =>
@@ -153,7 +157,7 @@ namespace RainClassroom.Lordera
         {
             if (expWnd != null)
             {
-                if (expWnd.Visibility == System.Windows.Visibility.Visible)
+                if (Globals.ThisAddIn.Dispatcher.Invoke(() => expWnd.Visibility) == System.Windows.Visibility.Visible)
                 {
                     Globals.ThisAddIn.Dispatcher.Invoke(new Action(
                        () =>
