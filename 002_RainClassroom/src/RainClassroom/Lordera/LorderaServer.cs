@@ -79,6 +79,8 @@ namespace RainClassroom.Lordera
                     if(portIdx >= LorderaServerPorts.Length)
                     {
                         Globals.ThisAddIn.log("Lordera quits for no port could be used.", Definations.LogLevel.Error);
+                        _serverSocket.Close();
+                        _serverSocket = null;
                         return false;
                     }
                     port = LorderaServerPorts[portIdx];
@@ -118,6 +120,9 @@ namespace RainClassroom.Lordera
                         Globals.ThisAddIn.log(string.Format("Lordera Listen Failed. {0}:{1}", serverIP.ToString(), port), Definations.LogLevel.Warn);
                         Globals.ThisAddIn.log(ex.ToString(), Definations.LogLevel.Debug);
                         portIdx += 1;
+                        // The socket stays bound to the failed port; the next port needs a new one.
+                        _serverSocket.Close();
+                        _serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     }
                 }
 
@@ -238,11 +243,15 @@ namespace RainClassroom.Lordera
                     log = cmd;
                 }
 
-                if(!sendLockers.ContainsKey(socket) || sendLockers[socket] == null)
+                object locker;
+                lock (sendLockers)
                 {
-                    sendLockers[socket] = new Object();
+                    if(!sendLockers.ContainsKey(socket) || sendLockers[socket] == null)
+                    {
+                        sendLockers[socket] = new Object();
+                    }
+                    locker = sendLockers[socket];
                 }
-                var locker = sendLockers[socket];
                 try
                 {
                     lock (locker)
@@ -254,10 +263,13 @@ namespace RainClassroom.Lordera
                             int sentChars = 0;
                             int total = remain.Count;
                             // Sent in chunks of up to 512 characters, each encoded as UTF-8; a
-                            // 1100-character command goes out as 512, 512 and 76.
+                            // 1100-character command goes out as 512, 512 and 76. A surrogate pair
+                            // is not split, so such a chunk ends one character earlier.
                             while(sentChars != total)
                             {
                                 int sendChars = remain.Count >= 512 ? 512 : remain.Count;
+                                if (sendChars < remain.Count && char.IsHighSurrogate(remain[sendChars - 1]))
+                                    sendChars -= 1;
                                 var cs = remain.Take(sendChars).ToList();
                                 sentChars += sendChars;
                                 remain = remain.Skip(sendChars).ToList();
@@ -407,6 +419,10 @@ namespace RainClassroom.Lordera
             if (_clientSocket != null)
             {
                 Rain.Data.Utils.AbortThread(this._clientSocket);
+                lock (sendLockers)
+                {
+                    sendLockers.Remove(this._clientSocket);
+                }
                 try
                 {
                     if (_clientSocket.Connected)
@@ -490,14 +506,19 @@ namespace RainClassroom.Lordera
                         }
                     }
 
-                    if (_msgSeek < _msgPool.Count)
+                    // Read under the lock, so a new client's reset cannot come between the
+                    // read and the step.
+                    lock (_msgPool)
                     {
-                        str = _msgPool[_msgSeek];
-                        _msgSeek++;
-                    }
-                    else
-                    {
-                        continue;
+                        if (_msgSeek < _msgPool.Count)
+                        {
+                            str = _msgPool[_msgSeek];
+                            _msgSeek++;
+                        }
+                        else
+                        {
+                            continue;
+                        }
                     }
                 }
                 catch (ThreadAbortException)
@@ -641,7 +662,7 @@ namespace RainClassroom.Lordera
 
             try
             {
-                if (_clientSocket != null && _clientSocket.Connected)
+                if (_clientSocket != null)
                 {
                     CloseCurConnect(true);
                     _clientSocket = null;

@@ -392,11 +392,16 @@ namespace RainClassroom.Pot
                     {
                         Globals.ThisAddIn.log($"Pot Listen Failed. {ip}:{port}", LogLevel.DEBUG);
                         Globals.ThisAddIn.log(ex.ToString(), LogLevel.PROMPT);
+                        // The socket stays bound to the failed port; the next port needs a new one.
+                        _serverSocket.Close();
+                        _serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     }
                 }
                 if (!listening)
                 {
                     Globals.ThisAddIn.log("Pot quits for no port could be used.", LogLevel.ERROR);
+                    _serverSocket.Close();
+                    _serverSocket = null;
                     return false;
                 }
                 TcpUtils.WritePort2File(port, "potport.config.text");
@@ -628,11 +633,15 @@ namespace RainClassroom.Pot
                 }
                 else
                     cmd0 = cmd;
-                if (!sendLockers.ContainsKey(_clientSocket) || sendLockers[_clientSocket] == null)
+                object locker;
+                lock (sendLockers)
                 {
-                    sendLockers[_clientSocket] = new Object();
+                    if (!sendLockers.ContainsKey(_clientSocket) || sendLockers[_clientSocket] == null)
+                    {
+                        sendLockers[_clientSocket] = new Object();
+                    }
+                    locker = sendLockers[_clientSocket];
                 }
-                object locker = sendLockers[_clientSocket];
                 try
                 {
                     lock (locker)
@@ -646,9 +655,11 @@ namespace RainClassroom.Pot
                             while (sentcount != totalcount)
                             {
                                 // Sends 512 characters at a time. Each chunk is encoded on its
-                                // own, so a surrogate pair split at a chunk edge would encode
-                                // wrongly.
+                                // own, so a chunk that would end inside a surrogate pair ends one
+                                // character earlier.
                                 var count = msgstr.Count >= 512 ? 512 : msgstr.Count;
+                                if (count < msgstr.Count && char.IsHighSurrogate(msgstr[count - 1]))
+                                    count -= 1;
                                 var part = msgstr.Take(count).ToList();
                                 sentcount += count;
                                 msgstr = msgstr.Skip(count).ToList();
@@ -782,6 +793,10 @@ namespace RainClassroom.Pot
             if (_clientSocket != null)
             {
                 Rain.Data.Utils.AbortThread(_clientSocket);
+                lock (sendLockers)
+                {
+                    sendLockers.Remove(_clientSocket);
+                }
                 try
                 {
                     if (_clientSocket.Connected)
@@ -921,14 +936,17 @@ namespace RainClassroom.Pot
                             Monitor.Exit(this._msgPool);
                         }
                     }
-                    // Reading outside the lock relies on the list only being trimmed by this
-                    // thread.
-                    if (_msgSeek < _msgPool.Count)
+                    // Read under the lock, so a new connection's reset cannot come between the
+                    // read and the step.
+                    lock (_msgPool)
                     {
-                        msg = _msgPool[_msgSeek];
-                        _msgSeek++;
+                        if (_msgSeek < _msgPool.Count)
+                        {
+                            msg = _msgPool[_msgSeek];
+                            _msgSeek++;
+                        }
+                        else continue;
                     }
-                    else continue;
                 }
                 catch (ThreadAbortException)
                 {
@@ -1735,7 +1753,9 @@ namespace RainClassroom.Pot
             else
             if (penUp)
             {
+                data.PenUp = true;
                 dataDic.Remove(item.pt.id);
+                StartDrawDataThread();
                 lock (stsDic)
                 {
                     Globals.ThisAddIn.log("SendStroke(Pot) for pen up.", LogLevel.ACTION);
@@ -2143,7 +2163,7 @@ namespace RainClassroom.Pot
             catch { }
             try
             {
-                if (_clientSocket != null && _clientSocket.Connected)
+                if (_clientSocket != null)
                 {
                     CloseCurConnect(true);
                     _clientSocket = null;
