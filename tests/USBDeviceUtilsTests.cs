@@ -47,7 +47,7 @@ namespace RainClassroom.Tests
         public void ReceiverIsFoundByBothNamesIgnoringCasePastUnreadableDevices()
         {
             Assert.True(Find(out string version, new Hid(null, "Keyboard"), new Hid("rainclassroom", "usb receiver r1")));
-            Assert.Equal("usb receiver r1", version);
+            Assert.Equal("0.1", version);
         }
 
         [Fact]

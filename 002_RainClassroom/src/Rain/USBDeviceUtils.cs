@@ -35,7 +35,7 @@ namespace Rain
                             StringComparison.OrdinalIgnoreCase)
                             && String.Equals(devList[i].ProductName, "USB Receiver R1", StringComparison.OrdinalIgnoreCase))
                         {
-                            deviceVersion = devList[i].ProductName;
+                            deviceVersion = devList[i].ReleaseNumber.ToString();
                             result = true;
                             break;
                         }
