@@ -144,10 +144,9 @@ namespace RainClassroom
                 while (retryTimes > 0)
                 {
                     retryTimes--;
-                    // Each recursive call carries the already-decremented count, so attempts
-                    // multiply rather than total retryTimes; with the default of 3 the device can
-                    // be tried up to 8 times before false is returned.
-                    if (Connect(retryTimes, sleep))
+                    // Each retry is a single attempt, so the device is tried at most 1 + retryTimes
+                    // times before false is returned.
+                    if (Connect(0, sleep))
                     {
                         return true;
                     }
