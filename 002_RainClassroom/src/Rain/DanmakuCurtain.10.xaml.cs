@@ -94,7 +94,7 @@ namespace Rain
           _liveManager.Value != null &&
           _liveManager.Value.Status != LiveStatus.None)
       {
-        EndKwaiLive();
+        await EndKwaiLive();
       }
 
       if (_ExternalLinkForm != null)

@@ -83,13 +83,12 @@ namespace Rain
                 }
 
                 // The result is handled on the UI thread. If the POST threw, postRet stays null
-                // and the outer catch swallows the failure. Only the finally then runs to restore
-                // the pointer.
+                // and the generic POST failure below is shown.
                 Dispatcher.Invoke(new Action(() =>
                 {
                     try
                     {
-                        if (postRet.OK)
+                        if (postRet != null && postRet.OK)
                         {
                             try
                             {
@@ -140,7 +139,7 @@ namespace Rain
                         }
                         SwitchSendStatus();
                         RainClassroom.Globals.ThisAddIn.ShowMessage(LHO.GetMsgLableValue("failedtip2", true), null, false, -1);
-                        RainClassroom.Globals.ThisAddIn.log("Unlock Problem failed with POST error. StatusCode = " + postRet.StatusCode.ToString(), Definations.LogLevel.Error, null);
+                        RainClassroom.Globals.ThisAddIn.log("Unlock Problem failed with POST error. StatusCode = " + postRet?.StatusCode.ToString(), Definations.LogLevel.Error, null);
                     }
                     catch (ThreadAbortException)
                     {
@@ -612,7 +611,7 @@ namespace Rain
                     // Only shapes earlier in the list are tested against this one, so each later
                     // shape attaches to a group that already exists. A shape counts as overlapping
                     // when one of its corners lies strictly inside an earlier shape.
-                    for (int j = i - 1; j > 0; j--)
+                    for (int j = i - 1; j >= 0; j--)
                     {
                         Rain.Data.Lesson.ShapeLocalInfo other = ProblemSlide.Problem.RemarkD.Shapes[j];
                         DanmakuCurtain.HitType hitTL = SetHitType(other, topLeft, 0d);
@@ -646,8 +645,6 @@ namespace Rain
                                         grid.Children.Add(element);
                                         // The Grid is registered again under this shape's ID, so a
                                         // later shape that overlaps this one joins the same stack.
-                                        // If this shape matches a second earlier shape, Add throws
-                                        // on the duplicate ID.
                                         added.Add(shape.ID, grid);
                                     }
                                 }
@@ -666,6 +663,9 @@ namespace Rain
                                         added.Add(shape.ID, grid);
                                     }
                                 }
+                                // The shape joins the first earlier shape it overlaps, and only
+                                // that one.
+                                break;
                             }
                         }
                     }

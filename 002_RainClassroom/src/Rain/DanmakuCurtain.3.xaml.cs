@@ -897,7 +897,7 @@ namespace Rain
 						this.HideSubjQuesReply(true, false);
 						// Remembers the open reply so the list can reselect it.
 						SubjQuesReplyInfo subjQuesReplyInfo = this.replyGrid.DataContext as SubjQuesReplyInfo;
-						this.ShowReplyList(subjQuesReplyInfo.ID);
+						this.ShowReplyList(subjQuesReplyInfo?.ID ?? -1);
 					}
 					else
 					{

@@ -886,7 +886,7 @@ namespace Rain
             }
             else
             {
-                if (CurList != null)
+                if (CurList != null && CurList.Items.Count > 0)
                 {
                     ListBox listBox = CurList as ListBox;
                     listBox.ScrollIntoView(listBox.Items[0]);

@@ -179,7 +179,6 @@ namespace Rain
             if (_rtcEngine.IsJoined() == false && meetingSettingForm != null && meetingSettingForm.Visible == true)
             {
                 meetingSettingForm.SetInputBarVaule(volume);
-                meetingSettingForm.SetOutputBarVaule(volume);
             }
         }
         private void Events_OnTestSpeakerVolume(int volume)
@@ -772,13 +771,15 @@ namespace Rain
                 _rtcEngine.LeaveChannel();
 
                 // Dispose runs on a background thread so the caller is not blocked. Afterwards
-                // _rtcEngine is null and must be created again before reuse.
+                // _rtcEngine is null, unless a new engine was created meanwhile, and must be
+                // created again before reuse.
+                RainRtcEngine engine = _rtcEngine;
                 new Thread(new ThreadStart(() =>
                 {
                     try
                     {
-                        _rtcEngine.Dispose();
-                        _rtcEngine = null;
+                        engine.Dispose();
+                        Interlocked.CompareExchange(ref _rtcEngine, null, engine);
                     }
                     catch(Exception ex)
                     {

@@ -50,10 +50,8 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 			{
 				meetingSettingForm.OutputDevices.Add(speakerDevices[i].Id, speakerDevices[i].Name);
 			}
-			// This branch is guarded by the speaker list, yet it reads the mic volume. The mic
-			// branch below reads the speaker volume in the same crossed way.
-			int micDeviceVolume = _rtcEngine.AudioDeviceManager.GetMicDeviceVolume();
-			meetingSettingForm.SetInputVolume(micDeviceVolume, true);
+			int speakerDeviceVolume = _rtcEngine.AudioDeviceManager.GetSpeakerDeviceVolume();
+			meetingSettingForm.SetOutputVolume(speakerDeviceVolume, true);
 		}
 		List<DeviceInfo> micDevices = _rtcEngine.AudioDeviceManager.GetMicDevices();
 		if (micDevices != null && micDevices.Count > 0)
@@ -62,8 +60,8 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 			{
 				meetingSettingForm.InputDevices.Add(micDevices[j].Id, micDevices[j].Name);
 			}
-			int speakerDeviceVolume = _rtcEngine.AudioDeviceManager.GetSpeakerDeviceVolume();
-			meetingSettingForm.SetOutputVolume(speakerDeviceVolume, true);
+			int micDeviceVolume = _rtcEngine.AudioDeviceManager.GetMicDeviceVolume();
+			meetingSettingForm.SetInputVolume(micDeviceVolume, true);
 		}
 		List<DeviceInfo> videoDevices = _rtcEngine.VideoDeviceManager.GetVideoDevices();
 		if (videoDevices != null && videoDevices.Count > 0)

@@ -807,7 +807,7 @@ namespace Rain
 
         /// <summary>
         /// With one hour or more, seconds are rounded into minutes. For example, 1:20:45 gives 1
-        /// hour 21 minutes, and 1:59:30 gives 1 hour 60 minutes. Under one hour it shows minutes
+        /// hour 21 minutes, and 1:59:30 gives 2 hours 0 minutes. Under one hour it shows minutes
         /// and seconds. Days are dropped.
         /// </summary>
         private string GetFormatDuration(TimeSpan delta)
@@ -815,12 +815,18 @@ namespace Rain
             string text = "";
             if (delta.Hours > 0)
             {
+                int hours = delta.Hours;
                 int min = delta.Minutes;
                 if (delta.Seconds >= 30)
                 {
                     min++;
                 }
-                text = string.Format("{0}{1}{2}{3}", delta.Hours, LHO.GetMsgLableValue("unit_hh", true), min, LHO.GetMsgLableValue("unit_mm", true));
+                if (min == 60)
+                {
+                    hours++;
+                    min = 0;
+                }
+                text = string.Format("{0}{1}{2}{3}", hours, LHO.GetMsgLableValue("unit_hh", true), min, LHO.GetMsgLableValue("unit_mm", true));
             }
             else
             {

@@ -67,10 +67,14 @@ namespace Rain
             List<DanmuInfo> danmuList = danmuRet.GetDanmuList(start, count);
             if (danmuList.Count > 0)
             {
-              for (int j = 0; j < danmuList.Count; j++)
+              // DanmuCol is bound to the UI, so items are added on the dispatcher thread.
+              ThisAddIn.Dispatcher.Invoke(delegate
               {
-                DanmuCol.Add(danmuList[j]);
-              }
+                for (int j = 0; j < danmuList.Count; j++)
+                {
+                  DanmuCol.Add(danmuList[j]);
+                }
+              });
 
               ThisAddIn.log("AddDanmu Number: " + DanmuCol.Count, Definations.LogLevel.Info);
               // The next request resumes after the last comment of this page.
@@ -105,17 +109,21 @@ namespace Rain
           List<DanmuInfo> danmuList2 = danmuRet.GetDanmuList(start, count);
           if (danmuList2.Count > 0)
           {
-            for (int k = 0; k < danmuList2.Count; k++)
+            ThisAddIn.Dispatcher.Invoke(delegate
             {
-              DanmuCol.Add(danmuList2[k]);
-            }
+              for (int k = 0; k < danmuList2.Count; k++)
+              {
+                DanmuCol.Add(danmuList2[k]);
+              }
+            });
 
             ThisAddIn.log("AddDanmu Number: " + DanmuCol.Count, Definations.LogLevel.Info);
             ThisAddIn.log("Danmu Left to Get: " + danmuRet.Rest_num, Definations.LogLevel.Info);
           }
         }
-        catch
+        catch (Exception ex)
         {
+          ThisAddIn.log("GetDanmuList Failed. " + ex, Definations.LogLevel.Error);
         }
       });
       thread.Start();
@@ -208,8 +216,9 @@ namespace Rain
             ThisAddIn.log("AddDanmu Total. " + DanmuCol.Count, Definations.LogLevel.Info);
           }
         }
-        catch
+        catch (Exception ex)
         {
+          ThisAddIn.log("GetDanmuList2 Failed. " + ex, Definations.LogLevel.Error);
         }
       });
       thread.Start();

@@ -55,6 +55,7 @@ namespace Rain
         }
         catch
         {
+          ThisAddIn.log("DanmuList Response: " + resCallRet.Response, Definations.LogLevel.Error);
         }
       }
 

@@ -31,6 +31,8 @@ namespace Rain
     /// </summary>
     public List<DanmuInfo> GetDanmuList(int start, int count)
     {
+      // Cleared first so each call returns only its own page.
+      Danmu_List.Clear();
      RainUser activeUser = ThisAddIn.ActiveUser;
       ResCallRet resCallRet = RainClassroom.Utils.PostJSON("/api/danmu/danmu_list", new
       {
@@ -47,7 +49,7 @@ namespace Rain
       {
         try
         {
-          // A parse error is swallowed, and the list from the previous call is returned.
+          // A parse error is logged.
           JsonConvert.PopulateObject(resCallRet.Response, this);
           ThisAddIn.log("Danmu Start ID: " + start, Definations.LogLevel.Info);
           ThisAddIn.log("Danmu Count: " + count, Definations.LogLevel.Info);
@@ -60,6 +62,7 @@ namespace Rain
         }
         catch
         {
+          ThisAddIn.log("DanmuList Response: " + resCallRet.Response, Definations.LogLevel.Error);
         }
       }
 

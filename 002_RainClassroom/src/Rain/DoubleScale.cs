@@ -54,8 +54,8 @@ namespace Rain
         num = scales[num2 + 1];
       }
 
-      // Max is flagged when the step lands on the last entry, as with 2.0 to 3.0.
-      if (num2 + 1 == scales.Count - 1)
+      // Max is flagged when the step lands on the last entry, as with 2.0 to 3.0, or stays there.
+      if (num2 + 1 >= scales.Count - 1)
       {
         ReachMax = true;
         ReachMin = false;
@@ -79,7 +79,8 @@ namespace Rain
         num = scales[num2 - 1];
       }
 
-      if (num2 - 1 == 0)
+      // Min is flagged when the step lands on the first entry, or stays there.
+      if (num2 >= 0 && num2 - 1 <= 0)
       {
         ReachMin = true;
         ReachMax = false;
