@@ -8,6 +8,7 @@ namespace RainClassroom
     using System.Drawing;
     using System.IO;
     using System.Reflection;
+    using System.Runtime.CompilerServices;
     using System.Windows.Forms;
     using NAudio.CoreAudioApi;
     using NAudio.Wave;
@@ -41,8 +42,9 @@ namespace RainClassroom
         private bool _LiveSetting = false;
         private float _CurrentVolume = 0;
         private int _LiveID = -1;
-        private bool _IsOpen = false;
+        private bool _IsOpen = true;
         private bool _NormalTerminate = false;
+        private bool _Muted = false;
         private bool _HasMicrophone = true;
 
         private bool _LiveVideo = false;
@@ -107,9 +109,14 @@ namespace RainClassroom
                 if (result.OK)
                 {
                     // This is set before the encoder processes are killed, so a watchdog tick
-                    // between the kill and CloseTimer does not start a new encoder.
-                    this._NormalTerminate = true;
-                    Process[] ff = Process.GetProcessesByName("ffmpeg");
+                    // between the kill and CloseTimer does not start a new encoder. It is set under
+                    // the watchdog's lock, so a tick already past its check ends first and the
+                    // encoder it started is killed below.
+                    lock (this)
+                    {
+                        this._NormalTerminate = true;
+                    }
+                    Process[] ff = GetFFmpegProcesses();
                     foreach (var v in ff)
                     {
                         try
@@ -184,8 +191,8 @@ namespace RainClassroom
                     {
                         p.StartInfo = psi;
                         p.Start();
-                        p.BeginOutputReadLine();
                         p.OutputDataReceived += new DataReceivedEventHandler(P_OutputDataReceived);
+                        p.BeginOutputReadLine();
                     }
                 }
                 else
@@ -302,17 +309,21 @@ namespace RainClassroom
                     lblTesting.Visible = false;
                     _HasMicrophone = false;
                     btnOK.Enabled = false;
+                    cbMicrophone.DataSource = ds;
                     imgVolume.Image = RainData.Properties.Resources.volume1;
                 }
                 else
                 {
+                    // Binding raises SelectedIndexChanged, which overwrites _SelectedMicrophone
+                    // with the first device, so the stored microphone is kept before.
+                    string storedMicrophone = this._SelectedMicrophone;
                     cbMicrophone.DataSource = ds;
 
                     if (_LiveSetting)
                     {
                         // If the stored microphone is not in the list, IndexOf returns -1 and the
                         // selection is cleared. The SelectedIndexChanged handler ignores -1.
-                        cbMicrophone.SelectedIndex = ds.IndexOf(this._SelectedMicrophone);
+                        cbMicrophone.SelectedIndex = ds.IndexOf(storedMicrophone);
                         this.selectedMicrophone = this._SelectedMicrophone;
                     }
                     imgVolume.Image = RainData.Properties.Resources.volume2;
@@ -695,20 +706,22 @@ namespace RainClassroom
             this.DialogResult = DialogResult.Yes;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void CallBack(object state)
         {
-            // Once CloseLive has ended the lesson, the watchdog stops restarting the encoder even
-            // if the timer is still running.
-            if (this._NormalTerminate)
+            // Once CloseLive has ended the lesson, or while SetMute has stopped the encoder on XP,
+            // the watchdog does not restart the encoder even if the timer is still running.
+            if (this._NormalTerminate || this._Muted)
             {
                 return;
             }
 
-            // The first process named "ffmpeg" is adopted as the encoder. StartFFmpeg clears this
-            // field, so the process is looked up again on the next tick after each restart.
+            // The first ffmpeg process of this program is adopted as the encoder. StartFFmpeg
+            // clears this field, so the process is looked up again on the next tick after each
+            // restart.
             if (this._FFMpegProc == null)
             {
-                Process[] ff = Process.GetProcessesByName("ffmpeg");
+                Process[] ff = GetFFmpegProcesses();
                 if (ff != null && ff.Length != 0)
                 {
                     this._FFMpegProc = ff[0];
@@ -739,8 +752,7 @@ namespace RainClassroom
         {
             Init();
             ApplyResources();
-            // The culture handler is subscribed on every load and removed only in
-            // pictureBox1_Click.
+            // The culture handler is subscribed on every load and removed when the form closes.
             ResourcesManager.CultureChanged += new EventHandler(ResourcesManager_CultureChanged);
             if (this._LiveSetting)
             {
@@ -877,8 +889,10 @@ namespace RainClassroom
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            // Closing releases capture, playback and the buffer. The encoder and watchdog timer
-            // are not touched here.
+            // Closing releases the culture handler, capture, playback and the buffer. The encoder
+            // and watchdog timer are not touched here.
+            ResourcesManager.CultureChanged -= new EventHandler(ResourcesManager_CultureChanged);
+            base.OnClosing(e);
             this.Dispose();
         }
 

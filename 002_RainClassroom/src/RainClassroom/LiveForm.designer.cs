@@ -81,6 +81,12 @@ namespace RainClassroom
             {
                 if (_IsXP)
                 {
+                    // Set under the watchdog's lock, so the watchdog does not restart the encoder
+                    // that muting stops.
+                    lock (this)
+                    {
+                        this._Muted = true;
+                    }
                     this.CloseFFmpeg();
                 }
                 else
@@ -123,9 +129,28 @@ namespace RainClassroom
             }
         }
 
+        /// <summary>
+        /// The running ffmpeg processes started from this program's encoder path; ffmpeg processes
+        /// of other programs are left out.
+        /// </summary>
+        private static Process[] GetFFmpegProcesses()
+        {
+            return Array.FindAll(Process.GetProcessesByName("ffmpeg"), p =>
+            {
+                try
+                {
+                    return string.Equals(p.MainModule.FileName, Config.Instance.FFmpegPath, StringComparison.OrdinalIgnoreCase);
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            });
+        }
+
         private void CloseFFmpeg()
         {
-            Process[] ff = Process.GetProcessesByName("ffmpeg");
+            Process[] ff = GetFFmpegProcesses();
             foreach (var v in ff)
             {
                 try
@@ -135,6 +160,7 @@ namespace RainClassroom
                 catch (Exception)
                 {
                 }
+                v.Dispose();
             }
             Globals.ThisAddIn.log("LiveForm Close FFmpeg", LogLevel.Development);
         }
@@ -159,6 +185,7 @@ namespace RainClassroom
                 if (_IsXP)
                 {
                     this.StartFFmpeg();
+                    this._Muted = false;
                 }
                 else
                 {

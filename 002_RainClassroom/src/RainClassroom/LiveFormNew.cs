@@ -16,6 +16,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using InputWaveStreamVolumeControl;
@@ -51,8 +52,8 @@ namespace RainClassroom
             }
         }
         /// <summary>
-        /// Returns true when muted. On XP muting means killing every ffmpeg process, which ends the
-        /// broadcast until SetCurrentVolume restarts it.
+        /// Returns true when muted. On XP muting means killing this program's ffmpeg processes,
+        /// which ends the broadcast until SetCurrentVolume restarts it.
         /// </summary>
         public bool SetMute()
         {
@@ -60,6 +61,12 @@ namespace RainClassroom
             {
                 if (_IsXP)
                 {
+                    // Set under the watchdog's lock, so the watchdog does not restart the encoder
+                    // that muting stops.
+                    lock (this)
+                    {
+                        _Muted = true;
+                    }
                     CloseFFmpeg();
                 }
                 else
@@ -92,9 +99,28 @@ namespace RainClassroom
 
             }
         }
+        /// <summary>
+        /// The running ffmpeg processes started from this program's encoder path; ffmpeg processes
+        /// of other programs are left out.
+        /// </summary>
+        private static Process[] GetFFmpegProcesses()
+        {
+            return Array.FindAll(Process.GetProcessesByName("ffmpeg"), p =>
+            {
+                try
+                {
+                    return string.Equals(p.MainModule.FileName, Config.Instance.FFmpegPath, StringComparison.OrdinalIgnoreCase);
+                }
+                catch
+                {
+                    return false;
+                }
+            });
+        }
+
         private void CloseFFmpeg()
         {
-            var ffmpegs = Process.GetProcessesByName("ffmpeg");
+            var ffmpegs = GetFFmpegProcesses();
             foreach (var p in ffmpegs)
             {
                 try
@@ -102,6 +128,7 @@ namespace RainClassroom
                     p.Kill();
                 }
                 catch { }
+                p.Dispose();
             }
         }
 
@@ -131,6 +158,7 @@ namespace RainClassroom
                 if (_IsXP)
                 {
                     StartFFmpeg();
+                    _Muted = false;
                 }
                 else
                 {
@@ -148,8 +176,9 @@ namespace RainClassroom
         private int _LiveID = -1;
         private float _CurrentVolume = 0f;
         private bool _HasMicrophone = true;
-        private bool _IsOpen = false;
+        private bool _IsOpen = true;
         private bool _NormalTerminate = false;
+        private bool _Muted = false;
         private bool _LiveVideo = false;
         public string _SelectedMicrophone = string.Empty;
         private string _SeletedVideo = string.Empty;
@@ -235,9 +264,13 @@ namespace RainClassroom
                 if (resJson.OK)
                 {
                     // Set before the kill so the watchdog does not restart the encoder it sees
-                    // exit.
-                    _NormalTerminate = true;
-                    var ffmpegs = Process.GetProcessesByName("ffmpeg");
+                    // exit; under the watchdog's lock, so a tick already past its check ends first
+                    // and the encoder it started is killed below.
+                    lock (this)
+                    {
+                        _NormalTerminate = true;
+                    }
+                    var ffmpegs = GetFFmpegProcesses();
                     foreach (var p in ffmpegs)
                     {
                         try
@@ -305,8 +338,8 @@ namespace RainClassroom
                     {
                         process.StartInfo = sti;
                         process.Start();
-                        process.BeginOutputReadLine();
                         process.OutputDataReceived += P_OutputDataReceived;
+                        process.BeginOutputReadLine();
                     }
                 }
                 else
@@ -399,16 +432,20 @@ namespace RainClassroom
                     lblTesting.Visible = false;
                     _HasMicrophone = false;
                     this.btnOK.Enabled = false;
+                    cbMicrophone.DataSource = ls;
                     imgVolume.Image = RainData.Properties.Resources.volume1;
                 }
                 else
                 {
+                    // Binding raises SelectedIndexChanged, which overwrites _SelectedMicrophone
+                    // with the first item, so the previous choice is kept before.
+                    string storedMicrophone = _SelectedMicrophone;
                     cbMicrophone.DataSource = ls;
                     if (_LiveSetting)
                     {
                         // In settings mode the previously chosen microphone is reselected; IndexOf
                         // gives -1 if it is no longer present, which leaves nothing selected.
-                        cbMicrophone.SelectedIndex = ls.IndexOf(_SelectedMicrophone);
+                        cbMicrophone.SelectedIndex = ls.IndexOf(storedMicrophone);
                         selectedMicrophone = _SelectedMicrophone;
                     }
                     imgVolume.Image = RainData.Properties.Resources.volume2;
@@ -776,19 +813,20 @@ namespace RainClassroom
 
         /// <summary>
         /// Timer callback, runs on a thread-pool thread. Does nothing once the broadcast has been
-        /// ended through CloseLive, so a deliberate kill is not undone.
+        /// ended through CloseLive, or while muted on XP, so a deliberate kill is not undone.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void CallBack(object state)
         {
-            if (_NormalTerminate)
+            if (_NormalTerminate || _Muted)
             {
                 return;
             }
-            // The encoder process is found by name; any process called ffmpeg on the machine
-            // counts, and the first match is adopted.
+            // The encoder process is found by name among this program's ffmpeg processes, and the
+            // first match is adopted.
             if (_FFMpegProc == null)
             {
-                var pss = Process.GetProcessesByName("ffmpeg");
+                var pss = GetFFmpegProcesses();
                 if (pss != null && pss.Length > 0)
                 {
                     _FFMpegProc = pss[0];
@@ -938,10 +976,13 @@ namespace RainClassroom
         }
 
         /// <summary>
-        /// Releases the capture and playback devices when the dialog closes.
+        /// Releases the culture handler and the capture and playback devices when the dialog
+        /// closes.
         /// </summary>
         protected override void OnClosing(CancelEventArgs e)
         {
+            ResourcesManager.CultureChanged -= ResourcesManager_CultureChanged;
+            base.OnClosing(e);
             Dispose();
         }
 

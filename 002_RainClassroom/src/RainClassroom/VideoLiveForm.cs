@@ -22,6 +22,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -356,10 +357,11 @@ namespace RainClassroom
                     {
                         p.StartInfo = startInfo;
                         p.Start();
-                        p.BeginOutputReadLine();
-                        // The process object is disposed right after starting, but the script
-                        // keeps running.
+                        // The handler is attached before reading starts, so no line is missed. The
+                        // process object is disposed right after starting, but the script keeps
+                        // running.
                         p.OutputDataReceived += P_OutputDataReceived;
+                        p.BeginOutputReadLine();
                     }
                 }
                 else
@@ -509,6 +511,7 @@ namespace RainClassroom
                             }
                         }
                     }
+                    selectedVideo = _SeletedVideo;
                     cbVideo.DataSource = videoDevices;
                 }
                 else if (videoDevices.Count == 0)
@@ -692,6 +695,12 @@ namespace RainClassroom
 
                             Globals.ThisAddIn.LiveStatusMsg(App.LiveStatusCode.SrcSwitched,
                                 liveSetting.IsMute ? App.VoiceCode.Mute : App.VoiceCode.NotMute);
+                            // The previous watchdog is stopped, so only the new one below watches
+                            // the encoder.
+                            if (_FFMpegTimer != null)
+                            {
+                                _FFMpegTimer.Dispose();
+                            }
                             this.CloseFFmpeg();
                             // A new watchdog with no delay; its first tick starts ffmpeg because
                             // CloseFFmpeg just killed it.
@@ -717,10 +726,26 @@ namespace RainClassroom
             var p = GetScreenCapture();
             if (p != null)
             {
-                // Keeps the preview height fixed and scales the width by the capture's aspect
-                // ratio. Example: 1920×1080 at height 135 gives width 240.
-                this.pictureBox1.Width = p.Width * this.pictureBox1.Height / p.Height;
-                this.pictureBox1.Image = p;
+                try
+                {
+                    // The timer runs on a pool thread, so the picture box is changed on the UI
+                    // thread, and the replaced capture is disposed there.
+                    this.Invoke(new MethodInvoker(() =>
+                    {
+                        // Keeps the preview height fixed and scales the width by the capture's
+                        // aspect ratio. Example: 1920×1080 at height 135 gives width 240.
+                        this.pictureBox1.Width = p.Width * this.pictureBox1.Height / p.Height;
+                        var old = this.pictureBox1.Image;
+                        this.pictureBox1.Image = p;
+                        if (old != null)
+                        {
+                            old.Dispose();
+                        }
+                    }));
+                }
+                catch
+                {
+                }
             }
         }
 
@@ -753,7 +778,7 @@ namespace RainClassroom
                     g.DrawImage(bit, 0, 0, rec, GraphicsUnit.Pixel);
                 }
                 // A full-screen bitmap is made every 100 ms, so a collection is forced to keep
-                // memory down. The previous image is not disposed here.
+                // memory down. CallBack1 disposes the previous image once it is replaced.
                 System.GC.Collect();
                 return bit;
             }
@@ -816,7 +841,13 @@ namespace RainClassroom
                         // reply per request, so this runs on a background thread.
                         client.Connect("tcp://127.0.0.1:52959");
                         client.SendFrame("volume volume 0");
-                        string message = client.ReceiveFrameString();
+                        // An encoder that does not answer ends the wait, so a later mute sends
+                        // again.
+                        string message;
+                        if (!client.TryReceiveFrameString(TimeSpan.FromSeconds(5), out message))
+                        {
+                            return;
+                        }
                         Globals.ThisAddIn.log(string.Format("SetMute Received {0}", message));
                     }
                     Globals.ThisAddIn.LiveStatusMsg(App.LiveStatusCode.MuteOn, App.VoiceCode.Mute);
@@ -833,17 +864,35 @@ namespace RainClassroom
             return true;
         }
 
+        /// <summary>
+        /// The running ffmpeg processes started from this program's encoder path; ffmpeg processes
+        /// of other programs are left out.
+        /// </summary>
+        private static System.Diagnostics.Process[] GetFFmpegProcesses()
+        {
+            return Array.FindAll(System.Diagnostics.Process.GetProcessesByName("ffmpeg"), p =>
+            {
+                try
+                {
+                    return string.Equals(p.MainModule.FileName, Config.Instance.FFmpegPath, StringComparison.OrdinalIgnoreCase);
+                }
+                catch
+                {
+                    return false;
+                }
+            });
+        }
+
         public void CloseFFmpeg()
         {
-            var vlive = System.Diagnostics.Process.GetProcessesByName("ffmpeg");
+            var vlive = GetFFmpegProcesses();
             if (vlive != null && vlive.Length > 0)
             {
                 foreach (var p in vlive)
                 {
                     try
                     {
-                        // Kills every process named ffmpeg on the machine, not only the one this
-                        // form started.
+                        // Kills this program's ffmpeg processes only.
                         p.Kill();
                     }
                     catch
@@ -853,7 +902,7 @@ namespace RainClassroom
                 }
             }
             // A second pass catches processes that survived or appeared during the first pass.
-            vlive = System.Diagnostics.Process.GetProcessesByName("ffmpeg");
+            vlive = GetFFmpegProcesses();
             if (vlive != null && vlive.Length > 0)
             {
                 foreach (var p in vlive)
@@ -888,8 +937,13 @@ namespace RainClassroom
                 if (close || status / 100 == 2)
                 {
                     Globals.ThisAddIn.log("Video Close:" + callRet.Response);
-                    this._NormalTerminate = true;
-                    var vlive = System.Diagnostics.Process.GetProcessesByName("ffmpeg");
+                    // Set under the watchdog's lock, so a tick already past its check ends first
+                    // and the ffmpeg it started is killed below.
+                    lock (this)
+                    {
+                        this._NormalTerminate = true;
+                    }
+                    var vlive = GetFFmpegProcesses();
                     if (vlive != null && vlive.Length > 0)
                     {
                         foreach (var p in vlive)
@@ -1137,8 +1191,10 @@ namespace RainClassroom
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            // Releases audio and video devices when the dialog closes. It calls the private
-            // parameterless Dispose, not the Form one.
+            // Releases the culture handler and the audio and video devices when the dialog
+            // closes. It calls the private parameterless Dispose, not the Form one.
+            Rain.ResourcesManager.CultureChanged -= new EventHandler(ResourcesManager_CultureChanged);
+            base.OnClosing(e);
             Dispose();
         }
 
@@ -1159,6 +1215,7 @@ namespace RainClassroom
                 }
                 if (bwp != null)
                     bwp.ClearBuffer();
+                this.screenTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 // WaitForStop blocks until the capture thread ends, so the camera is free for the
                 // next user.
                 videoSourcePlayer.SignalToStop();
@@ -1559,6 +1616,12 @@ namespace RainClassroom
                                 })
                                 { IsBackground = true }).Start();
                             }
+                            else
+                            {
+                                // Without a stream URL no encoder is launched, so the dialog stays
+                                // open.
+                                return;
+                            }
                         }
                         else
                         {
@@ -1568,8 +1631,8 @@ namespace RainClassroom
                                 {
                                     MessageBoxManager.Show_InvokeRequired(jres.Msg, RainData.Properties.Resources.String_GENERAL_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                                 }));
-                                return;
                             }
+                            return;
                         }
                     }
                     else
@@ -1611,6 +1674,7 @@ namespace RainClassroom
         }
 
         public string DeviceMoniker = string.Empty;
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void CallBack(object state)
         {
             // Set by CloseLive after the session ends, so the watchdog does not restart an encoder
@@ -1621,9 +1685,9 @@ namespace RainClassroom
             }
             if (this._FFMpegProc == null)
             {
-                // The encoder is tracked by process name, so the first process named ffmpeg on the
-                // machine is taken as ours.
-                var vlive = System.Diagnostics.Process.GetProcessesByName("ffmpeg");
+                // The encoder is tracked by process name, so the first of this program's ffmpeg
+                // processes is taken as ours.
+                var vlive = GetFFmpegProcesses();
                 if (vlive != null && vlive.Length > 0)
                 {
                     this._FFMpegProc = vlive[0];
@@ -1821,7 +1885,11 @@ namespace RainClassroom
                         // 50 sends "volume volume 1".
                         client.SendFrame(string.Format("volume volume {0}",
                             Globals.ThisAddIn.Volume * 0.02));
-                        string message = client.ReceiveFrameString();
+                        string message;
+                        if (!client.TryReceiveFrameString(TimeSpan.FromSeconds(5), out message))
+                        {
+                            return;
+                        }
                         Globals.ThisAddIn.log(string.Format("SetVolume Received {0}", message));
                     }
                     Globals.ThisAddIn.LiveStatusMsg(App.LiveStatusCode.MuteOn, App.VoiceCode.NotMute);
@@ -1871,7 +1939,7 @@ namespace RainClassroom
 
         private void KillFFmpeg()
         {
-            var vlive = System.Diagnostics.Process.GetProcessesByName("ffmpeg");
+            var vlive = GetFFmpegProcesses();
             if (vlive != null && vlive.Length > 0)
             {
                 foreach (var p in vlive)
@@ -1985,6 +2053,9 @@ namespace RainClassroom
             if (cbVideo.SelectedIndex == -1)
                 return;
             this._SeletedVideo = cbVideo.SelectedValue.ToString();
+            // The cached camera belongs to the previous choice; the next start or switch opens
+            // the chosen one.
+            videoSource = null;
             try
             {
                 if (this.cbPreview.Checked)
@@ -2201,7 +2272,14 @@ namespace RainClassroom
             }
             else
             {
-                linkLabel_ReCheckSpeed.Visible = true;
+                // The timer runs on a pool thread, so the link is shown on the UI thread.
+                try
+                {
+                    base.Invoke(new Action(() => { linkLabel_ReCheckSpeed.Visible = true; }));
+                }
+                catch
+                {
+                }
                 ResetNetSpeedTip();
             }
         }

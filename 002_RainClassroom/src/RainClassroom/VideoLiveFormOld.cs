@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using RainData.Properties;
 using RainForms;
@@ -318,14 +319,14 @@ namespace RainClassroom
                         WorkingDirectory = Path.Combine(Config.Instance.FFmpegPath, "..")
                     };
                     // Output is read asynchronously, so disposing the Process object here does not
-                    // end the script. The handler is attached after BeginOutputReadLine, so lines
-                    // printed before that are lost.
+                    // end the script. The handler is attached before BeginOutputReadLine, so no
+                    // line is lost.
                     using (Process p = new Process())
                     {
                         p.StartInfo = psi;
                         p.Start();
-                        p.BeginOutputReadLine();
                         p.OutputDataReceived += new DataReceivedEventHandler(P_OutputDataReceived);
+                        p.BeginOutputReadLine();
                     }
                 }
                 else
@@ -496,11 +497,26 @@ namespace RainClassroom
         #endregion
         #region 关闭直播
         /// <summary>
+        /// The running ffmpeg processes started from this program's encoder path; ffmpeg processes
+        /// of other programs are left out.
+        /// </summary>
+        private static Process[] GetFFmpegProcesses()
+        {
+            return Array.FindAll(Process.GetProcessesByName("ffmpeg"), p =>
+            {
+                try
+                {
+                    return string.Equals(p.MainModule.FileName, Config.Instance.FFmpegPath, StringComparison.OrdinalIgnoreCase);
+                }
+                catch { return false; }
+            });
+        }
+        /// <summary>
         /// 关闭FFmpeg
         /// </summary>
         public void CloseFFmpeg()
         {
-            Process[] p = Process.GetProcessesByName("ffmpeg");
+            Process[] p = GetFFmpegProcesses();
             foreach (Process process in p)
             {
                 try
@@ -535,11 +551,13 @@ namespace RainClassroom
                 if (close || (status / 100 == 2 || status == 401))
                 {
                     // This is set before the kill so the watchdog in CallBack sees a deliberate
-                    // stop and does not restart ffmpeg.
-                    _NormalTerminate = true;
-                    // Every process named ffmpeg on the machine is killed, not only the one this
-                    // form started.
-                    Process[] ffmpeg = Process.GetProcessesByName("ffmpeg");
+                    // stop and does not restart ffmpeg. It is set under the watchdog's lock, so a
+                    // tick already past its check ends first and the ffmpeg it started is killed
+                    // below.
+                    lock (this)
+                        _NormalTerminate = true;
+                    // Only this program's ffmpeg processes are killed.
+                    Process[] ffmpeg = GetFFmpegProcesses();
                     foreach (Process p in ffmpeg)
                     {
                         try
@@ -752,7 +770,9 @@ namespace RainClassroom
         #region 窗体事件
         protected override void OnClosing(CancelEventArgs e)
         {
-            // base.OnClosing is not called, so Closing subscribers are not raised.
+            // The culture handler is unhooked so the static event does not keep the closed form.
+            Rain.ResourcesManager.CultureChanged -= ResourcesManager_CultureChanged;
+            base.OnClosing(e);
             Dispose();
         }
         private void Dispose()
@@ -1000,6 +1020,7 @@ namespace RainClassroom
                 DialogResult = DialogResult.Yes;
             }
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void CallBack(object state)
         {
             // After CloseLive has set the normal-exit flag, the watchdog does nothing, even though
@@ -1008,8 +1029,8 @@ namespace RainClassroom
                 return;
             if (_FFMpegProc == null)
             {
-                // The first ffmpeg found by name is adopted as the watched process.
-                Process[] p = Process.GetProcessesByName("ffmpeg");
+                // The first of this program's ffmpeg processes is adopted as the watched process.
+                Process[] p = GetFFmpegProcesses();
                 if (p != null && p.Length > 0)
                     _FFMpegProc = p[0];
             }
