@@ -116,7 +116,7 @@ namespace RainClassroom
                     {
                         this._NormalTerminate = true;
                     }
-                    Process[] ff = GetFFmpegProcesses();
+                    Process[] ff = FFmpeg.GetProcesses();
                     foreach (var v in ff)
                     {
                         try
@@ -721,7 +721,7 @@ namespace RainClassroom
             // restart.
             if (this._FFMpegProc == null)
             {
-                Process[] ff = GetFFmpegProcesses();
+                Process[] ff = FFmpeg.GetProcesses();
                 if (ff != null && ff.Length != 0)
                 {
                     this._FFMpegProc = ff[0];

@@ -129,28 +129,9 @@ namespace RainClassroom
             }
         }
 
-        /// <summary>
-        /// The running ffmpeg processes started from this program's encoder path; ffmpeg processes
-        /// of other programs are left out.
-        /// </summary>
-        private static Process[] GetFFmpegProcesses()
-        {
-            return Array.FindAll(Process.GetProcessesByName("ffmpeg"), p =>
-            {
-                try
-                {
-                    return string.Equals(p.MainModule.FileName, Config.Instance.FFmpegPath, StringComparison.OrdinalIgnoreCase);
-                }
-                catch (Exception)
-                {
-                    return false;
-                }
-            });
-        }
-
         private void CloseFFmpeg()
         {
-            Process[] ff = GetFFmpegProcesses();
+            Process[] ff = FFmpeg.GetProcesses();
             foreach (var v in ff)
             {
                 try

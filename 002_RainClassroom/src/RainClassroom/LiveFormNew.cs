@@ -99,28 +99,9 @@ namespace RainClassroom
 
             }
         }
-        /// <summary>
-        /// The running ffmpeg processes started from this program's encoder path; ffmpeg processes
-        /// of other programs are left out.
-        /// </summary>
-        private static Process[] GetFFmpegProcesses()
-        {
-            return Array.FindAll(Process.GetProcessesByName("ffmpeg"), p =>
-            {
-                try
-                {
-                    return string.Equals(p.MainModule.FileName, Config.Instance.FFmpegPath, StringComparison.OrdinalIgnoreCase);
-                }
-                catch
-                {
-                    return false;
-                }
-            });
-        }
-
         private void CloseFFmpeg()
         {
-            var ffmpegs = GetFFmpegProcesses();
+            var ffmpegs = FFmpeg.GetProcesses();
             foreach (var p in ffmpegs)
             {
                 try
@@ -270,7 +251,7 @@ namespace RainClassroom
                     {
                         _NormalTerminate = true;
                     }
-                    var ffmpegs = GetFFmpegProcesses();
+                    var ffmpegs = FFmpeg.GetProcesses();
                     foreach (var p in ffmpegs)
                     {
                         try
@@ -826,7 +807,7 @@ namespace RainClassroom
             // first match is adopted.
             if (_FFMpegProc == null)
             {
-                var pss = GetFFmpegProcesses();
+                var pss = FFmpeg.GetProcesses();
                 if (pss != null && pss.Length > 0)
                 {
                     _FFMpegProc = pss[0];

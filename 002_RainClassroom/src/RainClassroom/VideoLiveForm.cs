@@ -864,28 +864,9 @@ namespace RainClassroom
             return true;
         }
 
-        /// <summary>
-        /// The running ffmpeg processes started from this program's encoder path; ffmpeg processes
-        /// of other programs are left out.
-        /// </summary>
-        private static System.Diagnostics.Process[] GetFFmpegProcesses()
-        {
-            return Array.FindAll(System.Diagnostics.Process.GetProcessesByName("ffmpeg"), p =>
-            {
-                try
-                {
-                    return string.Equals(p.MainModule.FileName, Config.Instance.FFmpegPath, StringComparison.OrdinalIgnoreCase);
-                }
-                catch
-                {
-                    return false;
-                }
-            });
-        }
-
         public void CloseFFmpeg()
         {
-            var vlive = GetFFmpegProcesses();
+            var vlive = FFmpeg.GetProcesses();
             if (vlive != null && vlive.Length > 0)
             {
                 foreach (var p in vlive)
@@ -902,7 +883,7 @@ namespace RainClassroom
                 }
             }
             // A second pass catches processes that survived or appeared during the first pass.
-            vlive = GetFFmpegProcesses();
+            vlive = FFmpeg.GetProcesses();
             if (vlive != null && vlive.Length > 0)
             {
                 foreach (var p in vlive)
@@ -943,7 +924,7 @@ namespace RainClassroom
                     {
                         this._NormalTerminate = true;
                     }
-                    var vlive = GetFFmpegProcesses();
+                    var vlive = FFmpeg.GetProcesses();
                     if (vlive != null && vlive.Length > 0)
                     {
                         foreach (var p in vlive)
@@ -1687,7 +1668,7 @@ namespace RainClassroom
             {
                 // The encoder is tracked by process name, so the first of this program's ffmpeg
                 // processes is taken as ours.
-                var vlive = GetFFmpegProcesses();
+                var vlive = FFmpeg.GetProcesses();
                 if (vlive != null && vlive.Length > 0)
                 {
                     this._FFMpegProc = vlive[0];
@@ -1939,7 +1920,7 @@ namespace RainClassroom
 
         private void KillFFmpeg()
         {
-            var vlive = GetFFmpegProcesses();
+            var vlive = FFmpeg.GetProcesses();
             if (vlive != null && vlive.Length > 0)
             {
                 foreach (var p in vlive)

@@ -497,26 +497,11 @@ namespace RainClassroom
         #endregion
         #region 关闭直播
         /// <summary>
-        /// The running ffmpeg processes started from this program's encoder path; ffmpeg processes
-        /// of other programs are left out.
-        /// </summary>
-        private static Process[] GetFFmpegProcesses()
-        {
-            return Array.FindAll(Process.GetProcessesByName("ffmpeg"), p =>
-            {
-                try
-                {
-                    return string.Equals(p.MainModule.FileName, Config.Instance.FFmpegPath, StringComparison.OrdinalIgnoreCase);
-                }
-                catch { return false; }
-            });
-        }
-        /// <summary>
         /// 关闭FFmpeg
         /// </summary>
         public void CloseFFmpeg()
         {
-            Process[] p = GetFFmpegProcesses();
+            Process[] p = FFmpeg.GetProcesses();
             foreach (Process process in p)
             {
                 try
@@ -557,7 +542,7 @@ namespace RainClassroom
                     lock (this)
                         _NormalTerminate = true;
                     // Only this program's ffmpeg processes are killed.
-                    Process[] ffmpeg = GetFFmpegProcesses();
+                    Process[] ffmpeg = FFmpeg.GetProcesses();
                     foreach (Process p in ffmpeg)
                     {
                         try
@@ -1030,7 +1015,7 @@ namespace RainClassroom
             if (_FFMpegProc == null)
             {
                 // The first of this program's ffmpeg processes is adopted as the watched process.
-                Process[] p = GetFFmpegProcesses();
+                Process[] p = FFmpeg.GetProcesses();
                 if (p != null && p.Length > 0)
                     _FFMpegProc = p[0];
             }
