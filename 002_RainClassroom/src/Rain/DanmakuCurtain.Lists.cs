@@ -34,7 +34,7 @@ namespace Rain
 			// was already hidden.
 			if (wsSend)
 			{
-				RainProtocol.WSSend_ClosedMask(Globals.ThisAddIn.ActiveLesson.ID, new int?(RainProtocol.NewMsgID()), "remark");
+				RainProtocol.WSSend_ClosedMask(Globals.ThisAddIn.ActiveLesson.ID, RainProtocol.NewMsgID(), "remark");
 			}
 		}
 
@@ -192,7 +192,7 @@ namespace Rain
 			// Also reloads when the list is empty, even if no refresh was asked for.
 			if (refresh || this.danmuList.Items.Count == 0)
 			{
-				this.ShowCenterLoading(new TimeSpan?(TimeSpan.FromSeconds(5.0)), false);
+				this.ShowCenterLoading(TimeSpan.FromSeconds(5.0), false);
 				// DataShow is set before the fetch so the manager knows the list is on screen.
 				Globals.ThisAddIn.ActiveLesson.DM.DataShow = true;
 				Globals.ThisAddIn.ActiveLesson.DM.GetDanmuList2();
@@ -266,7 +266,7 @@ namespace Rain
 			Globals.ThisAddIn.NTWinActivate(true);
 			if (refresh)
 			{
-				this.ShowCenterLoading(new TimeSpan?(TimeSpan.FromSeconds(5.0)), false);
+				this.ShowCenterLoading(TimeSpan.FromSeconds(5.0), false);
 				Globals.ThisAddIn.ActiveLesson.PM.DataShow = true;
 				Globals.ThisAddIn.ActiveLesson.PM.GetPostList(-1);
 				this.SetPostUnreads(false);
@@ -537,7 +537,7 @@ namespace Rain
 				}
 				if (refresh)
 				{
-					this.ShowCenterLoading(new TimeSpan?(TimeSpan.FromSeconds(5.0)), false);
+					this.ShowCenterLoading(TimeSpan.FromSeconds(5.0), false);
 				}
 				// Reply info and reply list are fetched off the UI thread. Only the control
 				// updates are marshalled back through the Dispatcher.
@@ -638,7 +638,7 @@ namespace Rain
 				}
 				if (refresh)
 				{
-					this.ShowCenterLoading(new TimeSpan?(TimeSpan.FromSeconds(5.0)), false);
+					this.ShowCenterLoading(TimeSpan.FromSeconds(5.0), false);
 				}
 				Thread thread = new Thread(delegate()
 				{
@@ -667,7 +667,7 @@ namespace Rain
 							this.subjReList.ScrollIntoView(this.subjReList.Items[this.subjReList.SelectedIndex]);
 							// The navigate buttons are shown only when the parent window reports
 							// no Rain USB device.
-							if (!((NTWin)(object)this.parentWin).HasRainUSBDevice)
+							if (!((NTWin)this.parentWin).HasRainUSBDevice)
 							{
 								this.CVM.NavigateBtnVisible = true;
 							}
@@ -910,7 +910,7 @@ namespace Rain
 				// when stepping back to another panel.
 				if (handled && !back)
 				{
-					((NTWin)(object)this.parentWin).DoRainUSBDeviceChanged(false);
+					((NTWin)this.parentWin).DoRainUSBDeviceChanged(false);
 				}
 			}
 		}
@@ -976,7 +976,7 @@ namespace Rain
 			this.ActiveSlideShowWnd();
 			if (wsSend)
 			{
-				RainProtocol.WSSend_ClosedMask(Globals.ThisAddIn.ActiveLesson.ID, new int?(RainProtocol.NewMsgID()), "all");
+				RainProtocol.WSSend_ClosedMask(Globals.ThisAddIn.ActiveLesson.ID, RainProtocol.NewMsgID(), "all");
 			}
 		}		
 
@@ -993,7 +993,7 @@ namespace Rain
 			// in the overlay while switching between panels.
 			if (this.VisibleElement == null || this.VisibleElement.Visibility != Visibility.Visible)
 			{
-				Globals.ThisAddIn.SlideShowWndActivate(((object)this.parentWin as NTWin).SlideShowWndHandle);
+				Globals.ThisAddIn.SlideShowWndActivate((this.parentWin as NTWin).SlideShowWndHandle);
 			}
 		}
 
@@ -1001,13 +1001,13 @@ namespace Rain
 		{
 			if (this.VisibleElement == null || this.VisibleElement.Visibility != Visibility.Visible)
 			{
-				Globals.ThisAddIn.SlideShowWndActivate(((object)this.parentWin as NTWin).SlideShowWndHandle);
+				Globals.ThisAddIn.SlideShowWndActivate((this.parentWin as NTWin).SlideShowWndHandle);
 			}
 		}
 
 		private void ShowStartRolling_Click(object sender, RoutedEventArgs e)
 		{
-			this.ShowRollCallStart(Globals.ThisAddIn.ActiveLesson.ID, new int?(RainProtocol.NewMsgID()));
+			this.ShowRollCallStart(Globals.ThisAddIn.ActiveLesson.ID, RainProtocol.NewMsgID());
 		}
 
 		public int GetStatusCode(string type)
@@ -1034,11 +1034,9 @@ namespace Rain
 						}
 						else if (this.RollingGrid.Visibility == Visibility.Visible)
 						{
-							bool? isChecked = this.rollBtn.IsChecked;
-							bool flag = true;
 							// True only when IsChecked holds true. A null (indeterminate) state
 							// counts as not rolling.
-							if (isChecked.GetValueOrDefault() == flag & isChecked != null)
+							if (this.rollBtn.IsChecked == true)
 							{
 								result = 1;
 							}
