@@ -179,7 +179,7 @@ namespace Rain
 			}
 			this.HideUIExcept(this.danmuListGrid);
 			Globals.ThisAddIn.log("Hide Others", Definations.LogLevel.Debug, null);
-			int num = 0;
+			int selectedIndex = 0;
 			int count = this.danmuList.Items.Count;
 			Globals.ThisAddIn.log("Before: Danmu Count = " + count, Definations.LogLevel.Debug, null);
 			if (this.danmuList.Items.Count > 0)
@@ -187,7 +187,7 @@ namespace Rain
 				// Remembers the current selection, but it is only kept when the list is not
 				// refreshed and id matches nothing. A missing id leaves the old selection, while
 				// id -1 resets it to the first item.
-				num = ((this.danmuList.SelectedIndex > 0) ? this.danmuList.SelectedIndex : 0);
+				selectedIndex = ((this.danmuList.SelectedIndex > 0) ? this.danmuList.SelectedIndex : 0);
 			}
 			// Also reloads when the list is empty, even if no refresh was asked for.
 			if (refresh || this.danmuList.Items.Count == 0)
@@ -210,16 +210,16 @@ namespace Rain
 					{
 						if ((this.danmuList.Items[i] as DanmuInfo).ID == id)
 						{
-							num = i;
+							selectedIndex = i;
 							break;
 						}
 					}
 				}
 				else
 				{
-					num = 0;
+					selectedIndex = 0;
 				}
-				this.danmuList.SelectedIndex = num;
+				this.danmuList.SelectedIndex = selectedIndex;
 				this.danmuList.ScrollIntoView(this.danmuList.Items[this.danmuList.SelectedIndex]);
 				return;
 			}
@@ -254,13 +254,13 @@ namespace Rain
 			}
 			this.HideUIExcept(this.postListGrid);
 			this.CurList = this.postList;
-			int num = 0;
+			int selectedIndex = 0;
 			// Item count before the reload, used below to work out how far the selection has to
 			// move.
 			int count = this.postList.Items.Count;
 			if (this.postList.Items.Count > 0)
 			{
-				num = ((this.postList.SelectedIndex > 0) ? this.postList.SelectedIndex : 0);
+				selectedIndex = ((this.postList.SelectedIndex > 0) ? this.postList.SelectedIndex : 0);
 			}
 			this.postListGrid.Visibility = Visibility.Visible;
 			Globals.ThisAddIn.NTWinActivate(true);
@@ -289,7 +289,7 @@ namespace Rain
 					// Keeps the same post selected when new posts arrive. The old index is shifted
 					// by the number of items added. Example: 10 posts with index 3 selected,
 					// reloaded to 13 posts, gives index 6.
-					this.postList.SelectedIndex = num + this.postList.Items.Count - count;
+					this.postList.SelectedIndex = selectedIndex + this.postList.Items.Count - count;
 				}
 				// Clamps the index to 0 when the list shrank and the shift went negative.
 				this.postList.SelectedIndex = ((this.postList.SelectedIndex > 0) ? this.postList.SelectedIndex : 0);
@@ -604,10 +604,10 @@ namespace Rain
 		{
 			this.CVM.NavigateBtnVisible = false;
 			this.HideUIExcept(this.postGrid);
-			int num = 0;
+			int selectedIndex = 0;
 			if (this.subjReList.Items.Count > 0)
 			{
-				num = ((this.subjReList.SelectedIndex > 0) ? this.subjReList.SelectedIndex : 0);
+				selectedIndex = ((this.subjReList.SelectedIndex > 0) ? this.subjReList.SelectedIndex : 0);
 			}
 			this.CurList = this.subjReList;
 			this.subjReListGrid.Visibility = Visibility.Visible;
@@ -654,16 +654,16 @@ namespace Rain
 								{
 									if ((this.subjReList.Items[i] as SubjQuesReplyInfo).ID == spid)
 									{
-										num = i;
+										selectedIndex = i;
 										break;
 									}
 								}
 							}
 							else
 							{
-								num = 0;
+								selectedIndex = 0;
 							}
-							this.subjReList.SelectedIndex = num;
+							this.subjReList.SelectedIndex = selectedIndex;
 							this.subjReList.ScrollIntoView(this.subjReList.Items[this.subjReList.SelectedIndex]);
 							// The navigate buttons are shown only when the parent window reports
 							// no Rain USB device.

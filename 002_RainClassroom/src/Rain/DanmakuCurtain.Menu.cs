@@ -579,8 +579,8 @@ namespace Rain
 
         private void Back_Click(object sender, RoutedEventArgs e)
         {
-            bool switchScreenDock = false;
-            HideCurUIElement(ref switchScreenDock);
+            bool handled = false;
+            HideCurUIElement(ref handled);
         }
 
         private void PaperFolder_MouseDown(object sender, MouseButtonEventArgs e)

@@ -537,9 +537,9 @@ namespace Rain
             // The countdown box is 40 slide units tall and sits 5 units below the top of the
             // slide, 10 px in from the right edge.
             countingViewbox.Height = 40 * ratio_Height;
-            double temp = CVM.PPTTop - parentWin.Top + 5 * ratio_Height;
+            double countingTop = CVM.PPTTop - parentWin.Top + 5 * ratio_Height;
             Canvas.SetRight(countingViewbox, 10 + CVM.PPTRight);
-            Canvas.SetTop(countingViewbox, temp);
+            Canvas.SetTop(countingViewbox, countingTop);
 
             // The countdown timer starts immediately unless the limit has already ended, which
             // SetTimeLimitContent reports as true, or it is already running.
