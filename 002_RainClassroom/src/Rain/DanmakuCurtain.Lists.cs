@@ -34,7 +34,7 @@ namespace Rain
 			// was already hidden.
 			if (wsSend)
 			{
-				RainProtocol.WSSend_ClosedMask(Globals.ThisAddIn.ActiveLesson.ID, new int?(RainProtocol.NewMsgID()), "remark");
+				RainProtocol.WSSend_ClosedMask(Globals.ThisAddIn.ActiveLesson.ID, RainProtocol.NewMsgID(), "remark");
 			}
 		}
 
@@ -179,7 +179,7 @@ namespace Rain
 			}
 			this.HideUIExcept(this.danmuListGrid);
 			Globals.ThisAddIn.log("Hide Others", Definations.LogLevel.Debug, null);
-			int num = 0;
+			int selectedIndex = 0;
 			int count = this.danmuList.Items.Count;
 			Globals.ThisAddIn.log("Before: Danmu Count = " + count, Definations.LogLevel.Debug, null);
 			if (this.danmuList.Items.Count > 0)
@@ -187,12 +187,12 @@ namespace Rain
 				// Remembers the current selection, but it is only kept when the list is not
 				// refreshed and id matches nothing. A missing id leaves the old selection, while
 				// id -1 resets it to the first item.
-				num = ((this.danmuList.SelectedIndex > 0) ? this.danmuList.SelectedIndex : 0);
+				selectedIndex = ((this.danmuList.SelectedIndex > 0) ? this.danmuList.SelectedIndex : 0);
 			}
 			// Also reloads when the list is empty, even if no refresh was asked for.
 			if (refresh || this.danmuList.Items.Count == 0)
 			{
-				this.ShowCenterLoading(new TimeSpan?(TimeSpan.FromSeconds(5.0)), false);
+				this.ShowCenterLoading(TimeSpan.FromSeconds(5.0), false);
 				// DataShow is set before the fetch so the manager knows the list is on screen.
 				Globals.ThisAddIn.ActiveLesson.DM.DataShow = true;
 				Globals.ThisAddIn.ActiveLesson.DM.GetDanmuList2();
@@ -210,16 +210,16 @@ namespace Rain
 					{
 						if ((this.danmuList.Items[i] as DanmuInfo).ID == id)
 						{
-							num = i;
+							selectedIndex = i;
 							break;
 						}
 					}
 				}
 				else
 				{
-					num = 0;
+					selectedIndex = 0;
 				}
-				this.danmuList.SelectedIndex = num;
+				this.danmuList.SelectedIndex = selectedIndex;
 				this.danmuList.ScrollIntoView(this.danmuList.Items[this.danmuList.SelectedIndex]);
 				return;
 			}
@@ -254,19 +254,19 @@ namespace Rain
 			}
 			this.HideUIExcept(this.postListGrid);
 			this.CurList = this.postList;
-			int num = 0;
+			int selectedIndex = 0;
 			// Item count before the reload, used below to work out how far the selection has to
 			// move.
 			int count = this.postList.Items.Count;
 			if (this.postList.Items.Count > 0)
 			{
-				num = ((this.postList.SelectedIndex > 0) ? this.postList.SelectedIndex : 0);
+				selectedIndex = ((this.postList.SelectedIndex > 0) ? this.postList.SelectedIndex : 0);
 			}
 			this.postListGrid.Visibility = Visibility.Visible;
 			Globals.ThisAddIn.NTWinActivate(true);
 			if (refresh)
 			{
-				this.ShowCenterLoading(new TimeSpan?(TimeSpan.FromSeconds(5.0)), false);
+				this.ShowCenterLoading(TimeSpan.FromSeconds(5.0), false);
 				Globals.ThisAddIn.ActiveLesson.PM.DataShow = true;
 				Globals.ThisAddIn.ActiveLesson.PM.GetPostList(-1);
 				this.SetPostUnreads(false);
@@ -289,7 +289,7 @@ namespace Rain
 					// Keeps the same post selected when new posts arrive. The old index is shifted
 					// by the number of items added. Example: 10 posts with index 3 selected,
 					// reloaded to 13 posts, gives index 6.
-					this.postList.SelectedIndex = num + this.postList.Items.Count - count;
+					this.postList.SelectedIndex = selectedIndex + this.postList.Items.Count - count;
 				}
 				// Clamps the index to 0 when the list shrank and the shift went negative.
 				this.postList.SelectedIndex = ((this.postList.SelectedIndex > 0) ? this.postList.SelectedIndex : 0);
@@ -537,7 +537,7 @@ namespace Rain
 				}
 				if (refresh)
 				{
-					this.ShowCenterLoading(new TimeSpan?(TimeSpan.FromSeconds(5.0)), false);
+					this.ShowCenterLoading(TimeSpan.FromSeconds(5.0), false);
 				}
 				// Reply info and reply list are fetched off the UI thread. Only the control
 				// updates are marshalled back through the Dispatcher.
@@ -604,10 +604,10 @@ namespace Rain
 		{
 			this.CVM.NavigateBtnVisible = false;
 			this.HideUIExcept(this.postGrid);
-			int num = 0;
+			int selectedIndex = 0;
 			if (this.subjReList.Items.Count > 0)
 			{
-				num = ((this.subjReList.SelectedIndex > 0) ? this.subjReList.SelectedIndex : 0);
+				selectedIndex = ((this.subjReList.SelectedIndex > 0) ? this.subjReList.SelectedIndex : 0);
 			}
 			this.CurList = this.subjReList;
 			this.subjReListGrid.Visibility = Visibility.Visible;
@@ -638,7 +638,7 @@ namespace Rain
 				}
 				if (refresh)
 				{
-					this.ShowCenterLoading(new TimeSpan?(TimeSpan.FromSeconds(5.0)), false);
+					this.ShowCenterLoading(TimeSpan.FromSeconds(5.0), false);
 				}
 				Thread thread = new Thread(delegate()
 				{
@@ -654,20 +654,20 @@ namespace Rain
 								{
 									if ((this.subjReList.Items[i] as SubjQuesReplyInfo).ID == spid)
 									{
-										num = i;
+										selectedIndex = i;
 										break;
 									}
 								}
 							}
 							else
 							{
-								num = 0;
+								selectedIndex = 0;
 							}
-							this.subjReList.SelectedIndex = num;
+							this.subjReList.SelectedIndex = selectedIndex;
 							this.subjReList.ScrollIntoView(this.subjReList.Items[this.subjReList.SelectedIndex]);
 							// The navigate buttons are shown only when the parent window reports
 							// no Rain USB device.
-							if (!((NTWin)(object)this.parentWin).HasRainUSBDevice)
+							if (!((NTWin)this.parentWin).HasRainUSBDevice)
 							{
 								this.CVM.NavigateBtnVisible = true;
 							}
@@ -910,7 +910,7 @@ namespace Rain
 				// when stepping back to another panel.
 				if (handled && !back)
 				{
-					((NTWin)(object)this.parentWin).DoRainUSBDeviceChanged(false);
+					((NTWin)this.parentWin).DoRainUSBDeviceChanged(false);
 				}
 			}
 		}
@@ -976,7 +976,7 @@ namespace Rain
 			this.ActiveSlideShowWnd();
 			if (wsSend)
 			{
-				RainProtocol.WSSend_ClosedMask(Globals.ThisAddIn.ActiveLesson.ID, new int?(RainProtocol.NewMsgID()), "all");
+				RainProtocol.WSSend_ClosedMask(Globals.ThisAddIn.ActiveLesson.ID, RainProtocol.NewMsgID(), "all");
 			}
 		}		
 
@@ -993,7 +993,7 @@ namespace Rain
 			// in the overlay while switching between panels.
 			if (this.VisibleElement == null || this.VisibleElement.Visibility != Visibility.Visible)
 			{
-				Globals.ThisAddIn.SlideShowWndActivate(((object)this.parentWin as NTWin).SlideShowWndHandle);
+				Globals.ThisAddIn.SlideShowWndActivate((this.parentWin as NTWin).SlideShowWndHandle);
 			}
 		}
 
@@ -1001,13 +1001,13 @@ namespace Rain
 		{
 			if (this.VisibleElement == null || this.VisibleElement.Visibility != Visibility.Visible)
 			{
-				Globals.ThisAddIn.SlideShowWndActivate(((object)this.parentWin as NTWin).SlideShowWndHandle);
+				Globals.ThisAddIn.SlideShowWndActivate((this.parentWin as NTWin).SlideShowWndHandle);
 			}
 		}
 
 		private void ShowStartRolling_Click(object sender, RoutedEventArgs e)
 		{
-			this.ShowRollCallStart(Globals.ThisAddIn.ActiveLesson.ID, new int?(RainProtocol.NewMsgID()));
+			this.ShowRollCallStart(Globals.ThisAddIn.ActiveLesson.ID, RainProtocol.NewMsgID());
 		}
 
 		public int GetStatusCode(string type)
@@ -1034,11 +1034,9 @@ namespace Rain
 						}
 						else if (this.RollingGrid.Visibility == Visibility.Visible)
 						{
-							bool? isChecked = this.rollBtn.IsChecked;
-							bool flag = true;
 							// True only when IsChecked holds true. A null (indeterminate) state
 							// counts as not rolling.
-							if (isChecked.GetValueOrDefault() == flag & isChecked != null)
+							if (this.rollBtn.IsChecked == true)
 							{
 								result = 1;
 							}
