@@ -444,10 +444,10 @@ namespace RainClassroom
                     this.volumeBar.Name = "volumeBar";
                     // Reapplying resources resets lblVolume to its resource text, so the current
                     // level is saved here and restored after.
-                    string hue = this.lblVolume.Text;
+                    string volumeText = this.lblVolume.Text;
                     resources.ApplyResources(this.lblVolume, "lblVolume");
                     this.lblVolume.Name = "lblVolume";
-                    this.lblVolume.Text = hue;
+                    this.lblVolume.Text = volumeText;
                     resources.ApplyResources(this.trackBar1, "trackBar1");
                     this.trackBar1.Name = "trackBar1";
                     resources.ApplyResources(this.pbSound, "pbSound");

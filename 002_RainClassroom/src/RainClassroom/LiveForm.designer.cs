@@ -188,7 +188,7 @@ namespace RainClassroom
             {
                 if (_IsXP)
                 {
-                    return InputWaveStreamVolumeControl.MixerState.GetVolume() / (float)_MaxVolume;
+                    return InputWaveStreamVolumeControl.MixerState.GetVolume() / _MaxVolume;
                 }
 
                 if (string.IsNullOrEmpty(this._SelectedMicrophone))
