@@ -509,7 +509,7 @@ namespace RainClassroom
         {
             this.Invoke(new MethodInvoker(() =>
             {
-                var stu = new System.ComponentModel.ComponentResourceManager(typeof(LiveForm));
+                var resources = new System.ComponentModel.ComponentResourceManager(typeof(LiveForm));
                 ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
                 this.panel1.SuspendLayout();
                 ((System.ComponentModel.ISupportInitialize)(this.imgVolume)).BeginInit();
@@ -519,84 +519,84 @@ namespace RainClassroom
                 // 
                 // pictureBox1
                 // 
-                stu.ApplyResources(this.pictureBox1, "pictureBox1");
+                resources.ApplyResources(this.pictureBox1, "pictureBox1");
                 this.pictureBox1.Name = "pictureBox1";
                 // 
                 // panel1
                 // 
-                stu.ApplyResources(this.panel1, "panel1");
+                resources.ApplyResources(this.panel1, "panel1");
                 this.panel1.Name = "panel1";
                 // 
                 // lblHelp
                 // 
-                stu.ApplyResources(this.lblHelp, "lblHelp");
+                resources.ApplyResources(this.lblHelp, "lblHelp");
                 this.lblHelp.Name = "lblHelp";
                 // 
                 // lblNoDevice
                 // 
-                stu.ApplyResources(this.lblNoDevice, "lblNoDevice");
+                resources.ApplyResources(this.lblNoDevice, "lblNoDevice");
                 this.lblNoDevice.Name = "lblNoDevice";
                 // 
                 // lblTesting
                 // 
-                stu.ApplyResources(this.lblTesting, "lblTesting");
+                resources.ApplyResources(this.lblTesting, "lblTesting");
                 this.lblTesting.Name = "lblTesting";
                 // 
                 // imgVolume
                 // 
-                stu.ApplyResources(this.imgVolume, "imgVolume");
+                resources.ApplyResources(this.imgVolume, "imgVolume");
                 this.imgVolume.Name = "imgVolume";
                 // 
                 // volumeBar
                 // 
-                stu.ApplyResources(this.volumeBar, "volumeBar");
+                resources.ApplyResources(this.volumeBar, "volumeBar");
                 this.volumeBar.Name = "volumeBar";
                 // 
                 // lblVolume
                 // 
                 var temp = this.lblVolume.Text;
-                stu.ApplyResources(this.lblVolume, "lblVolume");
+                resources.ApplyResources(this.lblVolume, "lblVolume");
                 this.lblVolume.Name = "lblVolume";
                 this.lblVolume.Text = temp;
                 // 
                 // trackBar1
                 // 
-                stu.ApplyResources(this.trackBar1, "trackBar1");
+                resources.ApplyResources(this.trackBar1, "trackBar1");
                 this.trackBar1.Name = "trackBar1";
                 // 
                 // pbSound
                 // 
-                stu.ApplyResources(this.pbSound, "pbSound");
+                resources.ApplyResources(this.pbSound, "pbSound");
                 this.pbSound.Name = "pbSound";
                 // 
                 // label2
                 // 
-                stu.ApplyResources(this.label2, "label2");
+                resources.ApplyResources(this.label2, "label2");
                 this.label2.Name = "label2";
                 // 
                 // cbMicrophone
                 // 
-                stu.ApplyResources(this.cbMicrophone, "cbMicrophone");
+                resources.ApplyResources(this.cbMicrophone, "cbMicrophone");
                 this.cbMicrophone.Name = "cbMicrophone";
                 // 
                 // label1
                 // 
-                stu.ApplyResources(this.label1, "label1");
+                resources.ApplyResources(this.label1, "label1");
                 this.label1.Name = "label1";
                 // 
                 // btnOK
                 // 
-                stu.ApplyResources(this.btnOK, "btnOK");
+                resources.ApplyResources(this.btnOK, "btnOK");
                 this.btnOK.Name = "btnOK";
                 // 
                 // label4
                 // 
-                stu.ApplyResources(this.label4, "label4");
+                resources.ApplyResources(this.label4, "label4");
                 this.label4.Name = "label4";
                 // 
                 // LiveForm
                 // 
-                stu.ApplyResources(this, "$this");
+                resources.ApplyResources(this, "$this");
 
                 ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
                 this.panel1.ResumeLayout(false);
@@ -929,16 +929,16 @@ namespace RainClassroom
                     // little-endian, matching the 8000 Hz/16-bit/1-channel format.
                     for (int i = 0; i < e.BytesRecorded; i += 2)
                     {
-                        byte[] Val = new byte[] { e.Buffer[i], e.Buffer[i + 1] };
+                        byte[] sampleBytes = new byte[] { e.Buffer[i], e.Buffer[i + 1] };
                         // -32768 has no positive short counterpart, so Math.Abs would throw on it;
                         // it is counted as 32767 instead.
-                        if (BitConverter.ToInt16(Val, 0) == -32768)
+                        if (BitConverter.ToInt16(sampleBytes, 0) == -32768)
                         {
                             vSum += 32767;
                         }
                         else
                         {
-                            vSum += Math.Abs(BitConverter.ToInt16(Val, 0));
+                            vSum += Math.Abs(BitConverter.ToInt16(sampleBytes, 0));
                         }
                     }
                     // Peak-ish level from mean absolute amplitude: mean/32767 scaled by 500, so a
