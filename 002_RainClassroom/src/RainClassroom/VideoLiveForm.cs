@@ -39,7 +39,7 @@ namespace RainClassroom
             this.cbMicrophone.DropDownStyle = ComboBoxStyle.DropDownList;
             this.cbVideo.DropDownStyle = ComboBoxStyle.DropDownList;
             // Both timers start disabled. They are armed later by preview and by the speed test.
-            this.screenTimer = new System.Threading.Timer(CallBack1, null, Timeout.Infinite, Timeout.Infinite);
+            this.screenTimer = new System.Threading.Timer(RefreshScreenPreview, null, Timeout.Infinite, Timeout.Infinite);
             _checkNetSpeedTimer = new System.Threading.Timer(CheckNetSpeedResult, null, Timeout.Infinite, Timeout.Infinite);
         }
 
@@ -721,7 +721,7 @@ namespace RainClassroom
             }
         }
 
-        private void CallBack1(object state)
+        private void RefreshScreenPreview(object state)
         {
             var p = GetScreenCapture();
             if (p != null)
@@ -756,7 +756,7 @@ namespace RainClassroom
             {
                 System.Windows.Forms.Screen s = null;
                 // Screen preview only applies when the selection falls in the trailing screen
-                // entries. A camera selection returns null, so CallBack1 leaves the picture box
+                // entries. A camera selection returns null, so RefreshScreenPreview leaves the picture box
                 // unchanged.
                 if (this.cbVideo.SelectedIndex >= this.cbVideo.Items.Count - screens.Length && Rain.Conf.FuncStatus.ScreenRecording)
                 {
@@ -778,7 +778,7 @@ namespace RainClassroom
                     g.DrawImage(bit, 0, 0, rec, GraphicsUnit.Pixel);
                 }
                 // A full-screen bitmap is made every 100 ms, so a collection is forced to keep
-                // memory down. CallBack1 disposes the previous image once it is replaced.
+                // memory down. RefreshScreenPreview disposes the previous image once it is replaced.
                 System.GC.Collect();
                 return bit;
             }
@@ -1463,7 +1463,7 @@ namespace RainClassroom
 
                 Rain.Data.CallRet ca = null;
                 bool open = false;
-                bool _IsChecked = false;
+                bool previewStopped = false;
                 try
                 {
                     bool hasDevice = false;
@@ -1515,7 +1515,7 @@ namespace RainClassroom
                                     this.screenTimer.Change(Timeout.Infinite, Timeout.Infinite);
                                     this.videoSourcePlayer.SignalToStop();
                                     this.videoSourcePlayer.WaitForStop();
-                                    _IsChecked = true;
+                                    previewStopped = true;
                                 }
                                 ShowLiveInitiating();
                                 Globals.ThisAddIn.log(string.Format("index:{0} ItemCount:{1} ScreenCount:{2}", this.cbVideo.SelectedIndex, this.cbVideo.Items.Count, screens.Length));
@@ -1628,7 +1628,7 @@ namespace RainClassroom
                 catch (Exception ex)
                 {
                     // Restore the camera preview that was stopped before pushing started.
-                    if (_IsChecked)
+                    if (previewStopped)
                     {
                         CameraPreview();
                     }
@@ -1689,10 +1689,10 @@ namespace RainClassroom
                 try
                 {
                     DirectoryInfo f = new DirectoryInfo(System.IO.Path.Combine(RainUtils.Utils.GetLogDirectory(), "Pic"));
-                    FileInfo[] f1 = f.GetFiles();
+                    FileInfo[] picFiles = f.GetFiles();
                     // More than 3000 files in the Pic log folder stops the encoder and the
                     // watchdog for good, so it is not restarted. CloseLive clears this folder.
-                    if (f1.Length > 3000)
+                    if (picFiles.Length > 3000)
                     {
                         this._FFMpegProc.Kill();
                         CloseTimer();

@@ -354,8 +354,8 @@ namespace RainClassroom
             try
             {
                 ArrayList _devlist = new ArrayList();
-                string _classid;
-                DeveiceUtils.GetDevicesOfCat(DeviceEnum.AudioInputDevice, out _devlist, out _classid);
+                string _error;
+                DeveiceUtils.GetDevicesOfCat(DeviceEnum.AudioInputDevice, out _devlist, out _error);
 
                 foreach (DsDevice _dev in _devlist)
                     list.Add(_dev.Name);
@@ -443,10 +443,10 @@ namespace RainClassroom
         #region 音量数据填充
         private void trackBar1_Scroll(object sender, EventArgs e)
         {
-            int index = trackBar1.Value;
-            SetVolumnImg(index);
-            lblVolume.Text = index.ToString();
-            SetVolume(index);
+            int volume = trackBar1.Value;
+            SetVolumnImg(volume);
+            lblVolume.Text = volume.ToString();
+            SetVolume(volume);
         }
         /// <summary>
         /// 设置音量
@@ -551,8 +551,8 @@ namespace RainClassroom
                         }
                         catch { }
                     }
-                    Process[] p1 = Process.GetProcessesByName("VideoLive");
-                    foreach (Process p in p1)
+                    Process[] videoLive = Process.GetProcessesByName("VideoLive");
+                    foreach (Process p in videoLive)
                     {
                         try
                         {
