@@ -2172,12 +2172,12 @@ namespace RainClassroom
                 // Closes the dialog with Yes only after the server accepted the link.
                 if (!start)
                     return;
-                this.LinkAddress = true;
+                this.UsesExternalLink = true;
                 this.DialogResult = System.Windows.Forms.DialogResult.Yes;
             }
         }
 
-        public bool LinkAddress = false;
+        public bool UsesExternalLink = false;
         private string linkAddress = string.Empty;
         private ExternalLinkForm linkForm;
         private void hdLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
@@ -2237,7 +2237,7 @@ namespace RainClassroom
                 }
                 if (!start)
                     return;
-                this.LinkAddress = true;
+                this.UsesExternalLink = true;
                 this.DialogResult = System.Windows.Forms.DialogResult.Yes;
             }
         }

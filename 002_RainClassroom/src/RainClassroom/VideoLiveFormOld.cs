@@ -1196,7 +1196,7 @@ namespace RainClassroom
             SendKeys.Send("{A}");
         }
         ExternalLinkForm linkForm;
-        public bool LinkAddress = false;
+        public bool UsesExternalLink = false;
         string linkAddress = string.Empty;
         private void externalLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
@@ -1265,7 +1265,7 @@ namespace RainClassroom
                 if (!result) return;
                 // The public flag tells the caller the live uses an external link rather than the
                 // local stream.
-                LinkAddress = true;
+                UsesExternalLink = true;
                 DialogResult = DialogResult.Yes;
             }
         }
@@ -1335,7 +1335,7 @@ namespace RainClassroom
                     return;
                 }
                 if (!result) return;
-                LinkAddress = true;
+                UsesExternalLink = true;
                 DialogResult = DialogResult.Yes;
             }
         }
