@@ -519,18 +519,18 @@ namespace RainClassroom.Pot
                 {
                     if (_serverSocket == null) break;
                     Globals.ThisAddIn.log("Try Pot Socket Accept", LogLevel.ACTION);
-                    Socket _clientSocket = null;
+                    Socket clientSocket = null;
                     try
                     {
-                        _clientSocket = _serverSocket.Accept();
+                        clientSocket = _serverSocket.Accept();
                     }
-                    catch { _clientSocket = null; }
+                    catch { clientSocket = null; }
                     // CloseServer nulls _listenThread and closes _serverSocket, which makes Accept
                     // throw and this loop end.
                     if (_listenThread == null || _serverSocket == null) break;
                     Globals.ThisAddIn.log("Pot Socket Accepted", LogLevel.ACTION);
                     //open thread to receive message && process
-                    if (_clientSocket != null)
+                    if (clientSocket != null)
                     {
                         if (this._clientSocket != null)
                         {
@@ -545,13 +545,13 @@ namespace RainClassroom.Pot
                         }
 
                         Thread t = new Thread(ReceiveMessage);
-                        String remoteEndPoint = _clientSocket.RemoteEndPoint.ToString();
+                        String remoteEndPoint = clientSocket.RemoteEndPoint.ToString();
                         Globals.ThisAddIn.log(string.Format("Pot Socket Accept {0}", remoteEndPoint), LogLevel.PROMPT);
-                        this._clientSocket = _clientSocket;
+                        this._clientSocket = clientSocket;
                         _buffer = new byte[BUFFERLENGTH];
                         _receiver = t;
                         _curEndPoint = remoteEndPoint;
-                        t.Start(_clientSocket);
+                        t.Start(clientSocket);
 
                         MarkPotReady(true);
                         Globals.ThisAddIn.log("Start to receive Pot data", LogLevel.ACTION);
@@ -620,35 +620,35 @@ namespace RainClassroom.Pot
         /// Sends to one socket, with a lock per socket so sends do not interleave. A failed send
         /// closes the current connection.
         /// </summary>
-        private bool Send(Socket _clientSocket, string cmd)
+        private bool Send(Socket socket, string cmd)
         {
             bool sent = false;
-            if (_clientSocket != null && _clientSocket.Connected)
+            if (socket != null && socket.Connected)
             {
-                Globals.ThisAddIn.log($"Try send data to Pot({_clientSocket.RemoteEndPoint}): {cmd}", LogLevel.PROMPT);
-                string cmd0 = null;
+                Globals.ThisAddIn.log($"Try send data to Pot({socket.RemoteEndPoint}): {cmd}", LogLevel.PROMPT);
+                string shortCmd = null;
                 if (cmd.Length > 40)
                 {
-                    cmd0 = cmd.Substring(0, 32) + "...";
+                    shortCmd = cmd.Substring(0, 32) + "...";
                 }
                 else
-                    cmd0 = cmd;
+                    shortCmd = cmd;
                 object locker;
                 lock (sendLockers)
                 {
-                    if (!sendLockers.ContainsKey(_clientSocket) || sendLockers[_clientSocket] == null)
+                    if (!sendLockers.ContainsKey(socket) || sendLockers[socket] == null)
                     {
-                        sendLockers[_clientSocket] = new Object();
+                        sendLockers[socket] = new Object();
                     }
-                    locker = sendLockers[_clientSocket];
+                    locker = sendLockers[socket];
                 }
                 try
                 {
                     lock (locker)
                     {
-                        if (_clientSocket != null && _clientSocket.Connected)
+                        if (socket != null && socket.Connected)
                         {
-                            Globals.ThisAddIn.log("Sending data to Pot: " + cmd0, LogLevel.PROMPT);
+                            Globals.ThisAddIn.log("Sending data to Pot: " + shortCmd, LogLevel.PROMPT);
                             List<char> msgstr = new List<char>(cmd);
                             int sentcount = 0;
                             int totalcount = msgstr.Count;
@@ -664,17 +664,17 @@ namespace RainClassroom.Pot
                                 sentcount += count;
                                 msgstr = msgstr.Skip(count).ToList();
                                 byte[] msg = ENCODING.GetBytes(new string(part.ToArray()));
-                                _clientSocket.Send(msg);
+                                socket.Send(msg);
                             }
                             sent = true;
                         }
                     }
                     if (sent)
-                        Globals.ThisAddIn.log("Sent to Pot: " + cmd0, LogLevel.PROMPT);
+                        Globals.ThisAddIn.log("Sent to Pot: " + shortCmd, LogLevel.PROMPT);
                 }
                 catch (Exception ex)
                 {
-                    Globals.ThisAddIn.log("Send data to Pot failed. " + cmd0 + Environment.NewLine + ex.ToString(), LogLevel.ERROR);
+                    Globals.ThisAddIn.log("Send data to Pot failed. " + shortCmd + Environment.NewLine + ex.ToString(), LogLevel.ERROR);
                     try
                     {
                         CloseCurConnect(true);
@@ -694,8 +694,8 @@ namespace RainClassroom.Pot
         /// </summary>
         private void ReceiveMessage(object clientSocket)
         {
-            Socket _clientSocket = (Socket)clientSocket;
-            String remoteEndPoint = _clientSocket.RemoteEndPoint.ToString();
+            Socket socket = (Socket)clientSocket;
+            String remoteEndPoint = socket.RemoteEndPoint.ToString();
             while (true)
             {
                 try
@@ -703,7 +703,7 @@ namespace RainClassroom.Pot
                     string json = null;
                     try
                     {
-                        json = Rain.Data.Utils.ReceiveData(_clientSocket, true, Globals.ThisAddIn.log);
+                        json = Rain.Data.Utils.ReceiveData(socket, true, Globals.ThisAddIn.log);
                     }
                     catch (ThreadAbortException)
                     {
@@ -733,23 +733,22 @@ namespace RainClassroom.Pot
                     // connection is closed.
                     if (string.IsNullOrEmpty(json))
                     {
-                        if (_clientSocket != null && !_clientSocket.Connected)
+                        if (socket != null && !socket.Connected)
                         {
                             Globals.ThisAddIn.log("Receive empty data from Pot engine for connection error.", LogLevel.PROMPT);
                             CloseCurConnect(false);
-                            _clientSocket = null;
+                            socket = null;
 
                             break;
                         }
                         continue;
                     }
 
-                    string msg = json;
                     lock (_msgPool)
                     {
                         try
                         {
-                            _msgPool.Add(msg);
+                            _msgPool.Add(json);
                             //Thread Start
                             if (_processThread == null || !_processThread.IsAlive)
                             {
@@ -894,7 +893,7 @@ namespace RainClassroom.Pot
         {
             while (true)
             {
-                object msg = null;
+                string msg = null;
                 try
                 {
                     // The lock is only tried once everything read so far is handled; if the
@@ -955,8 +954,8 @@ namespace RainClassroom.Pot
                 catch { }
                 if (msg is string)
                 {
-                    string json = msg as string;
-                    if (!string.IsNullOrEmpty(msg as string))
+                    string json = msg;
+                    if (!string.IsNullOrEmpty(msg))
                     {
                         try
                         {
@@ -1022,11 +1021,11 @@ namespace RainClassroom.Pot
 
                                     }
                                     else
-                                        Globals.ThisAddIn.log("Get Pot touch points failed. " + (msg as string), LogLevel.PROMPT);
+                                        Globals.ThisAddIn.log("Get Pot touch points failed. " + msg, LogLevel.PROMPT);
                                     break;
                                 case MSGNAME_BTNEVENT:
                                     if (!HasPotPermission) break;
-                                    Globals.ThisAddIn.log("Processing button event: " + (msg as string), LogLevel.PROMPT);
+                                    Globals.ThisAddIn.log("Processing button event: " + msg, LogLevel.PROMPT);
                                     int evt = -1;
                                     int type = -1;
                                     try
@@ -1262,7 +1261,7 @@ namespace RainClassroom.Pot
                                     }
                                     if (exception != null)
                                     {
-                                        Globals.ThisAddIn.log("Pot button event failed. " + (msg as string), LogLevel.PROMPT);
+                                        Globals.ThisAddIn.log("Pot button event failed. " + msg, LogLevel.PROMPT);
                                         Globals.ThisAddIn.log("Pot button event failed. " + exception.ToString(), LogLevel.ERROR);
                                     }
                                     break;
@@ -1280,7 +1279,7 @@ namespace RainClassroom.Pot
                                         // serial number is the key in PotDevices.
                                         if (pdm.args != null && !string.IsNullOrEmpty(pdm.args.serialnumber))
                                         {
-                                            Globals.ThisAddIn.log("Pot device is got. " + (msg as string), LogLevel.PROMPT);
+                                            Globals.ThisAddIn.log("Pot device is got. " + msg, LogLevel.PROMPT);
 
                                             bool modi = false;
                                             switch (pdm.mname)
@@ -1349,7 +1348,7 @@ namespace RainClassroom.Pot
                                             }
                                         }
                                         else
-                                            Globals.ThisAddIn.log("No Pot device is got. " + (msg as string), LogLevel.PROMPT);
+                                            Globals.ThisAddIn.log("No Pot device is got. " + msg, LogLevel.PROMPT);
                                     }
                                     catch { }
                                     // A device message counts as the client having started, which
@@ -1360,7 +1359,7 @@ namespace RainClassroom.Pot
                                     }
                                     break;
                                 case MSGNAME_SETTINGS:
-                                    Globals.ThisAddIn.log("Setting Json from Pot is " + (msg as string), LogLevel.PROMPT);
+                                    Globals.ThisAddIn.log("Setting Json from Pot is " + msg, LogLevel.PROMPT);
                                     BoardConfig bc = Globals.ThisAddIn.LocalConfig.BoardConfig;
                                     try
                                     {
@@ -1466,7 +1465,7 @@ namespace RainClassroom.Pot
                         }
                         catch (Exception ex)
                         {
-                            Globals.ThisAddIn.log("Process Pot Msg Failed. Msg: " + (msg as string), LogLevel.ERROR);
+                            Globals.ThisAddIn.log("Process Pot Msg Failed. Msg: " + msg, LogLevel.ERROR);
                             Globals.ThisAddIn.log(ex.ToString(), LogLevel.ERROR);
                         }
                     }
@@ -1982,10 +1981,10 @@ namespace RainClassroom.Pot
                 }
                 else
                 {
-                    var item1 = tranpts[tranpts.Count - 1];
-                    item = item1.tdu;
+                    var lastPoint = tranpts[tranpts.Count - 1];
+                    item = lastPoint.tdu;
                     sts.collection = new List<StrokePoint>();
-                    sts.collection.Add(item1);
+                    sts.collection.Add(lastPoint);
 
                     // A zero timestamp leaves dt at 0, so the next point's timestamp becomes the
                     // chunk start in PenMove_02.
@@ -2079,21 +2078,21 @@ namespace RainClassroom.Pot
         {
             var args = "";
 
+            int btnType = -1;
             int frameAngle = -1;
-            int penType = -1;
-            int eraserType = -1;
+            int eraserThreshold = -1;
             int penSize = -1;
             Globals.ThisAddIn.LocalConfig.BoardConfig.GetModifyJsonParams(
+                out btnType,
                 out frameAngle,
-                out penType,
-                out eraserType,
+                out eraserThreshold,
                 out penSize);
             // The JSON keys are paired with these variables in this order, and GetModifyJsonParams
             // fills the out values by position; check both together before changing either.
             // Negative values are left out.
-            if (frameAngle >= 0) args += ",\"button_type\":\"" + frameAngle.ToString() + "\"";
-            if (penType >= 0) args += ",\"frame_angle\":\"" + penType.ToString() + "\"";
-            if (eraserType >= 0) args += ",\"Finger_Width\":\"" + eraserType.ToString() + "\"";
+            if (btnType >= 0) args += ",\"button_type\":\"" + btnType.ToString() + "\"";
+            if (frameAngle >= 0) args += ",\"frame_angle\":\"" + frameAngle.ToString() + "\"";
+            if (eraserThreshold >= 0) args += ",\"Finger_Width\":\"" + eraserThreshold.ToString() + "\"";
             if (penSize >= 0) args += ",\"pensize\":\"" + penSize.ToString() + "\"";
             return args;
         }
