@@ -138,58 +138,58 @@ namespace RainClassroom.Pot
 
         private void ApplyBtn_Click(object sender, EventArgs e)
         {
-            int tmp = -1;
+            int btnType = -1;
             if (this.radioButton_BtnType_Rect.Checked)
             {
-                tmp = 0;
+                btnType = 0;
             }
             else if (this.radioButton_BtnType_Pie.Checked)
             {
-                tmp = 1;
+                btnType = 1;
             }
             // The value -1 means no shape button is checked, and then the stored setting is left
             // alone. Assignment happens only on a real change.
-            if (tmp >= 0 && 
-                Globals.ThisAddIn.LocalConfig.BoardConfig.PotBtnType_Display != tmp)
+            if (btnType >= 0 && 
+                Globals.ThisAddIn.LocalConfig.BoardConfig.PotBtnType_Display != btnType)
             {
-                Globals.ThisAddIn.LocalConfig.BoardConfig.PotBtnType_Display = tmp;
+                Globals.ThisAddIn.LocalConfig.BoardConfig.PotBtnType_Display = btnType;
             }
 
-            int tmp2 = -1;
+            int frameAngle = -1;
             if (this.radioButton_LeftBottom.Checked)
             {
-                tmp2 = 0;
+                frameAngle = 0;
             }
             else if (this.radioButton_RightTop.Checked)
             {
-                tmp2 = 1;
+                frameAngle = 1;
             }
             else if (this.radioButton_RightBottom.Checked)
             {
-                tmp2 = 2;
+                frameAngle = 2;
             }
             else if (this.radioButton_LeftTop.Checked)
             {
-                tmp2 = 3;
+                frameAngle = 3;
             }
             // Corner codes are 0 Left-Bottom, 1 Right-Top, 2 Right-Bottom, 3 Left-Top; they must
             // match the mapping used on load.
-            if (tmp2 >= 0 &&
-                Globals.ThisAddIn.LocalConfig.BoardConfig.PotFrameAngle_Display != tmp2)
+            if (frameAngle >= 0 &&
+                Globals.ThisAddIn.LocalConfig.BoardConfig.PotFrameAngle_Display != frameAngle)
             {
-                Globals.ThisAddIn.LocalConfig.BoardConfig.PotFrameAngle_Display = tmp2;
+                Globals.ThisAddIn.LocalConfig.BoardConfig.PotFrameAngle_Display = frameAngle;
             }
 
-            int tmp3 = this.trackBar_EraserThreshold.Value;
-            if (Globals.ThisAddIn.LocalConfig.BoardConfig.PotEraserThreshold_Display != tmp3)
+            int eraserThreshold = this.trackBar_EraserThreshold.Value;
+            if (Globals.ThisAddIn.LocalConfig.BoardConfig.PotEraserThreshold_Display != eraserThreshold)
             {
-                Globals.ThisAddIn.LocalConfig.BoardConfig.PotEraserThreshold_Display = tmp3;
+                Globals.ThisAddIn.LocalConfig.BoardConfig.PotEraserThreshold_Display = eraserThreshold;
             }
 
-            int tmp4 = this.comboBox_PenSize.SelectedIndex;
-            if (Globals.ThisAddIn.LocalConfig.BoardConfig.PotPenSize_Display != tmp4)
+            int penSize = this.comboBox_PenSize.SelectedIndex;
+            if (Globals.ThisAddIn.LocalConfig.BoardConfig.PotPenSize_Display != penSize)
             {
-                Globals.ThisAddIn.LocalConfig.BoardConfig.PotPenSize_Display = tmp4;
+                Globals.ThisAddIn.LocalConfig.BoardConfig.PotPenSize_Display = penSize;
             }
 
             // Settings are applied and broadcast only when the config reports IsModifying, so an
