@@ -364,15 +364,13 @@ namespace RainClassroom.Lordera
                         continue;
                     }
 
-                    string msg = (str);
-
                     // Messages are queued under the pool lock. A processing thread is started when
                     // none is alive; otherwise the waiting one is woken.
                     lock (_msgPool)
                     {
                         try
                         {
-                            _msgPool.Add(msg);
+                            _msgPool.Add(str);
                             if (_processThread == null || !_processThread.IsAlive)
                             {
                                 _processThread = new Thread(new ThreadStart(ProcessRemote));
@@ -458,7 +456,7 @@ namespace RainClassroom.Lordera
         {
             while (true)
             {
-                object str = null;
+                string str = null;
                 try
                 {
                     if (_msgSeek >= _msgPool.Count)
@@ -530,13 +528,13 @@ namespace RainClassroom.Lordera
 
                 if (str is String)
                 {
-                    if (!String.IsNullOrEmpty(str as String))
+                    if (!String.IsNullOrEmpty(str))
                     {
                         try
                         {
                             // Each message is a JSON object whose "op" field picks the action;
                             // unknown ops are ignored and parse errors are logged.
-                            var cmdtarget = (string)JObject.Parse((str as String))["op"];
+                            var cmdtarget = (string)JObject.Parse(str)["op"];
                             switch (cmdtarget)
                             {
                                 case "startlive":
@@ -564,7 +562,7 @@ namespace RainClassroom.Lordera
                                         }
                                         // Danmaku on screen is cleared only when the window page
                                         // is 3.
-                                        if (Globals.ThisAddIn.GetNWinPage() == 3)
+                                        if (Globals.ThisAddIn.GetNWinPage() == NWinPage.PPTSlideShows)
                                         {
                                             Globals.ThisAddIn.ClearDanmaku();
                                         }
@@ -632,7 +630,7 @@ namespace RainClassroom.Lordera
                         }
                         catch (Exception ex)
                         {
-                            Globals.ThisAddIn.log("Process Lordera Msg Failed. Msg: " + (str as String), Definations.LogLevel.Error);
+                            Globals.ThisAddIn.log("Process Lordera Msg Failed. Msg: " + str, Definations.LogLevel.Error);
                             Globals.ThisAddIn.log(ex.ToString(), Definations.LogLevel.Error);
                         }
                     }
