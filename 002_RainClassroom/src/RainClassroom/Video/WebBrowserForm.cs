@@ -418,7 +418,7 @@ namespace RainClassroom.Video
             var featureControlRegKey = @"HKEY_CURRENT_USER\Software\Microsoft\Internet Explorer\Main\FeatureControl\";
 
             Microsoft.Win32.Registry.SetValue(featureControlRegKey + "FEATURE_BROWSER_EMULATION", 
-                appName, GeoEmulationModee(ieVersion), Microsoft.Win32.RegistryValueKind.DWord);
+                appName, GetEmulationMode(ieVersion), Microsoft.Win32.RegistryValueKind.DWord);
 
             // enable the features which are "On" for the full Internet Explorer browser
             Microsoft.Win32.Registry.SetValue(featureControlRegKey + "FEATURE_ENABLE_CLIPCHILDREN_OPTIMIZATION",
@@ -448,7 +448,7 @@ namespace RainClassroom.Video
         /// <summary>
         /// Any version without a case, including 0 and versions above 11, maps to 11000.
         /// </summary>
-        private static uint GeoEmulationModee(int browserVersion)
+        private static uint GetEmulationMode(int browserVersion)
         {
             uint mode = 11000; // Internet Explorer 11. Webpages containing standards-based !DOCTYPE directives are displayed in IE11 Standards mode. 
             switch (browserVersion)
