@@ -37,7 +37,7 @@ namespace RainClassroom.Tests
 
                 client.Shutdown(SocketShutdown.Send);
                 Assert.Throws<SocketException>(() => Rain.Data.Utils.ReceiveData(server, true, null));
-                Rain.Data.Utils.AbortThread(server);
+                Rain.Data.Utils.DropPendingData(server);
             }
         }
 

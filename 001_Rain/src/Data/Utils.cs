@@ -101,7 +101,7 @@ namespace Rain.Data
         /// <summary>
         /// Forgets what ReceiveData keeps for the socket; called when its connection is closed.
         /// </summary>
-        public static void AbortThread(Socket socket)
+        public static void DropPendingData(Socket socket)
         {
             lock (_pending)
             {

@@ -254,7 +254,7 @@ namespace RainClassroom
                 _clients.Remove(endPoint);
             }
             _log("Close one connection from addin " + endPoint, LogLevel.INFO, null);
-            Rain.Data.Utils.AbortThread(socket);
+            Rain.Data.Utils.DropPendingData(socket);
             try
             {
                 if (socket.Connected)

@@ -418,7 +418,7 @@ namespace RainClassroom.Lordera
             _curEndPoint = null;
             if (_clientSocket != null)
             {
-                Rain.Data.Utils.AbortThread(this._clientSocket);
+                Rain.Data.Utils.DropPendingData(this._clientSocket);
                 lock (sendLockers)
                 {
                     sendLockers.Remove(this._clientSocket);

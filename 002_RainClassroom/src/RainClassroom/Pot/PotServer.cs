@@ -792,7 +792,7 @@ namespace RainClassroom.Pot
             _curEndPoint = null;
             if (_clientSocket != null)
             {
-                Rain.Data.Utils.AbortThread(_clientSocket);
+                Rain.Data.Utils.DropPendingData(_clientSocket);
                 lock (sendLockers)
                 {
                     sendLockers.Remove(_clientSocket);
