@@ -104,10 +104,10 @@ namespace Rain
                     var area = userList[1].Rectangle;
                     // The width test tells the full-size screen apart from the reduced one, so the
                     // rectangle is rewritten only when the camera visibility has changed.
-                    if (userList[0].PureAudio == false && area.Width > _transcoding.VideoWidth - MinuteMax)
+                    if (userList[0].PureAudio == false && area.Width > _transcoding.VideoWidth - 10)
                     {
                         var widthRadio = _transcoding.VideoWidth / 5;
-                        var heightRadio = _transcoding.VideoHeight / MinuteMax;
+                        var heightRadio = _transcoding.VideoHeight / 10;
                         // With the camera visible, the screen leaves a strip of one fifth of the
                         // width free on the right for the camera box. It is also inset by
                         // heightRadio at the top and bottom.
@@ -116,7 +116,7 @@ namespace Rain
                         userList[1].Rectangle = area;
                         changed = true;                       
                     }
-                    else if(userList[0].PureAudio == true && area.Width < _transcoding.VideoWidth - MinuteMax)
+                    else if(userList[0].PureAudio == true && area.Width < _transcoding.VideoWidth - 10)
                     {
                         // With the camera audio only, nothing is drawn beside the screen, so it
                         // takes the whole canvas.
