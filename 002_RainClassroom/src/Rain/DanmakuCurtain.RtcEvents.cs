@@ -377,7 +377,7 @@ namespace Rain
                 {
                     bool changed = false;
                     var userList = GetTranscodingUsers(out changed);
-                    RainRtcTranscodingUser firstRtcUser = null;
+                    RainRtcTranscodingUser speakerUser = null;
                     // Skips the leading local entries (the camera and possibly the screen), so
                     // remote speakers are placed after them.
                     int i = 0;
@@ -394,23 +394,23 @@ namespace Rain
                             // position j + i, and so its ZOrder, follows the volume ranking.
                             if(userList.Count <= j + i)
                             {
-                                firstRtcUser = RainRtcTranscodingUser.CreateRtcTranscoding(RainLiveUtils.CurEngineType);
-                                userList.Add(firstRtcUser);
+                                speakerUser = RainRtcTranscodingUser.CreateRtcTranscoding(RainLiveUtils.CurEngineType);
+                                userList.Add(speakerUser);
                                 changed = true;
                             }
                             else
                             {
-                                firstRtcUser = userList[j + i];
+                                speakerUser = userList[j + i];
                             }
 
                             // A slot given to a different user is reset to an empty rectangle and
                             // audio only. Remote speakers are mixed by voice and not drawn.
-                            if (firstRtcUser.UserId != infoList[j].UserId)
+                            if (speakerUser.UserId != infoList[j].UserId)
                             {
-                                firstRtcUser.UserId = infoList[j].UserId;
-                                firstRtcUser.Rectangle = new RainRectangle();
-                                firstRtcUser.PureAudio = true;
-                                firstRtcUser.ZOrder = j + i + 1;
+                                speakerUser.UserId = infoList[j].UserId;
+                                speakerUser.Rectangle = new RainRectangle();
+                                speakerUser.PureAudio = true;
+                                speakerUser.ZOrder = j + i + 1;
                                 changed = true;
                             }
                         }
@@ -672,15 +672,15 @@ namespace Rain
 
                 if (cr.OK)
                 {
-                    StartLiveRet sb = Newtonsoft.Json.JsonConvert.DeserializeObject<StartLiveRet>(cr.Response);
-                    if (sb.OK && sb.Data != null)
+                    StartLiveRet ret = Newtonsoft.Json.JsonConvert.DeserializeObject<StartLiveRet>(cr.Response);
+                    if (ret.OK && ret.Data != null)
                     {
                         // The live id is stored before publishing. If publishing then fails, the
                         // check at the end uses it to close the live on the server.
-                        _publishStreamLiveId = sb.Data.live_id;
-                        url = sb.Data.live_urls;
+                        _publishStreamLiveId = ret.Data.live_id;
+                        url = ret.Data.live_urls;
                     }
-                    else if (!string.IsNullOrEmpty(sb.Msg))
+                    else if (!string.IsNullOrEmpty(ret.Msg))
                         url = null;
                 }
                 else
@@ -926,11 +926,11 @@ namespace Rain
             preSettingForm = new PreviewSettingForm();
 
             //设置头像
-            var handwm = default(Bitmap);
+            var avatar = default(Bitmap);
             // The avatar is copied into a new Bitmap for the form.
-            if (Globals.ThisAddIn.ActiveUser.avatarImage != null) handwm = new Bitmap(Globals.ThisAddIn.ActiveUser.avatarImage);
-            else handwm = RainData.Properties.Resources.default_64x;
-            preSettingForm.SetLecturerIcon(handwm);
+            if (Globals.ThisAddIn.ActiveUser.avatarImage != null) avatar = new Bitmap(Globals.ThisAddIn.ActiveUser.avatarImage);
+            else avatar = RainData.Properties.Resources.default_64x;
+            preSettingForm.SetLecturerIcon(avatar);
 
             //初始化音视频图片状态
             preSettingForm.SetAudioVideoState(Globals.ThisAddIn.ActiveUser.MM.AudioOn, Globals.ThisAddIn.ActiveUser.MM.VideoOn);
