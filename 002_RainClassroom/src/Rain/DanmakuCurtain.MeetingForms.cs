@@ -17,8 +17,6 @@ using RainClassroom.Lesson;
 using Rain.Controls;
 using Rain.Data;
 using Rain.Live;
-using Control = System.Windows.Forms.Control;
-using Form = System.Windows.Forms.Form;
 using Screen = System.Windows.Forms.Screen;
 using Resources = RainData.Properties.Resources;
 
@@ -72,7 +70,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 			}
 		}
 		meetingSettingForm.SetDevices();
-		((Control)meetingSettingForm).Show();
+		meetingSettingForm.Show();
 	}
 
 	private void MeetingSettingForm_OnStopVideoTest()
@@ -103,14 +101,14 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 		if (preSettingForm != null)
 		{
 			PreSettingForm_OnVideoClick(ThisAddIn.ActiveUser.MM.VideoOn, preSettingForm.GetPreviewHandle());
-			((Control)preSettingForm).Show();
+			preSettingForm.Show();
 			return;
 		}
 		if (ThisAddIn.ActiveUser.MM.VideoOn)
 		{
 			_rtcEngine.SetupLocalVideo(previewWin.GetViewHandle(0));
 		}
-		((Control)previewWin).Show();
+		previewWin.Show();
 		AppBVM.AppBtnVisible = true;
 		AppBVM.HideOptions = false;
 	}
@@ -221,7 +219,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 		// works across monitors.
 		Screen screen = Screen.FromPoint(new System.Drawing.Point((int)ThisAddIn.wLeft, (int)ThisAddIn.wTop));
 		previewWin.SetWinPos(screen.Bounds.Width, screen.Bounds.Height);
-		((Control)previewWin).Show();
+		previewWin.Show();
 	}
 
 	private void PreviewWin_OnAllMembersClick()
@@ -245,7 +243,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 				// Remote and local video must be detached from the preview handles before the
 				// preview is hidden, or the engine keeps rendering into those hidden windows.
 				ClearPreview();
-				((Control)previewWin).Hide();
+				previewWin.Hide();
 				SetMemFormLecture();
 				ThisAddIn.ActiveUser.MM.GetMeetingMembers();
 				// The first page takes 5 students because slot 0 belongs to the lecturer. The
@@ -268,7 +266,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 				memForm.SetToolPanelVisible(!ThisAddIn.ActiveUser.MM.ScreenShare);
 				// The +1 counts the lecturer, who is not in MeetingMemberDict.
 				memForm.SetTotal(ThisAddIn.ActiveUser.MM.MeetingMemberDict.Count + 1);
-				((Control)memForm).Show();
+				memForm.Show();
 			}
 		}
 		catch (Exception ex)
@@ -287,9 +285,9 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 		previewWin.SetLecturerAudio(ThisAddIn.ActiveUser.MM.AudioOn);
 		previewWin.SetLecturerVideo(ThisAddIn.ActiveUser.MM.VideoOn);
 		previewWin.SetBaseHeight();
-		if (!((Control)previewWin).Visible)
+		if (!previewWin.Visible)
 		{
-			((Control)previewWin).Show();
+			previewWin.Show();
 		}
 		if (ThisAddIn.ActiveUser.MM.VideoOn)
 		{
@@ -307,7 +305,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 
 	public void TryUpdateMemForm(StudentInfo mem)
 	{
-		if (memForm != null && ((Control)memForm).Visible)
+		if (memForm != null && memForm.Visible)
 		{
 			// The +1 counts the lecturer, who is not in MeetingMemberDict.
 			memForm.SetTotal(ThisAddIn.ActiveUser.MM.MeetingMemberDict.Count + 1);
@@ -324,7 +322,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 
 	public void TryRemoveTalkingMember(string userID)
 	{
-		if (((Control)previewWin).Visible && previewWin.MultiVisible)
+		if (previewWin.Visible && previewWin.MultiVisible)
 		{
 			uint meetingUID = ThisAddIn.ActiveUser.MM.GetMeetingUID(userID);
 			// A meetingUID of 0 means the user is unknown, so nothing is removed from the view.
@@ -355,7 +353,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 
 	public void TryRemoveMember(string userID)
 	{
-		if (memForm != null && ((Control)memForm).Visible)
+		if (memForm != null && memForm.Visible)
 		{
 			memForm.SetTotal(ThisAddIn.ActiveUser.MM.MeetingMemberDict.Count + 1);
 			uint meetingUID = ThisAddIn.ActiveUser.MM.GetMeetingUID(userID);
@@ -446,7 +444,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 			// Views are unbound before the form closes, so the engine never renders into a
 			// disposed handle.
 			ClearMemberView();
-			((Form)memForm).Close();
+			memForm.Close();
 			memForm = null;
 			if (ProblemSlide != null)
 			{
@@ -621,7 +619,7 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 		}
 		_rtcEngine.EnableLocalVideo(state);
 		_rtcEngine.MuteLocalVideo(!state);
-		if (((Control)previewWin).Visible)
+		if (previewWin.Visible)
 		{
 			previewWin.SetLecturerVideo(state);
 		}
@@ -645,25 +643,25 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 		// are left out of the offered sources.
 		WindowInteropHelper windowInteropHelper = new WindowInteropHelper(parentWin);
 		wnds.Add(windowInteropHelper.Handle);
-		wnds.Add(((Control)previewWin).Handle);
+		wnds.Add(previewWin.Handle);
 		if (previewWin.skin != null)
 		{
-			wnds.Add(((Control)previewWin.skin).Handle);
+			wnds.Add(previewWin.skin.Handle);
 		}
 		if (memForm != null)
 		{
-			wnds.Add(((Control)memForm).Handle);
+			wnds.Add(memForm.Handle);
 			if (memForm.skin != null)
 			{
-				wnds.Add(((Control)memForm.skin).Handle);
+				wnds.Add(memForm.skin.Handle);
 			}
 		}
 		if (meetingSettingForm != null)
 		{
-			wnds.Add(((Control)meetingSettingForm).Handle);
+			wnds.Add(meetingSettingForm.Handle);
 			if (meetingSettingForm.skin != null)
 			{
-				wnds.Add(((Control)meetingSettingForm.skin).Handle);
+				wnds.Add(meetingSettingForm.skin.Handle);
 			}
 		}
 		ObservableCollection<WinThumbInfo> screenInfos = new ObservableCollection<WinThumbInfo>();
