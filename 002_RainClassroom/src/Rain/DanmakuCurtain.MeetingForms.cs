@@ -198,12 +198,12 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 			previewWin.OnVideoClick += PreviewWin_OnVideoClick;
 		}
 		// When the user has no avatar image, the default 64-pixel icon is used.
-		var val = RainData.Properties.Resources.default_64x;
+		var avatar = RainData.Properties.Resources.default_64x;
 		if (ThisAddIn.ActiveUser.avatarImage != null)
 		{
-			val = new Bitmap(ThisAddIn.ActiveUser.avatarImage);
+			avatar = new Bitmap(ThisAddIn.ActiveUser.avatarImage);
 		}
-		previewWin.SetLecturerIcon(ThisAddIn.ActiveLesson.IdentityName, val, ThisAddIn.ActiveUser.MM.AudioOn, ThisAddIn.ActiveUser.MM.VideoOn);
+		previewWin.SetLecturerIcon(ThisAddIn.ActiveLesson.IdentityName, avatar, ThisAddIn.ActiveUser.MM.AudioOn, ThisAddIn.ActiveUser.MM.VideoOn);
 		if (ThisAddIn.ActiveUser.MM.VideoOn)
 		{
 			_rtcEngine.EnableLocalVideo(state: true);
@@ -311,10 +311,10 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 			memForm.SetTotal(ThisAddIn.ActiveUser.MM.MeetingMemberDict.Count + 1);
 			if (!memForm.FullView)
 			{
-				IntPtr intPtr = memForm.AddMember2Panel(mem);
+				IntPtr handle = memForm.AddMember2Panel(mem);
 				if (mem.Video)
 				{
-					_rtcEngine.SetupRemoteVideo(mem.MeetingUID.ToString(), intPtr);
+					_rtcEngine.SetupRemoteVideo(mem.MeetingUID.ToString(), handle);
 				}
 			}
 		}
@@ -335,14 +335,14 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 				// rebound only when a handle came back and the member has video on.
 				for (int i = 0; i < ThisAddIn.ActiveUser.MM.TalkingDict.Count; i++)
 				{
-					StudentInfo value = ThisAddIn.ActiveUser.MM.TalkingDict.ElementAt(i).Value;
-					if (value != null)
+					StudentInfo student = ThisAddIn.ActiveUser.MM.TalkingDict.ElementAt(i).Value;
+					if (student != null)
 					{
-						ThisAddIn.ActiveUser.MM.AddTalkingMember(value);
-						IntPtr intPtr = previewWin.SetTalkingMem(value, i + 1);
-						if (intPtr != IntPtr.Zero && value.Video)
+						ThisAddIn.ActiveUser.MM.AddTalkingMember(student);
+						IntPtr handle = previewWin.SetTalkingMem(student, i + 1);
+						if (handle != IntPtr.Zero && student.Video)
 						{
-							_rtcEngine.SetupRemoteVideo(value.MeetingUID.ToString(), intPtr);
+							_rtcEngine.SetupRemoteVideo(student.MeetingUID.ToString(), handle);
 						}
 					}
 				}
@@ -381,13 +381,13 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 					// * PageCount, because the lecturer tile fills one slot on the first page
 					// only. For example, with PageCount 6 and PageIndex 3, the range starts at
 					// (3-1)*6-1 = 11.
-					List<StudentInfo> arange2 = ThisAddIn.ActiveUser.MM.GetArange((ThisAddIn.ActiveUser.MM.PageIndex - 1) * ThisAddIn.ActiveUser.MM.PageCount - 1, 6);
-					if (arange2 != null)
+					List<StudentInfo> arange = ThisAddIn.ActiveUser.MM.GetArange((ThisAddIn.ActiveUser.MM.PageIndex - 1) * ThisAddIn.ActiveUser.MM.PageCount - 1, 6);
+					if (arange != null)
 					{
-						Dictionary<StudentInfo, IntPtr> pairs2 = memForm.SetStudentMem(arange2, 0);
-						if (pairs2 != null)
+						Dictionary<StudentInfo, IntPtr> pairs = memForm.SetStudentMem(arange, 0);
+						if (pairs != null)
 						{
-							SetRemoteVideo(pairs2);
+							SetRemoteVideo(pairs);
 						}
 					}
 				}
@@ -411,12 +411,12 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 	private void SetMemFormLecture()
 	{
 		// When the user has no avatar image, the default 64-pixel icon is used.
-		var val = RainData.Properties.Resources.default_64x;
+		var avatar = RainData.Properties.Resources.default_64x;
 		if (ThisAddIn.ActiveUser.avatarImage != null)
 		{
-			val = new Bitmap(ThisAddIn.ActiveUser.avatarImage);
+			avatar = new Bitmap(ThisAddIn.ActiveUser.avatarImage);
 		}
-		memForm.SetLecturerIcon(ThisAddIn.ActiveLesson.IdentityName, ThisAddIn.ActiveLesson.IdentityId, val, ThisAddIn.ActiveUser.MM.AudioOn, ThisAddIn.ActiveUser.MM.VideoOn);
+		memForm.SetLecturerIcon(ThisAddIn.ActiveLesson.IdentityName, ThisAddIn.ActiveLesson.IdentityId, avatar, ThisAddIn.ActiveUser.MM.AudioOn, ThisAddIn.ActiveUser.MM.VideoOn);
 		if (ThisAddIn.ActiveUser.MM.VideoOn)
 		{
 			_rtcEngine.SetupLocalVideo(memForm.GetViewHandle(0));
@@ -543,14 +543,14 @@ public partial class DanmakuCurtain : UserControl, IWin, IComponentConnector, IS
 		{
 			// The previous page's start uses the same formula as the forward step with PageIndex -
 			// 1. For example, going from page 4 with PageCount 6 starts at (4-2)*6-1 = 11.
-			List<StudentInfo> arange2 = ThisAddIn.ActiveUser.MM.GetArange((ThisAddIn.ActiveUser.MM.PageIndex - 2) * ThisAddIn.ActiveUser.MM.PageCount - 1, 6);
-			if (arange2 != null)
+			List<StudentInfo> arange = ThisAddIn.ActiveUser.MM.GetArange((ThisAddIn.ActiveUser.MM.PageIndex - 2) * ThisAddIn.ActiveUser.MM.PageCount - 1, 6);
+			if (arange != null)
 			{
 				ClearMemberView();
-				Dictionary<StudentInfo, IntPtr> pairs2 = memForm.SetStudentMem(arange2, 0);
-				if (pairs2 != null)
+				Dictionary<StudentInfo, IntPtr> pairs = memForm.SetStudentMem(arange, 0);
+				if (pairs != null)
 				{
-					SetRemoteVideo(pairs2);
+					SetRemoteVideo(pairs);
 				}
 				ThisAddIn.ActiveUser.MM.PageIndex--;
 			}
