@@ -29,7 +29,6 @@ namespace Rain
             // The index is moved only inside the list's bounds, so at the first reply this simply
             // re-shows the current one. Stepping back always makes a next reply possible, so the
             // "next" tool is re-enabled.
-            var sp = subjReList.SelectedItem as SubjQuesReplyInfo;
             if(subjReList.Items.Count > 0)
             {
                 if (subjReList.SelectedIndex > 0)
@@ -45,7 +44,6 @@ namespace Rain
 
         private void NextReply_Click(object sender, RoutedEventArgs e)
         {
-            var sp = subjReList.SelectedItem as SubjQuesReplyInfo;
             if (subjReList.Items.Count > 0)
             {
                 if(subjReList.SelectedIndex < subjReList.Items.Count - 1)
