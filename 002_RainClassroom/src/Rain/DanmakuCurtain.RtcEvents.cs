@@ -144,7 +144,7 @@ namespace Rain
         }
 
 
-        private void Envent_OnAudioDevicePlayoutVolumeChanged(UInt32 volume, bool muted)
+        private void Events_OnAudioDevicePlayoutVolumeChanged(UInt32 volume, bool muted)
         {
             if(meetingSettingForm != null && meetingSettingForm.Visible == true)
             {

@@ -691,7 +691,7 @@ namespace Rain
                 _rtcEngine.OnTestMicVolume += Events_OnTestMicVolume;
                 _rtcEngine.OnTestSpeakerVolume += Events_OnTestSpeakerVolume;
                 _rtcEngine.OnAudioDeviceCaptureVolumeChanged += Events_OnAudioDeviceCaptureVolumeChanged;
-                _rtcEngine.OnAudioDevicePlayoutVolumeChanged += Envent_OnAudioDevicePlayoutVolumeChanged;
+                _rtcEngine.OnAudioDevicePlayoutVolumeChanged += Events_OnAudioDevicePlayoutVolumeChanged;
                 _rtcEngine.OnFirstVideoFrame += Events_OnFirstVideoFrame;
                 _rtcEngine.OnSendFirstLocalVideoFrame += Events_OnSendFirstLocalVideoFrame;
                 _rtcEngine.OnSendFirstLocalAudioFrame += Events_OnSendFirstLocalAudioFrame;
