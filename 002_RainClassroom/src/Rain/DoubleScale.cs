@@ -26,13 +26,13 @@ namespace Rain
     /// </summary>
     public static void Compare(double s)
     {
-      int num = scales.IndexOf(s);
-      if (num == 0)
+      int index = scales.IndexOf(s);
+      if (index == 0)
       {
         ReachMax = false;
         ReachMin = true;
       }
-      else if (num == scales.Count - 1)
+      else if (index == scales.Count - 1)
       {
         ReachMax = true;
         ReachMin = false;
@@ -46,16 +46,16 @@ namespace Rain
 
     public static double GetNext(double s)
     {
-      double num = s;
-      int num2 = scales.IndexOf(s);
+      double next = s;
+      int index = scales.IndexOf(s);
       // At 3.0 or at an unknown value, s is returned unchanged.
-      if (num2 >= 0 && num2 < scales.Count - 1)
+      if (index >= 0 && index < scales.Count - 1)
       {
-        num = scales[num2 + 1];
+        next = scales[index + 1];
       }
 
       // Max is flagged when the step lands on the last entry, as with 2.0 to 3.0, or stays there.
-      if (num2 + 1 >= scales.Count - 1)
+      if (index + 1 >= scales.Count - 1)
       {
         ReachMax = true;
         ReachMin = false;
@@ -66,21 +66,21 @@ namespace Rain
         ReachMin = false;
       }
 
-      return num;
+      return next;
     }
 
     public static double GetPrevious(double s)
     {
-      double num = s;
-      int num2 = scales.IndexOf(s);
+      double previous = s;
+      int index = scales.IndexOf(s);
       // At 0.5 or at an unknown value, s is returned unchanged.
-      if (num2 > 0 && num2 < scales.Count)
+      if (index > 0 && index < scales.Count)
       {
-        num = scales[num2 - 1];
+        previous = scales[index - 1];
       }
 
       // Min is flagged when the step lands on the first entry, or stays there.
-      if (num2 >= 0 && num2 - 1 <= 0)
+      if (index >= 0 && index - 1 <= 0)
       {
         ReachMin = true;
         ReachMax = false;
@@ -91,7 +91,7 @@ namespace Rain
         ReachMax = false;
       }
 
-      return num;
+      return previous;
     }
   }
 }
