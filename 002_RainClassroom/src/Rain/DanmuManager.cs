@@ -60,9 +60,9 @@ namespace Rain
           // The first request starts from int.MaxValue, before any ID has been received.
           int start = int.MaxValue;
           int count = 100;
-          bool flag = false;
-          bool flag2 = false;
-          while (count > 0 && !flag)
+          bool lastPage = false;
+          bool loadingRaised = false;
+          while (count > 0 && !lastPage)
           {
             List<DanmuInfo> danmuList = danmuRet.GetDanmuList(start, count);
             if (danmuList.Count > 0)
@@ -82,12 +82,12 @@ namespace Rain
               if (danmuRet.Rest_num < count)
               {
                 count = danmuRet.Rest_num;
-                flag = true;
+                lastPage = true;
               }
 
-              if (!flag2)
+              if (!loadingRaised)
               {
-                flag2 = true;
+                loadingRaised = true;
                 if (DataLoading != null)
                 {
                   // Raised once, after the first non-empty page, so the view can show data while
@@ -106,14 +106,14 @@ namespace Rain
 
           // One more request fetches the final Rest_num comments after the loop; with count 0 from
           // an empty page it still runs once.
-          List<DanmuInfo> danmuList2 = danmuRet.GetDanmuList(start, count);
-          if (danmuList2.Count > 0)
+          List<DanmuInfo> restList = danmuRet.GetDanmuList(start, count);
+          if (restList.Count > 0)
           {
             ThisAddIn.Dispatcher.Invoke(delegate
             {
-              for (int k = 0; k < danmuList2.Count; k++)
+              for (int k = 0; k < restList.Count; k++)
               {
-                DanmuCol.Add(danmuList2[k]);
+                DanmuCol.Add(restList[k]);
               }
             });
 
@@ -144,7 +144,7 @@ namespace Rain
           DanmuPLRet danmuPLRet = new DanmuPLRet();
           int page = 1;
           int page_size = 100;
-          bool flag = false;
+          bool loadingRaised = false;
           List<DanmuInfo> danmuList = danmuPLRet.GetDanmuList(page, page_size);
           for (int i = 0; i < danmuList.Count; i++)
           {
@@ -163,9 +163,9 @@ namespace Rain
             });
           }
 
-          if (!flag)
+          if (!loadingRaised)
           {
-            flag = true;
+            loadingRaised = true;
             if (DataLoading != null)
             {
               DataLoading();
@@ -177,19 +177,19 @@ namespace Rain
           page++;
           for (int i = 1; i < num_pages; i++)
           {
-            DanmuPLRet danmuPLRet2 = new DanmuPLRet();
-            List<DanmuInfo> danmuList2 = danmuPLRet2.GetDanmuList(page, page_size);
-            for (int j = 0; j < danmuList2.Count; j++)
+            DanmuPLRet pageRet = new DanmuPLRet();
+            List<DanmuInfo> pageList = pageRet.GetDanmuList(page, page_size);
+            for (int j = 0; j < pageList.Count; j++)
             {
               ThisAddIn.Dispatcher.Invoke(delegate
               {
                 try
                 {
-                  DanmuCol.Add(danmuList2[j]);
+                  DanmuCol.Add(pageList[j]);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                  ThisAddIn.log("AddDanmu Failed. " + ex2, Definations.LogLevel.Info);
+                  ThisAddIn.log("AddDanmu Failed. " + ex, Definations.LogLevel.Info);
                 }
               });
             }
@@ -200,7 +200,7 @@ namespace Rain
               break;
             }
 
-            if (((RainRet)danmuPLRet2).Status == 200 && danmuList2.Count > 0)
+            if (pageRet.Status == 200 && pageList.Count > 0)
             {
               page++;
             }
@@ -212,7 +212,7 @@ namespace Rain
               Thread.Sleep(1000);
             }
 
-            ThisAddIn.log("AddDanmu ADDONCE. " + danmuList2.Count, Definations.LogLevel.Info);
+            ThisAddIn.log("AddDanmu ADDONCE. " + pageList.Count, Definations.LogLevel.Info);
             ThisAddIn.log("AddDanmu Total. " + DanmuCol.Count, Definations.LogLevel.Info);
           }
         }
@@ -232,10 +232,10 @@ namespace Rain
     {
       DanmuWordleRet danmuWordleRet = new DanmuWordleRet();
       List<WordItem> list = danmuWordleRet.GetDanmuWordle();
-      List<IWord> list2 = new List<IWord>();
+      List<IWord> words = new List<IWord>();
       for (int i = 0; i < list.Count; i++)
       {
-        list2.Add(new Word(list[i].word, list[i].num));
+        words.Add(new Word(list[i].word, list[i].num));
         ThisAddIn.Dispatcher.Invoke(delegate
         {
           try
@@ -256,7 +256,7 @@ namespace Rain
         });
       }
 
-      return list2;
+      return words;
     }
 
     /// <summary>
