@@ -29,18 +29,18 @@ namespace Rain
         {
             CheckinList.Clear();
             CheckListRet checkinRet = new CheckListRet();
-            List<MemberCheckin> L= checkinRet.GetCheckList(1, true);
-            if (L != null && checkinRet.pageSize>0)
+            List<MemberCheckin> members= checkinRet.GetCheckList(1, true);
+            if (members != null && checkinRet.pageSize>0)
             {
                  
                 
-                for (int i = 0; i < L.Count; i++)
+                for (int i = 0; i < members.Count; i++)
                 {
                       
-                    this.CheckinList.Add(L[i]);
+                    this.CheckinList.Add(members[i]);
                     // Only members from the first page are looked up in Participations; later
                     // pages are added to the list only.
-                    RainClassroom.Globals.ThisAddIn.Participations.GetCardByUID(Convert.ToInt32(L[i].identityId));
+                    RainClassroom.Globals.ThisAddIn.Participations.GetCardByUID(Convert.ToInt32(members[i].identityId));
                 }
 
  
@@ -62,12 +62,12 @@ namespace Rain
                 for ( int i = 2; i < pageNum; i++ )
                 {
                     CheckListRet checkinRetInner = new CheckListRet();
-                    List<MemberCheckin> L2 = checkinRetInner.GetCheckList(i, true);
-                    if (L2 != null)
+                    List<MemberCheckin> pageMembers = checkinRetInner.GetCheckList(i, true);
+                    if (pageMembers != null)
                     {
-                        for (int j = 0; j < L2.Count; j++)
+                        for (int j = 0; j < pageMembers.Count; j++)
                         {
-                            this.CheckinList.Add(L2[j]);
+                            this.CheckinList.Add(pageMembers[j]);
                         }
                     }
                 }
@@ -80,14 +80,14 @@ namespace Rain
         public void GetUnCheckinList()
         {
             UnCheckinList.Clear();
-            UnCheckListRet checkinRetInner = new UnCheckListRet();
-            List<MemberCheckin> L = checkinRetInner.GetUnCheckList();
+            UnCheckListRet uncheckinRet = new UnCheckListRet();
+            List<MemberCheckin> members = uncheckinRet.GetUnCheckList();
 
-            if (L != null)
+            if (members != null)
             {
-                for (int j = 0; j < L.Count; j++)
+                for (int j = 0; j < members.Count; j++)
                 {
-                    this.UnCheckinList.Add(L[j]);
+                    this.UnCheckinList.Add(members[j]);
                 }
             }
         }
