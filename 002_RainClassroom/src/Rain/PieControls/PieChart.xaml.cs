@@ -51,7 +51,7 @@ namespace Rain.PieControls
             pie.Children.Clear();
             legend.Children.Clear();
             var segments = Data == null ? new PieSegment[0] : Data.OfType<PieSegment>().ToArray();
-            double total = segments.Sum(s => (double)s.Value);
+            double total = segments.Sum(s => s.Value);
             double r = pie.Width / 2, angle = 0;
             foreach (var s in segments)
             {
