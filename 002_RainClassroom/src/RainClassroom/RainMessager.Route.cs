@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using Rain;
 using Rain.Data;
 using Rain.Definations;
 
@@ -66,7 +67,7 @@ namespace RainClassroom
                         app.SetDanmuMenu(on);
                         app.TurnOnDanmu(on, false);
                     }
-                    if (!on && app.GetNWinPage() == 3)
+                    if (!on && app.GetNWinPage() == NWinPage.PPTSlideShows)
                     {
                         app.ClearDanmaku();
                     }

@@ -2229,7 +2229,7 @@ namespace RainClassroom
                         if (Globals.ThisAddIn.SharedVersion)
                         {
                             this.n.sv.Init(this.n.Width, this.n.Height);
-                            this.n.ShowWin(5, -1, true);
+                            this.n.ShowWin(NWinPage.SharedScreen, -1, true);
                             this.n.Show();
                             try
                             {
@@ -2331,7 +2331,7 @@ namespace RainClassroom
                         // show sees the slide show as running.
                         IsSlideShow = true;
                         this.n.DoRainUSBDeviceChanged(false);
-                        this.n.ShowWin(0, -1, true);
+                        this.n.ShowWin(NWinPage.RainPad, -1, true);
                         this.n.NeedToActiveSlideShowWnd = false;
                         this.n.Show();
                         NTWinActivate(true);
@@ -2531,7 +2531,7 @@ namespace RainClassroom
 
             // CurrentSlideIndex is 1-based: a value of 3 means Slides[2]. The sync below runs only
             // while a slide show is on and the page index is 3.
-            if (IsSlideShow && this.n.ActivePageIndex == 3 && CurrentSlideIndex > 0 && CurrentSlideIndex <= ActivePres.Slides.Count)
+            if (IsSlideShow && this.n.ActivePageIndex == NWinPage.PPTSlideShows && CurrentSlideIndex > 0 && CurrentSlideIndex <= ActivePres.Slides.Count)
             {
                 int index = CurrentSlideIndex - 1;
                 Slide currentSlide = ActivePres.Slides[index];
@@ -2687,7 +2687,7 @@ namespace RainClassroom
             // firstIndex and lastIndex are 0-based, while CurrentSlideIndex is 1-based, hence the
             // +1. If nothing was inserted, both are -1, the range is 0..0, and CurrentSlideIndex >
             // 0 rules out a refresh.
-            if (IsSlideShow && pres == ActivePres && this.n.ActivePageIndex == 3
+            if (IsSlideShow && pres == ActivePres && this.n.ActivePageIndex == NWinPage.PPTSlideShows
                 && CurrentSlideIndex > 0 && CurrentSlideIndex <= ActivePres.Slides.Count
                 && CurrentSlideIndex >= firstIndex + 1 && CurrentSlideIndex <= lastIndex + 1)
             {
@@ -2761,7 +2761,7 @@ namespace RainClassroom
             catch
             { }
 
-            if (IsSlideShow && pres == ActivePres && this.n.ActivePageIndex == 3
+            if (IsSlideShow && pres == ActivePres && this.n.ActivePageIndex == NWinPage.PPTSlideShows
                 && CurrentSlideIndex > 0 && CurrentSlideIndex <= ActivePres.Slides.Count
                 && CurrentSlideIndex >= firstIndex + 1 && CurrentSlideIndex <= lastIndex + 1)
             {
@@ -2866,7 +2866,7 @@ namespace RainClassroom
             catch
             { }
 
-            if (IsSlideShow && pres == ActivePres && this.n.ActivePageIndex == 3
+            if (IsSlideShow && pres == ActivePres && this.n.ActivePageIndex == NWinPage.PPTSlideShows
                 && CurrentSlideIndex == slideIndex + 1
                 && CurrentSlideIndex > 0 && CurrentSlideIndex <= ActivePres.Slides.Count)
             {
@@ -2927,7 +2927,7 @@ namespace RainClassroom
 
             // A refresh happens only when the current 1-based slide is at or after the first
             // removed position, because earlier slides keep their place.
-            if (IsSlideShow && pres == ActivePres && this.n.ActivePageIndex == 3
+            if (IsSlideShow && pres == ActivePres && this.n.ActivePageIndex == NWinPage.PPTSlideShows
                 && firstDeleted >= 0 && CurrentSlideIndex >= firstDeleted + 1
                 && CurrentSlideIndex > 0 && CurrentSlideIndex <= ActivePres.Slides.Count)
             {
@@ -2994,7 +2994,7 @@ namespace RainClassroom
             catch
             { }
 
-            if (IsSlideShow && pres == ActivePres && this.n.ActivePageIndex == 3 && currentSlide != null
+            if (IsSlideShow && pres == ActivePres && this.n.ActivePageIndex == NWinPage.PPTSlideShows && currentSlide != null
                 && CurrentSlideIndex > 0 && CurrentSlideIndex <= ActivePres.Slides.Count)
             {
                 // The pad is refreshed only when the object at the current 1-based position
@@ -3170,7 +3170,7 @@ namespace RainClassroom
             }
 
             // The curtain is brought back unless the pad is active or the page index is 5.
-            if (!this.n.p.IsActive && this.n.ActivePageIndex != 5)
+            if (!this.n.p.IsActive && this.n.ActivePageIndex != NWinPage.SharedScreen)
             {
                 ShowDanmakuCurtain(false, false);
             }
@@ -3235,7 +3235,7 @@ namespace RainClassroom
                     }
                     this.n.p.IsActive = false;
                     this.n.SlideShowWndHandle = 0;
-                    this.n.ShowWin(3, -1, true);
+                    this.n.ShowWin(NWinPage.PPTSlideShows, -1, true);
                     this.n.dc.HideAll(false);
                     this.n.dc.HideProblemCanvas();
                     this.n.dc.HideCodePanelZoomBtn();
@@ -3495,7 +3495,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
 
                     TimeSpan? duration = null;
@@ -3572,7 +3572,7 @@ namespace RainClassroom
         {
             get
             {
-                return this.NIsShown && n.ActivePageIndex == 5;
+                return this.NIsShown && n.ActivePageIndex == NWinPage.SharedScreen;
             }
         }
 
@@ -3635,7 +3635,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.ShowColumnChart(false, problemid, showAnswer);
                 }));
@@ -3648,7 +3648,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.HideColumnChart(false);
                 }));
@@ -3661,7 +3661,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.ShowPieChart(quizid);
                 }));
@@ -3698,7 +3698,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.HidePieChart(false);
                 }));
@@ -3711,7 +3711,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.ShowExplain(probID, msgID);
                 }));
@@ -3726,7 +3726,7 @@ namespace RainClassroom
                 {
                     this.n.Dispatcher.Invoke((Action)(() =>
                     {
-                        this.n.ShowWin(3);
+                        this.n.ShowWin(NWinPage.PPTSlideShows);
                         this.n.Show();
                         this.n.dc.ShowEmoji(emoji, count);
                     }));
@@ -3788,7 +3788,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.SetQRCodePanel(showZoomBtn);
                 }));
@@ -3801,7 +3801,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.HideQRCodePanel();
                 }));
@@ -3814,7 +3814,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.ShowRollCallReady(Globals.ThisAddIn.Participations.Count);
                 }));
@@ -3841,7 +3841,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.ShowRollCallStart(lessonid, msgid);
                 }));
@@ -3854,7 +3854,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.ShowRollCallPause(lessonid, msgid);
                 }));
@@ -3867,7 +3867,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.ShowDanmuStill(lessonid, danmuid, danmu, msgid, true);
                 }));
@@ -3880,7 +3880,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.ShowPost(lessonid, postid, showProfile);
                 }));
@@ -3893,7 +3893,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.ShowWordCloud(cat, msgid);
                 }));
@@ -3939,7 +3939,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.ShowSubjQuesReply(lessonid, spid, msgid, showProfile);
                 }));
@@ -3963,7 +3963,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.HideRollCall(wsSend);
                 }));
@@ -3976,7 +3976,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.HidePost(wsSend);
                 }));
@@ -3989,7 +3989,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.HideSubjQuesReply(wsSend);
                 }));
@@ -4002,7 +4002,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.HideDanmu(wsSend);
                 }));
@@ -4015,7 +4015,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.HideWordle(wsSend);
                 }));
@@ -4028,7 +4028,7 @@ namespace RainClassroom
             {
                 this.n.Dispatcher.Invoke((Action)(() =>
                 {
-                    this.n.ShowWin(3);
+                    this.n.ShowWin(NWinPage.PPTSlideShows);
                     this.n.Show();
                     this.n.dc.HideExplain(wsSend);
                 }));
@@ -4046,7 +4046,7 @@ namespace RainClassroom
                 {
                     try
                     {
-                        this.n.ShowWin(3);
+                        this.n.ShowWin(NWinPage.PPTSlideShows);
                         this.n.Show();
                         this.n.dc.HideAll();
                     }
@@ -4149,7 +4149,7 @@ namespace RainClassroom
                 {
                     if (this.n.Dispatcher.CheckAccess())
                     {
-                        this.n.ShowWin(3, resetPos: resetPos);
+                        this.n.ShowWin(NWinPage.PPTSlideShows, resetPos: resetPos);
                         this.n.Show();
                         if (activeSlideShowWnd)
                         {
@@ -4214,11 +4214,11 @@ namespace RainClassroom
                 {
                     if (this.n.dc.CanMenuActive)
                     {
-                        if (this.n.ActivePageIndex != 3)
+                        if (this.n.ActivePageIndex != NWinPage.PPTSlideShows)
                         {
                             this.n.Dispatcher.Invoke((Action)(() =>
                             {
-                                this.n.ShowWin(3);
+                                this.n.ShowWin(NWinPage.PPTSlideShows);
                                 this.n.Show();
                             }));
                         }
@@ -4254,7 +4254,7 @@ namespace RainClassroom
             {
                 this.ShowDanmakuCurtain(false, false);
 
-                if (this.GetNWinPage() == 3)
+                if (this.GetNWinPage() == NWinPage.PPTSlideShows)
                 {
                     string turnOnTip = "";
                     Globals.ThisAddIn.Dispatcher.Invoke((Action)(() =>
@@ -4397,7 +4397,7 @@ namespace RainClassroom
                     if (qrcode == 99)
                     {
                         this.n.Content = this.n.p;
-                        n.ActivePageIndex = 0;
+                        n.ActivePageIndex = NWinPage.RainPad;
                         this.n.p.IsActive = true;
                         this.n.NeedToActiveSlideShowWnd = false;
                         this.n.p.SetPadState(true);
@@ -4408,7 +4408,7 @@ namespace RainClassroom
                         this.n.p.SelectDefaultButton();
                         this.QRCodeZoomed(99);
                     }
-                    else if (n.ActivePageIndex == 0)
+                    else if (n.ActivePageIndex == NWinPage.RainPad)
                     {
                         // Values other than 99 are applied only while page index 0 is active. The
                         // add-in is told in every case when a lesson exists.
