@@ -32,20 +32,20 @@ namespace RainClassroom
 
             try
             {
-                var spvd1 = Math.Abs(curX - preX);
-                var spvd2 = Math.Abs(nextX - curX);
+                var preDx = Math.Abs(curX - preX);
+                var nextDx = Math.Abs(nextX - curX);
                 // Both horizontal steps within curD * thresholdPer drop the point. If only one of
                 // them is that short, the point is kept.
-                if (spvd1 <= curD * thresholdPer)
+                if (preDx <= curD * thresholdPer)
                 {
-                    if (spvd2 <= curD * thresholdPer)
+                    if (nextDx <= curD * thresholdPer)
                         return true;
                     else
                         return false;
                 }
                 else
                 {
-                    if (spvd2 <= curD * thresholdPer)
+                    if (nextDx <= curD * thresholdPer)
                         return false;
                 }
                 // Reached only when both horizontal steps exceed the tolerance. The point is then
@@ -115,10 +115,10 @@ namespace RainClassroom
             {
                 return;
             }
-            var index1 = sp.IndexOf(from);
-            var index2 = sp.IndexOf(to);
+            var fromIndex = sp.IndexOf(from);
+            var toIndex = sp.IndexOf(to);
             // Adjacent ends, reversed ends or ends missing from sp leave nothing to remove.
-            if (index2 <= index1 + 1)
+            if (toIndex <= fromIndex + 1)
             {
                 return;
             }
@@ -138,14 +138,14 @@ namespace RainClassroom
                 var C = (from.x * to.y - to.x * from.y) / len;
 
                 var maxDistance = 0.0;
-                StrokePoint maxIndex = null;
-                for (var i = index1 + 1; i < index2; i++)
+                StrokePoint farthest = null;
+                for (var i = fromIndex + 1; i < toIndex; i++)
                 {
                     var distance = Math.Abs(A * sp[i].x + B * sp[i].y + C) / Math.Sqrt(Math.Pow(A, 2) + Math.Pow(B, 2));
                     if (distance > maxDistance)
                     {
                         maxDistance = distance;
-                        maxIndex = sp[i];
+                        farthest = sp[i];
                     }
                 }
 
@@ -153,7 +153,7 @@ namespace RainClassroom
                 {
                     // Walk backwards so each RemoveAt leaves the lower indices still to visit in
                     // place.
-                    for (var i = index2 - 1; i > index1; i--)
+                    for (var i = toIndex - 1; i > fromIndex; i--)
                     {
                         spIgnored.Add(sp[i]);
                         sp.RemoveAt(i);
@@ -163,10 +163,10 @@ namespace RainClassroom
 
                 // Split at the farthest point. The second call looks up indexes again, so removals
                 // made by the first call do not shift it.
-                if (maxIndex != null)
+                if (farthest != null)
                 {
-                    IgnorePoint_Douglas(sp, threshold, from, maxIndex, ref spIgnored);
-                    IgnorePoint_Douglas(sp, threshold, maxIndex, to, ref spIgnored);
+                    IgnorePoint_Douglas(sp, threshold, from, farthest, ref spIgnored);
+                    IgnorePoint_Douglas(sp, threshold, farthest, to, ref spIgnored);
                 }
             }
         }

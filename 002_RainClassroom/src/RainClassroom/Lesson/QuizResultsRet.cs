@@ -36,12 +36,12 @@ namespace RainClassroom.Lesson
         }
         public List<KeyValuePair<string, int>> GetValueList()
         {
-            List<KeyValuePair<string, int>> kvzyp = new List<KeyValuePair<string, int>>();
+            List<KeyValuePair<string, int>> valueList = new List<KeyValuePair<string, int>>();
             foreach (var qrd in this.Data)
             {
-                kvzyp.Add(new KeyValuePair<string, int>(string.Format(RainData.Properties.Resources.String_RESULTS_QUIZ_SCORERANGE, qrd.from, qrd.to), qrd.count));
+                valueList.Add(new KeyValuePair<string, int>(string.Format(RainData.Properties.Resources.String_RESULTS_QUIZ_SCORERANGE, qrd.from, qrd.to), qrd.count));
             }
-            return kvzyp;
+            return valueList;
         }
         public List<QuizShowData> GetQuizShowList()
         {
