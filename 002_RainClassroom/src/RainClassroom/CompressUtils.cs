@@ -66,8 +66,7 @@ namespace RainClassroom
         {
             var DrawxDis = x2 - x1;
             var DrawyDis = y2 - y1;
-            var spDis = Math.Sqrt(DrawxDis * DrawxDis + DrawyDis * DrawyDis);
-            return spDis;
+            return Math.Sqrt(DrawxDis * DrawxDis + DrawyDis * DrawyDis);
         }
         public static double AngleBetweenPoints(double x1, double y1, double x2, double y2)
         {

@@ -3398,7 +3398,7 @@ namespace RainClassroom
             // The result managers call in from their polling threads; the overlay is read on its own.
             if (!this.Dispatcher.CheckAccess())
             {
-                return (bool)this.Dispatcher.Invoke(new Func<bool>(() => ShowMessage(msg, btnText, showOK, closeCountDown)));
+                return this.Dispatcher.Invoke(new Func<bool>(() => ShowMessage(msg, btnText, showOK, closeCountDown)));
             }
             if (this.msgWin != null && this.n != null && this.n.Visibility == Visibility.Visible)
             {
