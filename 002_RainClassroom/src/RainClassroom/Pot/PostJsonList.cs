@@ -72,6 +72,10 @@ namespace RainClassroom.Pot
                                 continue;
                             }
                         }
+                        else
+                        {
+                            continue;
+                        }
                     }
                     else
                     {
